@@ -1,0 +1,52 @@
+using UnityEngine;
+
+/// <summary>
+/// The state of the login screen and the map. Entering it again after a level brings the map and
+/// its HUD back.
+/// </summary>
+public class LoginState : State
+{
+    public static LoginState Instance { get; private set; }
+
+    public LoginState()
+    {
+        Instance = this;
+    }
+
+    public override void DoEnter()
+    {
+        base.DoEnter();
+        // The first entry comes from loading, which then opens UILogin or enters the map itself;
+        // later entries come back from a level.
+        if (MapController.Instance != null)
+        {
+            EnterMap();
+        }
+    }
+
+    /// <summary>Runs the map's moves and pop-up checks every frame.</summary>
+    public override void DoUpdate()
+    {
+        base.DoUpdate();
+        if (MapController.Instance != null)
+        {
+            MapController.Instance.Update();
+        }
+    }
+
+    /// <summary>Shows the map with the HUD's map items and plays the map music.</summary>
+    public void EnterMap()
+    {
+        Initor.CheckMapInit();
+        GlobalVars.CurAppFlow = TAppFlow.Map;
+        MapController.Instance.ShowMapObj();
+        if (HudManager.Instance != null)
+        {
+            HudManager.Instance.ShowMapItems();
+        }
+        if (GlobalVars.UseMusic)
+        {
+            AudioController.PlayMusic("MapMusic");
+        }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for DOTween (namespace DG.Tweening): CookyMapController and GameArea.5 import it
+// but the game calls nothing from it, so the namespace only has to exist.
+namespace DG.Tweening
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

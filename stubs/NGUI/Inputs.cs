@@ -1,0 +1,208 @@
+// Stand-in for NGUI's input controls: UIInput, UIToggle, UIProgressBar and UISlider. Each keeps its
+// value in a serialized field and runs its onChange list (with its static current set) when the
+// value changes. There is no keyboard: the host's "type" command sets UIInput.value.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>A text field. Its value shows on its label, or the default text while it is empty.</summary>
+public class UIInput : MonoBehaviour
+{
+    /// <summary>The input whose onChange or onSubmit is running, or null.</summary>
+    public static UIInput current;
+
+    public UILabel label;
+    public int characterLimit;
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+    public List<EventDelegate> onSubmit = new List<EventDelegate>();
+
+    [SerializeField] string mValue = "";
+    [SerializeField] string mDefaultText;
+    [NonSerialized] bool mSelected;
+
+    /// <summary>The label that shows the value; by default the first one at or under the input.
+    /// Its first text is the default text.</summary>
+    UILabel EnsureLabel()
+    {
+        if (label == null) label = GetComponentInChildren<UILabel>(true);
+        if (label != null && mDefaultText == null) mDefaultText = label.text;
+        return label;
+    }
+
+    /// <summary>What the label shows while the value is empty.</summary>
+    public string defaultText
+    {
+        get { EnsureLabel(); return mDefaultText ?? ""; }
+        set { EnsureLabel(); mDefaultText = value ?? ""; UpdateLabel(); }
+    }
+
+    public string value
+    {
+        get { return mValue; }
+        set
+        {
+            value = value ?? "";
+            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
+            bool changed = value != mValue;
+            mValue = value;
+            UpdateLabel();
+            if (changed) Changed(onChange);
+        }
+    }
+
+    /// <summary>The value under its old name.</summary>
+    public string text { get { return value; } set { this.value = value; } }
+
+    public bool isSelected { get { return mSelected; } set { mSelected = value; } }
+
+    void Awake()
+    {
+        EnsureLabel();
+        if (mValue.Length > 0) UpdateLabel();
+    }
+
+    void UpdateLabel()
+    {
+        var l = EnsureLabel();
+        if (l != null) l.text = mValue.Length > 0 ? mValue : (mDefaultText ?? "");
+    }
+
+    /// <summary>Sends the value as if the player pressed return.</summary>
+    public void Submit() { Changed(onSubmit); }
+
+    public void RemoveFocus() { mSelected = false; }
+
+    void Changed(List<EventDelegate> list)
+    {
+        var prev = current;
+        current = this;
+        try { EventDelegate.Execute(list); }
+        finally { current = prev; }
+    }
+}
+
+/// <summary>A check box or, with a group number, one of a set of radio buttons. A click flips it.</summary>
+public class UIToggle : MonoBehaviour
+{
+    /// <summary>The toggle whose onChange is running, or null.</summary>
+    public static UIToggle current;
+
+    public int group;
+    public UIWidget activeSprite;
+    public bool optionCanBeNone;
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+
+    [SerializeField] bool mValue;
+
+    public bool value { get { return mValue; } set { Set(value, true); } }
+
+    /// <summary>Sets the value without running onChange.</summary>
+    public void SetWithoutTrigger(bool state) { Set(state, false); }
+
+    public void Set(bool state) { Set(state, true); }
+
+    void Set(bool state, bool notify)
+    {
+        if (state == mValue) { ShowState(); return; }
+        if (!state && group != 0 && !optionCanBeNone && OthersOn() == 0) return; // one of a group stays on
+        if (state && group != 0)
+            foreach (var other in FindObjectsOfType<UIToggle>())
+                if (other != this && other.group == group && other.mValue) other.Apply(false, notify);
+        Apply(state, notify);
+    }
+
+    void Apply(bool state, bool notify)
+    {
+        mValue = state;
+        ShowState();
+        if (!notify) return;
+        var prev = current;
+        current = this;
+        try { EventDelegate.Execute(onChange); }
+        finally { current = prev; }
+    }
+
+    int OthersOn()
+    {
+        int n = 0;
+        foreach (var other in FindObjectsOfType<UIToggle>())
+            if (other != this && other.group == group && other.mValue) n++;
+        return n;
+    }
+
+    void ShowState()
+    {
+        if (activeSprite != null) activeSprite.alpha = mValue ? 1f : 0f;
+    }
+
+    void OnClick()
+    {
+        if (!enabled) return;
+        value = !value;
+    }
+
+    /// <summary>The toggle of the group that is on, or null.</summary>
+    public static UIToggle GetActiveToggle(int group)
+    {
+        foreach (var t in FindObjectsOfType<UIToggle>())
+            if (t.group == group && t.mValue) return t;
+        return null;
+    }
+}
+
+/// <summary>A bar filled from 0 to 1. A filled sprite foreground shows it through its fillAmount.</summary>
+public class UIProgressBar : MonoBehaviour
+{
+    /// <summary>The bar whose onChange is running, or null.</summary>
+    public static UIProgressBar current;
+
+    public UIWidget foregroundWidget;
+    public UIWidget backgroundWidget;
+    public int numberOfSteps;
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+
+    [SerializeField] protected float mValue = 1f;
+
+    public float value
+    {
+        get
+        {
+            if (numberOfSteps > 1) return Mathf.Round(mValue * (numberOfSteps - 1)) / (numberOfSteps - 1);
+            return mValue;
+        }
+        set
+        {
+            float v = Mathf.Clamp01(value);
+            if (v == mValue) return;
+            mValue = v;
+            ShowValue();
+            var prev = current;
+            current = this;
+            try { EventDelegate.Execute(onChange); }
+            finally { current = prev; }
+        }
+    }
+
+    public float alpha
+    {
+        get { return foregroundWidget != null ? foregroundWidget.alpha : 1f; }
+        set
+        {
+            if (foregroundWidget != null) foregroundWidget.alpha = value;
+            if (backgroundWidget != null) backgroundWidget.alpha = value;
+        }
+    }
+
+    void ShowValue()
+    {
+        var sprite = foregroundWidget as UIBasicSprite;
+        if (sprite != null && sprite.type == UIBasicSprite.Type.Filled) sprite.fillAmount = value;
+    }
+}
+
+/// <summary>A progress bar the player can drag.</summary>
+public class UISlider : UIProgressBar
+{
+    /// <summary>The value under its old name.</summary>
+    public float sliderValue { get { return value; } set { this.value = value; } }
+}

@@ -1,0 +1,180 @@
+// Stand-in for Unity IAP (namespace UnityEngine.Purchasing): products, their definitions and store data.
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.Purchasing
+{
+    public class ProductDefinition
+    {
+        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        {
+            this.id = id;
+            this.storeSpecificId = storeSpecificId;
+            this.type = type;
+            enabled = true;
+        }
+
+        public ProductDefinition(string id, ProductType type)
+            : this(id, id, type)
+        {
+        }
+
+        public string id { get; private set; }
+
+        public string storeSpecificId { get; private set; }
+
+        public ProductType type { get; private set; }
+
+        public bool enabled { get; private set; }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as ProductDefinition;
+            return other != null && other.id == id;
+        }
+
+        public override int GetHashCode()
+        {
+            return id.GetHashCode();
+        }
+    }
+
+    /// <summary>Store-specific product ids, by store name.</summary>
+    public class IDs : IEnumerable<KeyValuePair<string, string>>
+    {
+        private readonly Dictionary<string, string> m_ids = new Dictionary<string, string>();
+
+        public void Add(string id, params string[] stores)
+        {
+            foreach (string store in stores)
+            {
+                m_ids[store] = id;
+            }
+        }
+
+        internal string ForStore(string store, string fallback)
+        {
+            string id;
+            return m_ids.TryGetValue(store, out id) ? id : fallback;
+        }
+
+        public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
+        {
+            return m_ids.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+
+    public static class GooglePlay
+    {
+        public const string Name = "GooglePlay";
+    }
+
+    public static class AppleAppStore
+    {
+        public const string Name = "AppleAppStore";
+    }
+
+    public class ProductMetadata
+    {
+        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        {
+            localizedPriceString = priceString;
+            localizedTitle = title;
+            localizedDescription = description;
+            isoCurrencyCode = currencyCode;
+            this.localizedPrice = localizedPrice;
+        }
+
+        public string localizedPriceString { get; internal set; }
+
+        public string localizedTitle { get; internal set; }
+
+        public string localizedDescription { get; internal set; }
+
+        public string isoCurrencyCode { get; internal set; }
+
+        public decimal localizedPrice { get; internal set; }
+    }
+
+    public class Product
+    {
+        internal Product(ProductDefinition definition, ProductMetadata metadata, bool availableToPurchase)
+        {
+            this.definition = definition;
+            this.metadata = metadata;
+            this.availableToPurchase = availableToPurchase;
+        }
+
+        public ProductDefinition definition { get; private set; }
+
+        public ProductMetadata metadata { get; internal set; }
+
+        public bool availableToPurchase { get; internal set; }
+
+        public string transactionID { get; internal set; }
+
+        public string receipt { get; internal set; }
+
+        public bool hasReceipt
+        {
+            get { return !string.IsNullOrEmpty(receipt); }
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as Product;
+            return other != null && Equals(other.definition, definition);
+        }
+
+        public override int GetHashCode()
+        {
+            return definition.GetHashCode();
+        }
+    }
+
+    public class ProductCollection
+    {
+        private readonly Product[] m_products;
+
+        internal ProductCollection(IEnumerable<Product> products)
+        {
+            m_products = products.ToArray();
+        }
+
+        public Product[] all
+        {
+            get { return m_products; }
+        }
+
+        public HashSet<Product> set
+        {
+            get { return new HashSet<Product>(m_products); }
+        }
+
+        public Product WithID(string id)
+        {
+            return m_products.FirstOrDefault(p => p.definition.id == id) ?? WithStoreSpecificID(id);
+        }
+
+        public Product WithStoreSpecificID(string id)
+        {
+            return m_products.FirstOrDefault(p => p.definition.storeSpecificId == id);
+        }
+    }
+
+    public class PurchaseEventArgs
+    {
+        internal PurchaseEventArgs(Product purchasedProduct)
+        {
+            this.purchasedProduct = purchasedProduct;
+        }
+
+        public Product purchasedProduct { get; private set; }
+    }
+}
