@@ -135,6 +135,12 @@ public abstract class BaseApplication : MonoBehaviour
         IOThreadPool.Run(work, done, direction);
     }
 
+    /// <summary>Runs work off the main thread (reading in), then done on the main thread.</summary>
+    public void RunAsync(Action work, Action done)
+    {
+        RunAsync(work, done, IOThreadPool.ThreadDirection.In);
+    }
+
     public virtual void OnApplicationQuit()
     {
         DB.SetFloat("PlayTime", m_playTime);

@@ -285,7 +285,7 @@ public partial class GameArea
                         if (block0 == block1)
                         {
                             EatBlock(p0, CapsConfig.RainbowEatEffect, null, null);
-                            EatAColor(TBlockColor.None, p1, true);
+                            EatAColor(TBlockColor.Null, p1, true);
                             if (IsGameType())
                             {
                                 GameLogic.Singleton.TriggerCollect(TBlockColor.ColorBomb_ColorBomb, "Ex_ColorToColor", p1);
@@ -432,7 +432,7 @@ public partial class GameArea
                             EatBlock(p1, "BigBombEffect", "BigBomb", null);
                             // Two Bombs explode around p1. The visual effect is given the same 3
                             // and 4 arguments, so the two must be changed together.
-                            BombExplode(p1, 3, 4, CapsConfig.EatBigBombEffectStartDelay);
+                            BombExplode(p1, 3, 4, CapsConfig.EatBigBombEffectStartDelay, false);
                             if(IsGameType())
                             {
                                 GameLogic.Singleton.BombExplodeEffect(p1, 3, 4, true);
@@ -490,7 +490,7 @@ public partial class GameArea
                         {
                             EatBlock(p0, CapsConfig.EatEffect);
                             EatBlock(p1, CapsConfig.EatEffect);
-                            EatALLDirLine(p1, false, CapsConfig.EatLineEffectStartDelay, CapsConfig.EatLineEffectInterval);
+                            EatALLDirLine(p1, false, CapsConfig.EatLineEffectStartDelay, CapsConfig.EatLineEffectInterval, -1);
                             if (IsGameType() && GameEnviroment.Instance.UseShaderEffects)
                             {
                                 CameraEffectManager.Singleton.AddForcusEffect((int)GameLogic.GetXPos(p1), (int)GameLogic.GetYPos(p1), 0.25f, 0.5f, -0.05f, 0.15f);

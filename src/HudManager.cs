@@ -1095,6 +1095,7 @@ public class HudManager
             // This path calls Android Java classes.
             AndroidJavaClass UText = new AndroidJavaClass("org.roid.sharp.ILBridge");  
             UText.CallStatic("exit",new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity"));  
+            LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIQuitConfirm>());
 
             Debug.Log("lordetec--HudManager--OnQuitClicked--UIQuitConfirm");
 			return;
@@ -1262,7 +1263,7 @@ public class HudManager
         m_submitReward = false;
     }
 
-    public virtual void PlayFlyItem(PurchasedItem item, Transform from, int num, System.Action endCb)
+    public virtual void PlayFlyItem(PurchasedItem item, Transform from, int num, System.Action endCb = null)
     {       
         mUIObject.gameObject.SetActive(true);
     }

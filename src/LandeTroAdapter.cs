@@ -42,7 +42,7 @@ public class LandeTroAdapter : AdsAdapter
     {
         if (GameEnviroment.Instance.CurSkin == SkinName.DessertCrush)
         {
-            if (GameEnviroment.Instance.EditorChannel)
+            if (GameEnviroment.Instance.EditorChannel == Channel.GooglePlay)
             {
                 return;
             }

@@ -49,4 +49,15 @@ public class LoginState : State
             AudioController.PlayMusic("MapMusic");
         }
     }
+
+    /// <summary>
+    /// Opens the challenge lobby. It is shown as a screen of its own, not as a pop-up, so the
+    /// pop-ups it opens (pets, store) stack from an empty list.
+    /// </summary>
+    public void PopChallengeListUI()
+    {
+        var challengeList = UIWindowManager.Singleton.GetUIWindow<UIChallengeList>();
+        challengeList.InitCloudData();
+        challengeList.ShowWindow();
+    }
 }

@@ -99,6 +99,7 @@ public class Match3Application : BaseApplication
         }
         
         GameUserItemManager.Instance.Update();
+        PaymentManager.GetInstance().Update();
         if (CloudStore.Instance != null)
         {
             CloudStore.Instance.Update();
@@ -744,6 +745,7 @@ public class Match3Application : BaseApplication
             }
 
             OnLoadingSteps(1);
+            new CookyNotification();
             var notificationType = NotificationManager.Singleton.GetPushType();
             if (notificationType != NotificationManager.NotificationType.None)
             {
@@ -797,6 +799,7 @@ public class Match3Application : BaseApplication
             // The ads adapter exists only from this step. Quit and pause handlers reach it only
             // after InitFinished.
             InitAdsAdapter();
+            GlobalVars.Ads.Init();
             Debug.Log("------------------" + GlobalVars.Ads.ToString() + "-------------------");
 
             // Ads are removed if the removal was bought or total purchases reach the configured

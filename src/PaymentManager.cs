@@ -12,7 +12,7 @@ using Facebook.Unity;
 using Newtonsoft.Json.Linq;
 
 
-public class PaymentManager
+public partial class PaymentManager
 {
     static PaymentManager m_instance;
     public bool InitPaymentSDKResult = false;

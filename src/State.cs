@@ -78,9 +78,9 @@ public abstract class State
         ClosePopUpWindow(false, true);
     }
 
-    public void ClosePopUpWindow(bool immediately)
+    public void ClosePopUpWindow(bool justClose)
     {
-        ClosePopUpWindow(immediately, true);
+        ClosePopUpWindow(justClose, true);
     }
 
     /// <summary>

@@ -253,7 +253,7 @@ public class UIBaggage : UIWindow
     /// </summary>
     public static string GetTimeCountDownString(TimeSpan span)
     {
-        if (GameEnviroment.Instance.CurLanguage == SystemLanguage.Chinese)
+        if (GameEnviroment.Instance.CurLanguage == Language.Chinese)
         {
             return StringHelper.GetTimeCountDownString(span);
         }

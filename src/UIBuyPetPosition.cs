@@ -30,8 +30,9 @@ public class UIBuyPetPosition : UIWindow
                 GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Sink, "PetPoint", m_petPoint, "Pet", m_item.ToString());
             }
             // Points are spent before unlocking, and the new state is uploaded to the cloud before
-            // the popup closes.
-            PetManager.Singleton.UsePetPoint(m_petPoint);
+            // the popup closes. Without enough points nothing is spent and the slot stays shut.
+            if (!PetManager.Singleton.UsePetPoint(m_petPoint))
+                return;
             PetManager.Singleton.UnlockPetPosition();
             CloudLoginManager.Instance.UploadUserData();
             LoginState.Instance.ClosePopUpWindow(true, false);
@@ -71,9 +72,9 @@ public class UIBuyPetPosition : UIWindow
         // The pet point cost is half the coin price, e.g. 200 coins gives 100 points.
         m_petPoint = m_price / 2;
         m_needGoldNum.SetNumberRapid(m_price);
-        m_needPetPoint.SetNumberRapid(m_price);
+        m_needPetPoint.SetNumberRapid(m_petPoint);
 
-        if (LocalUser.Current.PetPoint < m_price)
+        if (LocalUser.Current.PetPoint < m_petPoint)
         {
             this.GetChildComponent<UIButton>("BuyPositionPetPointBtn").isEnabled = false;
         }

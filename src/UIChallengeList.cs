@@ -250,7 +250,7 @@ public class UIChallengeList: UIWindow
             }
             else
             {
-                if (CloudLoginManager.Instance.CurrentUser.UserType == CloudUser.UserTypeEnum.FB)
+                if (CloudLoginManager.Instance.CurrentUser.UserType == KiiUserType.SocialUser)
                 {
                     UIWindowManager.Singleton.CreateWindow<UIChangeName>().ShowChangeNameUI(Localization.Get("UIChallengeChangeName"), ()=>
                         {
@@ -399,7 +399,7 @@ public class UIChallengeList: UIWindow
             PaymentManager.GetInstance().CartType = "UIChallenge";
 
             m_isClick = false;
-            if (BaseApplication.BaseSingleton.CurStateEnum == BaseApplication.StateEnum.LOGINSTATE)
+            if (BaseApplication.BaseSingleton.CurStateEnum == StateEnum.Login)
             {
                 LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.COIN, true);
             }
@@ -793,7 +793,7 @@ public class UIChallengeList: UIWindow
             {
                 HideWindow(true);
                 PetManager.Singleton.LoadPetsForGame();
-                BaseApplication.BaseSingleton.ChangeStateNextFrame(BaseApplication.StateEnum.GAMESTATE);
+                BaseApplication.BaseSingleton.ChangeStateNextFrame(StateEnum.Game);
 
                 CameraEffectManager.Singleton.EndBlurRapid();
                 GlobalVars.EnterGame();

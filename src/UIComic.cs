@@ -106,7 +106,7 @@ public class UIComic : UIWindow
 
         LocalUser.Current.GameStatistics.GetStageStatistics().StartPlay();
 
-        Match3Application.Singleton.ChangeStateNextFrame(E_GAME_STATE.E_GS_GAMEMODE_NORMAL);
+        Match3Application.Singleton.ChangeStateNextFrame(StateEnum.Game);
         GlobalVars.EnterGame();
         GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
         if (GlobalVars.TDAccount != null)

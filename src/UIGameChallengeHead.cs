@@ -385,7 +385,7 @@ public class UIGameChallengeHead : UIWindow
         GameLogic.Singleton.CollectTargetUIPos[0] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width/2 + m_collectNum[0].transform.localPosition.x, -37.00582f, 0);
         GameLogic.Singleton.CollectTargetUIPos[1] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[1].transform.localPosition.x, -37.00592f, 0);
         GameLogic.Singleton.CollectTargetUIPos[2] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[2].transform.localPosition.x, -37.00592f, 0);
-        GameLogic.Singleton.CollectTargetUIPos[2] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[3].transform.localPosition.x, -37.00592f, 0);
+        GameLogic.Singleton.CollectTargetUIPos[3] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[3].transform.localPosition.x, -37.00592f, 0);
         // Redraws the remaining counts after the layout above has set the initial required values.
         RefreshTarget();
 
@@ -423,7 +423,7 @@ public class UIGameChallengeHead : UIWindow
                     m_pets[i].normalSprite = "Block" + (int)curType;
                     // Enabled only while the next round number does not exceed the pet's level.
                     // For example, at progress 2 (round 3) a level-3 pet is enabled.
-                    if (BaseApplication.BaseSingleton.LocalInfo.ChallengeProgress + 1 <= curPet.level)
+                    if (ChallengeManager.CurrChallengeProgress + 1 <= curPet.level)
                     {
                         m_pets[i].isEnabled = true;
                     }
@@ -699,7 +699,7 @@ public class UIGameChallengeHead : UIWindow
     public void AddBottleImpact(float impact)
     {
         // The swing reacts only under the warm skin.
-        if (GameEnviroment.Instance.CurSkin == EnumSkinType.ST_Warm)
+        if (GameEnviroment.Instance.CurSkin == SkinName.Default)
         {
             // An impact pushes the board further in the direction it is already turning, or to the
             // negative side when it is nearly still. Speed is capped at ±40 degrees per second.

@@ -110,7 +110,7 @@ public class UIGameEnd : UIWindow
 
         // The confirm window is created once here and reused by OnEndGameClicked. Its buttons
         // either close the popup and give up, or close it and mark the quit as canceled.
-        UIWindow confirmWindow = UIWindowManager.Singleton.CreateWindow("UIGameEndConfirm", UIWindowManager.Anchor.Center, false, true);
+        UIWindow confirmWindow = UIWindowManager.Singleton.CreateWindow("UIGameEndConfirm", UIWindowManager.Anchor.Center, false, false);
         if (confirmWindow != null)
         {
             confirmWindow.AddChildComponentMouseClick("ConfirmBtn", () =>

@@ -181,9 +181,9 @@ public class UIGift : UIWindow
         {
             if (bag.PayType == 0)
             {
-                // PayType 0 bags are paid in coins, charged at Price cast to int; if coins are
-                // short the coin store opens instead.
-                if (PaymentManager.GetInstance().ConsumeCoins((int)bag.Price))
+                // PayType 0 bags are paid in coins, which the store's BuyGiftBag charges; if coins
+                // are short the coin store opens instead.
+                if (LocalUser.Current.Coins >= bag.Price)
                 {
                     BuyGiftBag(bag);
                 }
@@ -224,7 +224,7 @@ public class UIGift : UIWindow
     {
         // Non-payers past stage 40 get an ad instead of a pack half the time. It returns true even
         // when no ad was actually shown, and the caller then gives up on the pack.
-        if (LocalUser.Current.GetPayLevel() == PaymentLevel.NonPayer && LocalUser.Current.StageAvailableCount > 40 && GlobalVars.Seed.NextDouble() > 0.5)
+        if (LocalUser.Current.GetPayLevel() == PayLevel.NonPayer && LocalUser.Current.StageAvailableCount > 40 && GlobalVars.Seed.NextDouble() > 0.5)
         {
             string position = string.Empty;
             if(GameEnviroment.Instance.CurSkin == SkinName.JellyJam)

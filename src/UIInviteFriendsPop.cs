@@ -81,8 +81,6 @@ public class UIInviteFriendsPop : UIWindow
 			GameAnalyticsSDK.Wrapper.GA_Wrapper.AddDesignEvent("Social:Show Invite Friends Pop Window");
 		}
 
-		m_selectAllToggle.value = true;
-
         UIScrollView scrollView = UIToolkits.FindComponent<UIScrollView>(mUIObject.transform, "DragPanel");
         scrollView.ResetPosition(); 
 		
@@ -194,6 +192,8 @@ public class UIInviteFriendsPop : UIWindow
 			++listIndex;
 		}
 
+		// Set once the heads exist, so that SelectAll ticks the heads just shown.
+		m_selectAllToggle.value = true;
 
 	}
 }

@@ -390,7 +390,7 @@ public class UIRiddle : UIWindow
 		m_progressImg.fillAmount = curProgress / (float)totalProgress;
 		m_progressTxt.text = string.Format("{0}/{1}", curProgress, totalProgress);
 
-		if (GameEnviroment.Instance.CurLanguage == UILanguageCfg.BuiltInLanguage.Chinese)
+		if (GameEnviroment.Instance.CurLanguage == Language.Chinese)
 			m_titleTxt.text = string.Format(Localization.Get("Riddle"), StringHelper.GetChineseNumber(curStageNum));
 		else
 			m_titleTxt.text = string.Format(Localization.Get("Riddle"), curStageNum);

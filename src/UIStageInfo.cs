@@ -429,7 +429,7 @@ public class UIStageInfo : UIWindow
             }
             else
             {
-                if (GameEnviroment.Instance.CurLanguage == LanguageCode.CN)
+                if (GameEnviroment.Instance.CurLanguage == Language.Chinese)
                 {
                     lblStage.text = string.Format(Localization.Get("UILevel"), StringHelper.GetChineseNumber(GlobalVars.CurStageNum));
                 }
@@ -662,8 +662,9 @@ public class UIStageInfo : UIWindow
     {
         base.OnCloseWindow();
         // Closing the popup while in a game sends normal play back to the map. Riddle play goes
-        // back only if the riddle window is not showing.
-        if (BaseApplication.BaseSingleton.CurStateEnum == StateEnum.Game)
+        // back only if the riddle window is not showing. The close that Play makes starts the
+        // stage again instead.
+        if (BaseApplication.BaseSingleton.CurStateEnum == StateEnum.Game && !m_hasClickPlay)
         {
             if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal)
             {
@@ -724,7 +725,7 @@ public class UIStageInfo : UIWindow
         // When opened from the map, the game state is loaded behind a loading screen. When opened
         // inside a game, for example on a retry, the popup closes and the board is set up again in
         // place.
-        if(BaseApplication.BaseSingleton.CurStateEnum == StateEnum.Map)
+        if(BaseApplication.BaseSingleton.CurStateEnum == StateEnum.Login)
         {
             EnableColliders(false);
             AudioController.StopMusic(1f);

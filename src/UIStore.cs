@@ -541,7 +541,7 @@ public class UIStore : UIWindow
         // Bag id 12 triggers the ad-removal steps: the banner is hidden and "AdsRemoved" is saved.
         if (m_curBuyingGiftBag.Id == 12)
         {
-            GlobalVars.Ads.HasBuyRemoveAds = false;
+            GlobalVars.Ads.HasBuyRemoveAds = true;
             GlobalVars.Ads.HideBanner();
             DB.SetInt("AdsRemoved", 1);
         }

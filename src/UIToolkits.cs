@@ -59,6 +59,22 @@ public static class UIToolkits
         result.AddRange(parent.GetComponentsInChildren<T>(true));
     }
 
+    /// <summary>Adds the T of every descendant with the given name, inactive ones included.</summary>
+    public static void FindComponents<T>(this Transform parent, string childName, List<T> result) where T : Component
+    {
+        foreach (var child in parent.GetComponentsInChildren<Transform>(true))
+        {
+            if (child != parent && child.name == childName)
+            {
+                var component = child.GetComponent<T>();
+                if (component != null)
+                {
+                    result.Add(component);
+                }
+            }
+        }
+    }
+
     /// <summary>A copy of the object placed beside it, under the same parent.</summary>
     public static GameObject Instantiate(GameObject original)
     {
@@ -84,7 +100,7 @@ public static class UIToolkits
         }
     }
 
-    public static bool AddChildComponentMouseClick(Transform parent, string childName, EventDelegate.Callback callback)
+    public static bool AddChildComponentMouseClick(this Transform parent, string childName, EventDelegate.Callback callback)
     {
         var child = FindChild(parent, childName);
         if (child == null)

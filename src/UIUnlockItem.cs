@@ -216,7 +216,7 @@ public class UIUnlockItem : UIWindow
         UISprite  sprite = UI_Extensions.FindChild<UISprite> (m_items[index], "UnlockitemImg");
 
         // The multiplier sign is lowercase in English and uppercase in every other language.
-        if (GameEnviroment.Instance.CurLanguage == LanguageType.English)
+        if (GameEnviroment.Instance.CurLanguage == Language.English)
         {
             label.text = " x " + m_rewards[index].Value;
         }

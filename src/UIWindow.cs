@@ -177,6 +177,12 @@ public class UIWindow : UnityEngine.Object
         return UIToolkits.AddChildComponentMouseClick(mUIObject.transform, componentName, callback);
     }
 
+    /// <summary>Adds a click handler to the named descendant, as AddChildComponentMouseClick.</summary>
+    public bool AddButtonClick(string componentName, Action callback)
+    {
+        return AddChildComponentMouseClick(componentName, () => callback());
+    }
+
     public void EnableColliders(bool enable)
     {
         foreach (var collider in mUIObject.GetComponentsInChildren<BoxCollider>(true))

@@ -27,6 +27,7 @@ namespace UnityEngine
         public byte[] EncodeToPNG() { return m_data; }
         public byte[] EncodeToJPG() { return m_data; }
         public void Apply() { }
+        public void Compress(bool highQuality) { }
         public Color GetPixel(int x, int y) { return Color.clear; }
         public void SetPixel(int x, int y, Color c) { }
     }

@@ -353,7 +353,7 @@ namespace UnityEngine
 
             foreach (var mb in s_behaviours.ToArray())
                 foreach (var co in mb.m_coroutines.ToArray())
-                    if (!co.m_waitEndOfFrame) co.Step();
+                    if (!co.m_waitEndOfFrame && co.m_startFrame != Time.frameCount) co.Step();
 
             foreach (var mb in Live())
                 foreach (var inv in mb.m_invokes.ToArray())
@@ -460,6 +460,8 @@ namespace UnityEngine
         object m_wait;
         float m_until;
         internal bool m_waitEndOfFrame;
+        /// <summary>A coroutine runs its first step when started, and resumes from the next frame on.</summary>
+        internal readonly int m_startFrame = Time.frameCount;
         public bool IsDone { get; private set; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)

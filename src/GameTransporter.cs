@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// The conveyor belts of the board's view: their sprite runs while a conveyor portal moves blocks.
+/// </summary>
+public class GameTransporter : MonoBehaviour
+{
+    public bool m_loop;
+
+    public void SetFramedLoop(bool loop)
+    {
+        m_loop = loop;
+        UISprite sprite = GetComponent<UISprite>();
+        if (sprite != null)
+        {
+            sprite.spriteName = loop ? "TransporterRun" : "Transporter";
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Namespaces that UIGameChallengeHead imports; nothing in them is used.
+namespace UIEnum
+{
+}
+
+namespace FinalEnum
+{
+}
+
+namespace StageManagerEnum
+{
+}
+
+namespace CloudEnum
+{
+}
