@@ -178,8 +178,12 @@ public static class Program
             sb.Append(string.Format(CultureInfo.InvariantCulture, " ({0:0.#},{1:0.#})", p.x, p.y));
             var label = t.GetComponent<UILabel>();
             if (label != null) sb.Append(" label=\"").Append(label.text).Append('"');
-            var sprite = t.GetComponent<UISprite>();
-            if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) sb.Append(" sprite=").Append(sprite.spriteName);
+            foreach (var c in t.gameObject.GetComponents<Component>())
+            {
+                // UISprite and the game's other sprite holders (such as the map's mesh sprites).
+                var sprite = c.GetType().GetProperty("spriteName")?.GetValue(c) ?? c.GetType().GetField("spriteName")?.GetValue(c);
+                if (!string.IsNullOrEmpty(sprite as string)) sb.Append(" sprite=").Append(sprite);
+            }
             Console.WriteLine(sb.ToString());
             indent += "  ";
         }

@@ -406,8 +406,8 @@ public partial class GameArea
     }
 
     /// <summary>
-    /// Gives a block its special and what goes with it: the special's hits and indirect eat, the
-    /// counters, the colour of a nut and of a virus, a time bomb's countdown. A nut is of the kind
+    /// Gives a block its special and what goes with it: a random colour, the special's hits and
+    /// indirect eat, the counters, a nut's kind and colour, a time bomb's countdown. A nut is of the kind
     /// given (1 or 2), or with 0 of a kind the goals still need.
     /// </summary>
     void SetBirthSpecial(LogicBlock block, TSpecialBlock sp, int nutKind = 0)
@@ -457,7 +457,8 @@ public partial class GameArea
             case TSpecialBlock.Virus:
             case TSpecialBlock.FissionVirus:
             case TSpecialBlock.SuperVirus:
-                block.color = TBlockColor.None;
+                // A virus over nothing: cured, it turns into a plain block of its colour.
+                block.saveSpecial = TSpecialBlock.Virus;
                 break;
             case TSpecialBlock.TimeBomb:
                 block.TimeBombCountDown = PlayingStageData.TimeBombCountDown == 0 ? 10 : PlayingStageData.TimeBombCountDown;

@@ -272,16 +272,16 @@ public class PetManager
     }
 
     /// <summary>
-    /// Opens UIUnlockPet when a stage pet is due (its open stage is finished and it is not owned
-    /// yet); the window gives the pet. True when it opened.
+    /// When a stage pet is due (its open stage is finished and it is not owned yet), queues
+    /// UIUnlockPet to pop up on the map, which gives the pet. True when it was queued.
     /// </summary>
-    public bool PopUnlockPetUI()
+    public bool CheckNormalPetUnlock()
     {
         if (GetNormalPetToUnlock() == null)
         {
             return false;
         }
-        BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIUnlockPet>());
+        GlobalVars.SetPopWindowInMap(UIWindowManager.Singleton.GetUIWindow<UIUnlockPet>());
         return true;
     }
 

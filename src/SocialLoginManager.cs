@@ -12,6 +12,7 @@ public class SocialLoginManager
     private readonly bool m_hasAdapter;
     private Action m_onSuccess;
     private Action m_onFailed;
+    /// <summary>The platform's id of the signed-in player; empty while nobody is signed in.</summary>
     private string m_socialLoginId = string.Empty;
 
     private SocialLoginManager()

@@ -159,8 +159,13 @@ public class UIGameHead : UIWindow
         m_scoreChangeAnim.Play();
     }
 
-    public void OnChangeStep(int curStep)
+    /// <summary>
+    /// Redraws the step counter with the steps the level has left, after they changed. The board
+    /// passes that count; a continue passes 0 once its added steps have been counted.
+    /// </summary>
+    public void OnChangeStep(int changedStep)
     {
+        int curStep = GameLogic.Singleton.PlayingStageData.StepLimit;
         m_moveStep.SetNumberRapid(curStep);
         m_stepChangeAnim.Play();
 

@@ -27,6 +27,7 @@ public class UISocial : UIWindow
         base.OnCreate();
         m_friendItem = GetChildComponent<Transform>("FriendItem");
         m_noFriendLabel = GetChildComponent<UILabel>("NoFriendLabel");
+        m_noFriendLabel.text = Localization.Get("UISocialNoFriend");
         m_socialLoginBtn = GetChildComponent<UIButton>("SocialLoginBtn");
 
         // The template is row 0; the other rows are its copies, 110 units apart downward. The

@@ -418,6 +418,7 @@ public class UIStageInfo : UIWindow
         }
         // Reset on every show, so a popup reopened after Play can accept input again.
         m_hasClickPlay = false;
+        EnableColliders(true);
 
         if (GlobalVars.CurStageData != null)
         {
