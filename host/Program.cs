@@ -18,8 +18,19 @@ public static class Program
         string data = "save";
         for (int i = 0; i + 1 < args.Length; i++)
             if (args[i] == "--data") data = args[i + 1];
-        Application.persistentDataPath = data;
+        Start(data);
 
+        string line;
+        while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+            Execute(line);
+        Console.Out.Flush();
+        return 0;
+    }
+
+    /// <summary>Builds the scene, starts Match3Application and runs the frames of loading.</summary>
+    public static bool Start(string dataFolder)
+    {
+        Application.persistentDataPath = dataFolder;
         BuildScene();
         new GameObject("Match3Application").AddComponent<Match3Application>();
 
@@ -34,23 +45,22 @@ public static class Program
             }
         }
         Console.WriteLine(Match3Application.Singleton.LoadingFinished ? "loaded" : "loading did not finish");
+        return Match3Application.Singleton.LoadingFinished;
+    }
 
-        string line;
-        while (!Engine.QuitRequested && (line = Console.ReadLine()) != null)
+    /// <summary>Runs one command line.</summary>
+    public static void Execute(string line)
+    {
+        var parts = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (parts.Length == 0 || parts[0].StartsWith("#")) return;
+        try
         {
-            var parts = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length == 0 || parts[0].StartsWith("#")) continue;
-            try
-            {
-                Run(parts, line.Trim());
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("error: " + e.Message);
-            }
+            Run(parts, line.Trim());
         }
-        Console.Out.Flush();
-        return 0;
+        catch (Exception e)
+        {
+            Console.WriteLine("error: " + e.Message);
+        }
     }
 
     /// <summary>The roots, cameras, anchors and loading bar that the game finds by name.</summary>

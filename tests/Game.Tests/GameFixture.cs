@@ -1,0 +1,37 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One game started in this test process the way the host starts it, shared by the tests of
+    /// the "Game" collection (the game's singletons allow one start per process). Those tests run
+    /// one after another and must leave the game on the map.
+    /// </summary>
+    public sealed class GameFixture
+    {
+        public GameFixture()
+        {
+            Program.Start(HostRun.NewDataFolder());
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                Engine.Frame();
+            }
+        }
+
+        /// <summary>Runs one host command, e.g. "click CloseBtn".</summary>
+        public void Do(string command)
+        {
+            Program.Execute(command);
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+}
