@@ -61,9 +61,16 @@ public class FlyEffectManager
         });
     }
 
-    /// <summary>Plays a named tween preset on the object; returns when it ends.</summary>
+    /// <summary>Shows the object and plays a named tween preset on it; returns when it ends.</summary>
     public float AddTweenerAnim(string effectName, Transform target, float delay = 0f, Action callback = null)
     {
+        RunAt(delay, () =>
+        {
+            if (target != null)
+            {
+                target.gameObject.SetActive(true);
+            }
+        });
         float endTime = delay + DefaultTweenTime;
         RunAt(endTime, callback);
         return endTime;

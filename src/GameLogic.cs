@@ -982,7 +982,8 @@ public class GameLogic : MonoBehaviour
 
     /// <summary>
     /// Shuffles the resting blocks (plain ones and the specials that may be shuffled) until the
-    /// board has a move and no line. False when no try gives one.
+    /// board has a move and no line: each try shuffles them, then moves a block that makes a line
+    /// to another place, a few rounds. False when no try gives such a board.
     /// </summary>
     bool Restore()
     {
@@ -1001,29 +1002,21 @@ public class GameLogic : MonoBehaviour
         {
             for (int i = blocks.Count - 1; i > 0; i--)
             {
-                int j = m_gameArea.m_gameSeed.Next(0, i + 1);
-                LogicBlock t = blocks[i];
-                blocks[i] = blocks[j];
-                blocks[j] = t;
+                SwapInList(blocks, i, m_gameArea.m_gameSeed.Next(0, i + 1));
             }
-            for (int i = 0; i < cells.Count; i++)
+            PlaceBlocks(cells, blocks);
+            bool hasLine = true;
+            for (int round = 0; round < 5 && hasLine; round++)
             {
-                m_gameArea.m_blocks[cells[i].x, cells[i].y] = blocks[i];
-                blocks[i].x = cells[i].x;
-                blocks[i].y = cells[i].y;
-            }
-            bool hasLine = false;
-            foreach (Position pos in cells)
-            {
-                TSpecialBlock genSpecial;
-                Position genPos;
-                int maxCount;
-                int sameCount;
-                int k;
-                if (m_gameArea.CheckEatLine(pos, m_gameArea.allEatBlockPos, out genSpecial, out genPos, out maxCount, out sameCount, out k))
+                hasLine = false;
+                for (int i = 0; i < cells.Count; i++)
                 {
-                    hasLine = true;
-                    break;
+                    if (LineAt(cells[i]))
+                    {
+                        hasLine = true;
+                        SwapInList(blocks, i, m_gameArea.m_gameSeed.Next(0, blocks.Count));
+                        PlaceBlocks(cells, blocks);
+                    }
                 }
             }
             Position a;
@@ -1035,6 +1028,34 @@ public class GameLogic : MonoBehaviour
             }
         }
         return false;
+    }
+
+    static void SwapInList(List<LogicBlock> blocks, int i, int j)
+    {
+        LogicBlock t = blocks[i];
+        blocks[i] = blocks[j];
+        blocks[j] = t;
+    }
+
+    void PlaceBlocks(List<Position> cells, List<LogicBlock> blocks)
+    {
+        for (int i = 0; i < cells.Count; i++)
+        {
+            m_gameArea.m_blocks[cells[i].x, cells[i].y] = blocks[i];
+            blocks[i].x = cells[i].x;
+            blocks[i].y = cells[i].y;
+        }
+    }
+
+    /// <summary>True when the block on the cell makes a line (or a square) with its neighbours.</summary>
+    bool LineAt(Position pos)
+    {
+        TSpecialBlock genSpecial;
+        Position genPos;
+        int maxCount;
+        int sameCount;
+        int k;
+        return m_gameArea.CheckEatLine(pos, m_gameArea.allEatBlockPos, out genSpecial, out genPos, out maxCount, out sameCount, out k);
     }
     #endregion
 

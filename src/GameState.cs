@@ -248,8 +248,8 @@ public class GameState : State
     }
 
     /// <summary>
-    /// The result of a challenge round, with the way on to the next round or out. With refresh it
-    /// first works out the result of the round that has just ended.
+    /// The result of a challenge round, with the way on to the next round or out. With refresh the
+    /// shown window works out the result of the round that has just ended.
     /// </summary>
     public void PopUpChallengeStageUI(bool refresh)
     {

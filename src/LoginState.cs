@@ -17,8 +17,8 @@ public class LoginState : State
     {
         base.DoEnter();
         // The first entry comes from loading, which then opens UILogin or enters the map itself;
-        // later entries come back from a level.
-        if (MapController.Instance != null)
+        // later entries come back from a level, after the HUD was built.
+        if (HudManager.Instance != null)
         {
             EnterMap();
         }
@@ -37,6 +37,11 @@ public class LoginState : State
     /// <summary>Shows the map with the HUD's map items and plays the map music.</summary>
     public void EnterMap()
     {
+        // A stage pet that became due is queued to pop up on the map.
+        if (PetManager.Singleton != null)
+        {
+            PetManager.Singleton.CheckNormalPetUnlock();
+        }
         Initor.CheckMapInit();
         GlobalVars.CurAppFlow = TAppFlow.Map;
         MapController.Instance.ShowMapObj();

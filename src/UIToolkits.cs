@@ -32,12 +32,15 @@ public static class UIToolkits
         return null;
     }
 
-    /// <summary>The component of the named descendant; without a name, of the parent itself.</summary>
+    /// <summary>
+    /// The component of the named descendant; without a name, the first on the parent or any
+    /// descendant.
+    /// </summary>
     public static T FindComponent<T>(this Transform parent, string childName = null) where T : Component
     {
         if (childName == null)
         {
-            return parent == null ? null : parent.GetComponent<T>();
+            return parent == null ? null : parent.GetComponentInChildren<T>(true);
         }
         var child = FindChild(parent, childName);
         if (child == null)

@@ -101,6 +101,14 @@ public class UIWindow : UnityEngine.Object
             }
             uiWindowState = UIWindowStateEnum.Show;
             OnShowEffectPlayOver();
+            // The parts that animate in (the root's children with a tween) report their names.
+            foreach (Transform part in mUIObject.transform)
+            {
+                if (part.gameObject.activeSelf && part.GetComponent<UITweener>() != null)
+                {
+                    OnShowEffectPlayOver(part.name);
+                }
+            }
             if (onShown != null)
             {
                 onShown();

@@ -1,8 +1,8 @@
 // Stand-in for Unity's Resources folder. Files are read from "Resources/" beside the program.
 // A view "<path>.prefab" is plain text, one line per node: the node's path from the view's root
-// ("." for the root itself, a leading "!" for a node that starts inactive), then the type names of
-// its components, e.g. "Other/CloseBtn UIButton UISprite". It becomes a template GameObject that
-// is outside the scene and never runs; Instantiate copies it into the scene.
+// ("." for the root itself, a leading "!" for a node that starts inactive, "%20" for a space),
+// then the type names of its components, e.g. "Other/CloseBtn UIButton UISprite". It becomes a
+// template GameObject that is outside the scene and never runs; Instantiate copies it into the scene.
 // "<path>.txt" (or ".bytes") loads as a TextAsset. Art that is not there (textures, sprites,
 // materials, sounds) loads as a blank placeholder.
 using System;
@@ -61,6 +61,7 @@ namespace UnityEngine
                 var nodePath = tokens[0];
                 bool inactive = nodePath.StartsWith("!");
                 if (inactive) nodePath = nodePath.Substring(1);
+                nodePath = nodePath.Replace("%20", " ");
                 var node = nodePath == "." ? root : Node(root, nodePath);
                 if (inactive) node.m_activeSelf = false;
                 foreach (var typeName in tokens.Skip(1))

@@ -9,12 +9,13 @@ namespace Game.Tests
         public void FreshStartLoadsToTheMapWithTheHud()
         {
             var data = HostRun.NewDataFolder();
-            var run = HostRun.Start(data, "tree", "quit");
+            var run = HostRun.Start(data, "frames 100", "tree", "quit");
 
             Assert.Contains("loading 100%", run.Output);
             Assert.Contains("loaded", run.Output);
             Assert.Contains("Stage1 ", run.Output);
-            Assert.Contains("UIHud", run.Output);
+            Assert.Contains("HeartCount (0,0) label=\"5\"", run.Output);
+            Assert.Contains("MoneyNumber (0,0) label=\"0\"", run.Output);
             Assert.DoesNotContain("Exception", run.Errors);
         }
 
