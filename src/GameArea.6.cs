@@ -662,9 +662,9 @@ public partial class GameArea
     /// <summary>
     /// Fills the empty cells one row a pass. From the bottom of each column up, an empty cell takes
     /// the block above it (or the block at the "from" of a portal that falls into it); a generator
-    /// cell with nothing to take is given a new block. Then a cell that nothing can ever fill from
-    /// above takes a resting block from a diagonal cell above it. Nothing falls while StopDropping
-    /// is set.
+    /// cell that nothing above will fill is given a new block. Then a cell that nothing can fill
+    /// from above takes a resting block from a diagonal cell above it. Nothing falls while
+    /// StopDropping is set.
     /// </summary>
     public void DropDown()
     {
@@ -681,15 +681,18 @@ public partial class GameArea
                     continue;
                 }
                 Position src = GetDropSource(x, y);
-                if (CheckPosAvailable(src) && m_blocks[src.x, src.y] != null)
+                bool srcIsCell = CheckPosAvailable(src) && PlayingStageData.CheckDropAble(src.x, src.y);
+                LogicBlock above = srcIsCell ? m_blocks[src.x, src.y] : null;
+                if (above != null && above.CurState != BlockState.Locked)
                 {
-                    if (m_blocks[src.x, src.y].IsDropDownAble() && PlayingStageData.CheckDropAble(src.x, src.y))
+                    // A block still falling or being eaten there comes (or leaves room) later.
+                    if (above.IsDropDownAble())
                     {
                         MoveBlock(src, new Position(x, y));
                     }
                     continue;
                 }
-                if (CheckPosAvailable(src) && PlayingStageData.CheckDropAble(src.x, src.y))
+                if (above == null && srcIsCell && CanBeFilledStraight(src.x, src.y, 0))
                 {
                     // The empty cell above is filled first.
                     continue;

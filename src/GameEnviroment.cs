@@ -105,7 +105,7 @@ public partial class GameEnviroment
     public bool EnableStarterPack = true;
     public bool PurchaseExtraHeart = true;
     public bool useComic = true;
-    public bool useMiniMap = false;
+    public bool useMiniMap = true;
 
     /// <summary>1 hides the store's buy buttons.</summary>
     public int HideStore = 0;

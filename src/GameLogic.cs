@@ -854,13 +854,14 @@ public class GameLogic : MonoBehaviour
                     }
                 }
             }
-            if (changed.Count == 2)
+            m_aiArea.AICopyArea(m_gameArea);
+            // With no goal left to collect the estimate stops at any swap; only one that plays counts.
+            if (changed.Count == 2 && SwapValue(m_aiArea, changed[0], changed[1]) > 0)
             {
                 p0 = changed[0];
                 p1 = changed[1];
                 return true;
             }
-            m_aiArea.AICopyArea(m_gameArea);
         }
         int best = 0;
         for (int x = 0; x < BlockCountX; x++)
