@@ -1,4 +1,4 @@
-// Stand-in for NGUI's input controls: UIInput, UIToggle, UIProgressBar and UISlider. Each keeps its
+// Stand-in for NGUI's input controls: UIInput and UIToggle. Each keeps its
 // value in a serialized field and runs its onChange list (with its static current set) when the
 // value changes. There is no keyboard: the host's "type" command sets UIInput.value.
 using System;
@@ -148,61 +148,4 @@ public class UIToggle : MonoBehaviour
             if (t.group == group && t.mValue) return t;
         return null;
     }
-}
-
-/// <summary>A bar filled from 0 to 1. A filled sprite foreground shows it through its fillAmount.</summary>
-public class UIProgressBar : MonoBehaviour
-{
-    /// <summary>The bar whose onChange is running, or null.</summary>
-    public static UIProgressBar current;
-
-    public UIWidget foregroundWidget;
-    public UIWidget backgroundWidget;
-    public int numberOfSteps;
-    public List<EventDelegate> onChange = new List<EventDelegate>();
-
-    [SerializeField] protected float mValue = 1f;
-
-    public float value
-    {
-        get
-        {
-            if (numberOfSteps > 1) return Mathf.Round(mValue * (numberOfSteps - 1)) / (numberOfSteps - 1);
-            return mValue;
-        }
-        set
-        {
-            float v = Mathf.Clamp01(value);
-            if (v == mValue) return;
-            mValue = v;
-            ShowValue();
-            var prev = current;
-            current = this;
-            try { EventDelegate.Execute(onChange); }
-            finally { current = prev; }
-        }
-    }
-
-    public float alpha
-    {
-        get { return foregroundWidget != null ? foregroundWidget.alpha : 1f; }
-        set
-        {
-            if (foregroundWidget != null) foregroundWidget.alpha = value;
-            if (backgroundWidget != null) backgroundWidget.alpha = value;
-        }
-    }
-
-    void ShowValue()
-    {
-        var sprite = foregroundWidget as UIBasicSprite;
-        if (sprite != null && sprite.type == UIBasicSprite.Type.Filled) sprite.fillAmount = value;
-    }
-}
-
-/// <summary>A progress bar the player can drag.</summary>
-public class UISlider : UIProgressBar
-{
-    /// <summary>The value under its old name.</summary>
-    public float sliderValue { get { return value; } set { this.value = value; } }
 }

@@ -137,29 +137,6 @@ public abstract class UITweener : MonoBehaviour
     }
 
     protected abstract void OnUpdate(float factor, bool isFinished);
-
-    /// <summary>The object's tween of type T (added if missing), set to play forward once over duration.</summary>
-    public static T Begin<T>(GameObject go, float duration) where T : UITweener
-    {
-        var comp = go.GetComponent<T>();
-        if (comp == null) comp = go.AddComponent<T>();
-        comp.mStarted = false;
-        comp.mReverse = false;
-        comp.mFactor = 0f;
-        comp.duration = duration;
-        comp.style = Style.Once;
-        comp.enabled = true;
-        return comp;
-    }
-
-    /// <summary>A Begin with no duration lands at the end at once.</summary>
-    protected void FinishNowIfInstant()
-    {
-        if (duration > 0f) return;
-        mFactor = 1f;
-        Sample(1f, true);
-        enabled = false;
-    }
 }
 
 /// <summary>
@@ -181,14 +158,6 @@ public class TweenPosition : UITweener
 
     protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
 
-    public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-    {
-        var comp = Begin<TweenPosition>(go, duration);
-        comp.from = comp.value;
-        comp.to = pos;
-        comp.FinishNowIfInstant();
-        return comp;
-    }
 
     public void SetStartToCurrentValue() { from = value; }
     public void SetEndToCurrentValue() { to = value; }
@@ -209,14 +178,6 @@ public class TweenScale : UITweener
 
     protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
 
-    public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-    {
-        var comp = Begin<TweenScale>(go, duration);
-        comp.from = comp.value;
-        comp.to = scale;
-        comp.FinishNowIfInstant();
-        return comp;
-    }
 
     public void SetStartToCurrentValue() { from = value; }
     public void SetEndToCurrentValue() { to = value; }
@@ -250,14 +211,6 @@ public class TweenAlpha : UITweener
 
     protected override void OnUpdate(float factor, bool isFinished) { value = Mathf.Lerp(from, to, factor); }
 
-    public static TweenAlpha Begin(GameObject go, float duration, float alpha)
-    {
-        var comp = Begin<TweenAlpha>(go, duration);
-        comp.from = comp.value;
-        comp.to = alpha;
-        comp.FinishNowIfInstant();
-        return comp;
-    }
 }
 
 /// <summary>Tweens the colour of the object's widget.</summary>
@@ -279,14 +232,6 @@ public class TweenColor : UITweener
 
     protected override void OnUpdate(float factor, bool isFinished) { value = Color.Lerp(from, to, factor); }
 
-    public static TweenColor Begin(GameObject go, float duration, Color color)
-    {
-        var comp = Begin<TweenColor>(go, duration);
-        comp.from = comp.value;
-        comp.to = color;
-        comp.FinishNowIfInstant();
-        return comp;
-    }
 }
 
 /// <summary>
