@@ -413,9 +413,8 @@ public class UIStore : UIWindow
                 }
             }
             giftBagBtn.normalSprite = bag.ImgBg;
-            // The click handler is attached again on every refresh, and it captures this row's
-            // bag.
-            giftBagBtn.gameObject.AddChildComponentMouseClick(new EventDelegate.Callback(delegate()
+            // The click handler is replaced on every refresh with one for this row's bag.
+            EventDelegate.Set(giftBagBtn.onClick, new EventDelegate.Callback(delegate()
             {
                 Debug.Log("lordetec--网络状态：" + CloudLoginManager.Instance.CurrLoginState);
                 // Buying is allowed only when logged in or explicitly offline. Any other login
@@ -928,7 +927,7 @@ public class UIStore : UIWindow
                 UIToolkits.FindComponent<UISprite>(m_timeGiftBagBtn.transform, "Img1").spriteName = "Coins" + m_timeBagPayIndex + "_1";
                 UIToolkits.FindComponent<UISprite>(m_timeGiftBagBtn.transform, "Img2").spriteName = "Coins" + m_timeBagPayIndex + "_1";
                 UIToolkits.FindComponent<UILabel>(m_timeGiftBagBtn.transform, "LabelCoin").text = bag.Rewards.Items[0].Value.ToString();
-                AddChildComponentMouseClick("TimeBagBtn", () =>
+                EventDelegate.Set(GetChildComponent<UIButton>("TimeBagBtn").onClick, () =>
                 {
                     BuyGiftBag(bagId);
                 });
@@ -959,8 +958,8 @@ public class UIStore : UIWindow
                 // and the doubled reward. For example, a price of 0.99 with 100 × 2 = 200 coins
                 // gives 200 / (100 + 200), shown as 66%.
                 UIToolkits.FindComponent<UILabel>(m_timeGiftBagBtn.transform, "ExtraLabel").text = string.Format("{0:D2}% 折扣", (int)((float)realReward / (PaymentManager.GetInstance().GetPaymentSubItem(bag.PayIndex).Price / 0.99d * 100 + realReward) * 100));
-                // This handler is attached on every refresh with the current bagId.
-                AddChildComponentMouseClick("TimeBagBtn", () =>
+                // The handler is replaced on every refresh with one for the current bagId.
+                EventDelegate.Set(GetChildComponent<UIButton>("TimeBagBtn").onClick, () =>
                 {
                     BuyGiftBag(bagId);
                 });
