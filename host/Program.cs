@@ -10,7 +10,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const int MaxLoadingFrames = 3000;
+    const int MaxLoadingSeconds = 60;
 
     public static int Main(string[] args)
     {
@@ -35,8 +35,12 @@ public static class Program
         new GameObject("Match3Application").AddComponent<Match3Application>();
 
         float shown = -1;
-        for (int i = 0; i < MaxLoadingFrames && !Match3Application.Singleton.LoadingFinished && !Engine.QuitRequested; i++)
+        // Loading waits for work on other threads (the statistics, the word filter), so it is given
+        // real time: after the first frames each frame also lets a millisecond pass.
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        for (int i = 0; clock.Elapsed.TotalSeconds < MaxLoadingSeconds && !Match3Application.Singleton.LoadingFinished && !Engine.QuitRequested; i++)
         {
+            if (i > 100) System.Threading.Thread.Sleep(1);
             Engine.Frame();
             if (Match3Application.LoadingProgress != shown)
             {

@@ -23,6 +23,18 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Runs frames until done, waiting in real time for work on other threads.</summary>
+        public bool Until(System.Func<bool> done, double seconds = 20)
+        {
+            var end = System.DateTime.UtcNow.AddSeconds(seconds);
+            while (!done() && System.DateTime.UtcNow < end)
+            {
+                System.Threading.Thread.Sleep(2);
+                Frames(1);
+            }
+            return done();
+        }
+
         /// <summary>Runs one host command, e.g. "click CloseBtn".</summary>
         public void Do(string command)
         {

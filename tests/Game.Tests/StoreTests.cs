@@ -341,19 +341,4 @@ namespace Game.Tests
             Assert.Equal(1, payment.GetMinOrderItem(new[] { PayIndex.CoinPackage3, PayIndex.CoinPackage1, PayIndex.StepPack }).PayIndex);
         }
     }
-
-    /// <summary>Frames of the shared game in real time, for what comes from other threads (loading, HTTP answers).</summary>
-    static class RealTime
-    {
-        public static bool Until(this GameFixture game, Func<bool> done, double seconds = 20)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!done() && DateTime.UtcNow < end)
-            {
-                Thread.Sleep(2);
-                game.Frames(1);
-            }
-            return done();
-        }
-    }
 }
