@@ -132,10 +132,10 @@ public class CookyHudManager : HudManager
         SetButtonSprite(m_mainBtn, inLevel ? "BtnPause" : "BtnMenu");
     }
 
-    /// <summary>Opening the menu brings its buttons out; closing puts them away.</summary>
+    /// <summary>Opening the menu brings out the buttons of the current flow; closing puts them away.</summary>
     protected override void OnShowMenu(bool forward)
     {
-        if (m_extendButtons.Count == 0)
+        if (forward || m_extendButtons.Count == 0)
         {
             OnShowMainView();
         }

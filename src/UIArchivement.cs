@@ -127,8 +127,9 @@ public class UIArchivement : UIWindow
 				UIButton bt = UIToolkits.FindComponent<UIButton>(m_list[i], "GetRewardBtn");
 				var data = archivementList[i];
 				var saveType = type;
-				// The handler is re-added on every refresh, with data and type captured per row.
-				// Whether earlier handlers are replaced depends on UIToolkits.
+				// The handler is set anew on every refresh, with data and type captured per row;
+				// the row's earlier handlers go, or a click would claim what the row held before.
+				bt.onClick.Clear();
 				UIToolkits.AddChildComponentMouseClick(bt.gameObject, delegate ()
 				{
 					GameRewards.RewardValue rewardValue = null;

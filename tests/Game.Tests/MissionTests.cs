@@ -1,0 +1,405 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Missions, achievements, the daily reward, in-game notices and notifications (issue 11).
+    /// </summary>
+    public class MissionTests
+    {
+        [Fact]
+        public void PassingAStageMakesAnAchievementClaimableOnce()
+        {
+            var data = HostRun.NewDataFolder();
+            using (var host = new HostSession(data))
+            {
+                Assert.Contains("label=\"Pass 1 stages\"", host.PassStage(1));
+                host.Do("click MapBtn");
+                host.Do("wait 3");
+                host.Do("click MainBtn");
+                host.Do("frames 20");
+                host.Do("click ArchivementBtn");
+                host.Do("frames 30");
+                Assert.Contains("[34ab1e]1[-]/1", host.Do("tree UIArchivement"));
+
+                host.Do("click GetRewardBtn");
+                host.Do("click GetRewardBtn");
+                host.Do("wait 3");
+                Assert.Contains("label=\"Pass 10 stages\"", host.Do("tree UIArchivement"));
+                Assert.Contains("MoneyNumber (0,0) label=\"20\"", host.Do("tree CoinsBoard"));
+                Assert.DoesNotContain("Exception", host.Errors);
+            }
+            Assert.Equal("1:1", HostRun.Saved(data, "ArchivementClaimed"));
+        }
+
+        [Fact]
+        public void ComingBackThroughANotificationPaysTheLatestOneOnce()
+        {
+            var data = HostRun.NewDataFolder();
+            Assert.Contains("Notifications scheduled: 3", HostRun.Start(data, "quit").Errors);
+            // The player left four days ago: the notifications of days 1 and 3 have shown.
+            var file = Path.Combine(data, "PlayerPrefs.txt");
+            var left = HostRun.Saved(data, "PushBackTime");
+            var earlier = (long.Parse(left) - TimeSpan.FromDays(4).Ticks).ToString();
+            File.WriteAllText(file, File.ReadAllText(file).Replace("PushBackTime\t" + left, "PushBackTime\t" + earlier));
+
+            var back = HostRun.Start(data, "wait 2", "tree UINoticeAlert", "click MidBtn", "click MidBtn", "wait 3", "tree NGUIRootUI", "quit");
+            var parts = Regex.Split(back.Output, "^clicked .*$", RegexOptions.Multiline);
+            Assert.Contains("We miss you!", parts[0]);
+            Assert.Contains("Num (0,0) label=\"50\"", parts[0]);
+            Assert.Contains("sprite=ItemInGame_Hammer", parts[0]);
+            Assert.Contains("MoneyNumber (0,0) label=\"50\"", parts[2]);
+            Assert.DoesNotContain("UINoticeAlert", parts[2]);
+            Assert.DoesNotContain("Exception", back.Errors);
+
+            Assert.DoesNotContain("UINoticeAlert", HostRun.Start(data, "wait 2", "tree", "quit").Output);
+        }
+
+        [Fact]
+        public void WithPushOffQuitSchedulesNothing()
+        {
+            var data = HostRun.NewDataFolder();
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tUsePush\t0\n");
+            var run = HostRun.Start(data, "quit");
+            Assert.DoesNotContain("Notifications scheduled", run.Errors);
+            Assert.Null(HostRun.Saved(data, "PushBackTime"));
+        }
+    }
+
+    /// <summary>The rules beneath the jobs, on the shared game (it stays on the map).</summary>
+    [Collection("Game")]
+    public class MissionRuleTests
+    {
+        private readonly GameFixture m_game;
+
+        public MissionRuleTests(GameFixture game)
+        {
+            m_game = game;
+        }
+
+        [Fact]
+        public void MissionFromPassedStagesPaysOnceAndTheNextCountsItsOwnBlocks()
+        {
+            var user = LocalUser.Current;
+            int finished = user.FinishedStageCount;
+            int coins = user.Coins;
+            try
+            {
+                // Passed stages count their best: going back to fewer does not lower the progress.
+                user.FinishedStageCount = 3;
+                m_game.Frames(2);
+                user.FinishedStageCount = 2;
+                m_game.Frames(2);
+                Assert.Equal(3, MissionManager.Instance.GetCurMissionProgress());
+                user.FinishedStageCount = 6;
+                m_game.Frames(2);
+                Assert.Contains("Mission complete!", Ui.WaitFor(m_game, "UIInGameNotice", "MissionBoard"));
+
+                LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIMission>());
+                m_game.Frames(5);
+                var window = Ui.Tree(m_game, "UIMission");
+                Assert.Contains("ProgressLabel (0,0) label=\"6/6\"", window);
+                Assert.Contains("OKBtnLabel (0,0) label=\"Collect\"", window);
+                m_game.Do("click OKBtn");
+                m_game.Do("click OKBtn");
+                m_game.Frames(150);
+                Assert.Equal(coins + 30, user.Coins);
+                Assert.Contains("ProgressLabel (0,0) label=\"0/20\"", Ui.Tree(m_game, "UIMission"));
+
+                // The next one breaks stones: blocks of another colour do not count.
+                ArchivementManager.Instance.AddEatBlock(TBlockColor.Red, 5);
+                ArchivementManager.Instance.AddEatBlock(TBlockColor.Stone, 4);
+                Assert.Equal(4, MissionManager.Instance.GetCurMissionProgress());
+                Assert.Equal(coins + 30, user.Coins);
+            }
+            finally
+            {
+                user.FinishedStageCount = finished;
+                Ui.CloseAll(m_game);
+            }
+        }
+
+        [Fact]
+        public void AchievementButtonClaimsOnlyItsOwnRow()
+        {
+            var user = LocalUser.Current;
+            int finished = user.FinishedStageCount;
+            try
+            {
+                // Three claimable: stages passed, bubbles and big blocks.
+                user.FinishedStageCount = Math.Max(finished, 1);
+                ArchivementManager.Instance.AddEatBlock(TBlockColor.SelfGrowBlock, 50);
+                ArchivementManager.Instance.AddEatBlock(TBlockColor.BigGrid1, 10);
+                m_game.Frames(2);
+                LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIArchivement>());
+                m_game.Frames(30);
+                m_game.Do("click Item/GetRewardBtn");
+                m_game.Frames(2);
+                int coins = user.Coins;
+                // The rows are rebuilt: the second now holds the big blocks.
+                var secondRow = Regex.Match(Ui.Tree(m_game, "Item(Clone)"), "CollectInfo \\S+ label=\"([^\"]*)\"");
+                Assert.Equal("Break 10 big blocks", secondRow.Groups[1].Value);
+                m_game.Do("click Item(Clone)/GetRewardBtn");
+                m_game.Frames(2);
+                Assert.Equal(coins, user.Coins);
+                var bubbles = ArchivementManager.Instance.ArchivementList.Find(p => p.id == "4");
+                Assert.Equal(ArchivementState.CanGetReward, bubbles.state);
+            }
+            finally
+            {
+                user.FinishedStageCount = finished;
+                Ui.CloseAll(m_game);
+            }
+        }
+
+        [Fact]
+        public void DailyRewardPopsAndPaysOnceADay()
+        {
+            var user = LocalUser.Current;
+            int available = user.StageAvailableCount;
+            int coins = user.Coins;
+            try
+            {
+                user.StageAvailableCount = 3;
+                // The map looks for what to pop when its last pop-up closes.
+                m_game.Do("click Stage1");
+                m_game.Frames(30);
+                m_game.Do("click CloseBtn");
+                var window = Ui.WaitFor(m_game, "UIDailyRewards", "GetBtnLabel");
+                Assert.Contains("GetBtnLabel (0,0) label=\"Collect\"", window);
+                m_game.Do("click GetBtn");
+                m_game.Do("click GetBtn");
+                m_game.Frames(200);
+                Assert.Equal(coins + 10, user.Coins);
+                Assert.Equal(GlobalVars.TimeNow.DayOfYear, DB.GetInt(DbKeys.DAILY_GET_REWARD_DAY));
+                Assert.Null(LoginState.Instance.GetPopUpWindow());
+
+                m_game.Do("click Stage1");
+                m_game.Frames(30);
+                m_game.Do("click CloseBtn");
+                m_game.Frames(30);
+                Assert.Null(LoginState.Instance.GetPopUpWindow());
+
+                // The next day brings the second day's reward.
+                user.DailyGetRewardDay = GlobalVars.TimeNow.DayOfYear - 1;
+                LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIDailyRewards>());
+                m_game.Frames(5);
+                m_game.Do("click GetBtn");
+                m_game.Frames(200);
+                Assert.Equal(coins + 30, user.Coins);
+            }
+            finally
+            {
+                user.StageAvailableCount = available;
+                Ui.CloseAll(m_game);
+            }
+        }
+
+        [Fact]
+        public void MessageNoticeShowsOnTheMapBoardForAWhile()
+        {
+            InGameNoticeManager.Instance.AddNotice("Friend added");
+            Assert.Contains("label=\"Friend added\"", Ui.WaitFor(m_game, "NoticeMap", "Friend added"));
+            m_game.Frames(150);
+            Assert.DoesNotContain("Friend added", Ui.Tree(m_game, "UIInGameNotice"));
+        }
+    }
+
+    /// <summary>Reading the shared game's screen as the host prints it.</summary>
+    internal static class Ui
+    {
+        public static string Tree(GameFixture game, string path)
+        {
+            var old = Console.Out;
+            var text = new StringWriter();
+            Console.SetOut(text);
+            try
+            {
+                game.Do("tree " + path);
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return text.ToString();
+        }
+
+        /// <summary>Runs frames until the tree under path shows what, for up to 20 s of game time.</summary>
+        public static string WaitFor(GameFixture game, string path, string what)
+        {
+            string tree = Tree(game, path);
+            for (int i = 0; i < 1000 && !tree.Contains(what); i++)
+            {
+                game.Frames(1);
+                tree = Tree(game, path);
+            }
+            return tree;
+        }
+
+        public static void CloseAll(GameFixture game)
+        {
+            for (int i = 0; i < 5 && LoginState.Instance.GetPopUpWindow() != null; i++)
+            {
+                LoginState.Instance.ClosePopUpWindow();
+                game.Frames(10);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The host as a child process driven one command at a time, for play that looks at the board
+    /// before each move.
+    /// </summary>
+    internal sealed class HostSession : IDisposable
+    {
+        private const string End = "no active node __end__";
+        private readonly Process m_process;
+        private readonly StringBuilder m_errors = new StringBuilder();
+
+        public HostSession(string dataFolder)
+        {
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                WorkingDirectory = AppContext.BaseDirectory,
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            info.ArgumentList.Add("--data");
+            info.ArgumentList.Add(dataFolder);
+            m_process = Process.Start(info);
+            m_process.ErrorDataReceived += (s, e) => { lock (m_errors) m_errors.AppendLine(e.Data); };
+            m_process.BeginErrorReadLine();
+            Do("frames 1");
+        }
+
+        public string Errors
+        {
+            get { lock (m_errors) return m_errors.ToString(); }
+        }
+
+        /// <summary>Runs one command and returns what it printed.</summary>
+        public string Do(string command)
+        {
+            m_process.StandardInput.WriteLine(command);
+            m_process.StandardInput.WriteLine("click __end__");
+            var output = new StringBuilder();
+            string line;
+            while ((line = m_process.StandardOutput.ReadLine()) != null && line != End)
+            {
+                output.AppendLine(line);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>
+        /// Plays the stage from the map, each move the first swap that makes the longest line
+        /// (goal colours first), until its result shows; returns the in-game notices seen.
+        /// </summary>
+        public string PassStage(int stage)
+        {
+            Do("click Stage" + stage);
+            Do("frames 30");
+            Do("click PlayBtn");
+            Do("wait 3");
+            var notices = new StringBuilder();
+            for (int i = 0; i < 60; i++)
+            {
+                notices.Append(Do("tree UIInGameNotice"));
+                if (Do("tree UIRetry").Contains("UIRetry"))
+                {
+                    break;
+                }
+                var goal = Regex.Matches(Do("tree CollectBoard"), @"Collect\d+ \S+ sprite=(\S+)").Select(m => m.Groups[1].Value).ToList();
+                var swap = FindSwap(Board(), goal);
+                if (swap != null)
+                {
+                    Do(string.Format("drag {0} {1} {2} {3}", swap[0] * 70 + 40, 848 - swap[1] * 70, swap[2] * 70 + 40, 848 - swap[3] * 70));
+                }
+                Do("wait 2");
+            }
+            for (int i = 0; i < 6; i++)
+            {
+                Do("wait 1");
+                notices.Append(Do("tree UIInGameNotice"));
+            }
+            return notices.ToString();
+        }
+
+        private Dictionary<(int, int), string> Board()
+        {
+            var board = new Dictionary<(int, int), string>();
+            foreach (Match m in Regex.Matches(Do("tree Blocks"), @"\((-?[\d.]+),(-?[\d.]+)\) sprite=(\S+)"))
+            {
+                int x = (int)Math.Round((double.Parse(m.Groups[1].Value) + 280) / 70);
+                int y = (int)Math.Round((280 - double.Parse(m.Groups[2].Value)) / 70);
+                board[(x, y)] = m.Groups[3].Value;
+            }
+            return board;
+        }
+
+        private static int[] FindSwap(Dictionary<(int, int), string> board, List<string> goal)
+        {
+            int[] best = null;
+            int bestScore = 0;
+            foreach (var cell in board.Keys.ToList())
+            {
+                foreach (var other in new[] { (cell.Item1 + 1, cell.Item2), (cell.Item1, cell.Item2 + 1) })
+                {
+                    if (!board.ContainsKey(other))
+                    {
+                        continue;
+                    }
+                    var swapped = new Dictionary<(int, int), string>(board);
+                    swapped[cell] = board[other];
+                    swapped[other] = board[cell];
+                    foreach (var at in new[] { cell, other })
+                    {
+                        int score = Math.Max(Line(swapped, at, 1, 0), Line(swapped, at, 0, 1));
+                        score = score < 3 ? 0 : score + (goal.Contains(swapped[at]) ? 10 : 0);
+                        if (score > bestScore)
+                        {
+                            bestScore = score;
+                            best = new[] { cell.Item1, cell.Item2, other.Item1, other.Item2 };
+                        }
+                    }
+                }
+            }
+            return best;
+        }
+
+        private static int Line(Dictionary<(int, int), string> board, (int, int) at, int dx, int dy)
+        {
+            int count = 1;
+            for (int sign = -1; sign <= 1; sign += 2)
+            {
+                for (int k = 1; board.TryGetValue((at.Item1 + sign * k * dx, at.Item2 + sign * k * dy), out var s) && s == board[at]; k++)
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+
+        public void Dispose()
+        {
+            m_process.StandardInput.WriteLine("quit");
+            m_process.StandardInput.Close();
+            m_process.StandardOutput.ReadToEnd();
+            if (!m_process.WaitForExit(60000))
+            {
+                m_process.Kill();
+            }
+            m_process.Dispose();
+        }
+    }
+}
