@@ -12,16 +12,7 @@ namespace Game.Tests
     {
         public GameFixture()
         {
-            // Loading waits for work on the thread pool, which the test runner keeps busy: the
-            // frames go on, a little apart, until that work is done.
-            if (!Program.Start(HostRun.NewDataFolder()))
-            {
-                for (int i = 0; i < 3000 && !Match3Application.Singleton.LoadingFinished; i++)
-                {
-                    System.Threading.Thread.Sleep(10);
-                    Engine.Frame();
-                }
-            }
+            Program.Start(HostRun.NewDataFolder());
         }
 
         public void Frames(int count)
