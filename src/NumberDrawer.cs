@@ -46,6 +46,7 @@ public class NumberDrawer : MonoBehaviour
     {
         if (number == m_targetNumber && (m_counting || number == m_shownNumber))
         {
+            Draw();
             return;
         }
         m_targetNumber = number;
