@@ -377,6 +377,8 @@ namespace Game.Tests
         {
             try
             {
+                // Other tests of the shared game may have left an unlimited-heart item running.
+                GameUserItemManager.Instance.UseItem(PurchasedItem.Item_InfiniteHeart, Count(PurchasedItem.Item_InfiniteHeart));
                 // 65 minutes: two hearts back, and five minutes already towards the next.
                 SetHearts(2, 65);
                 Assert.Equal(4, HeartManager.HeartCount);
