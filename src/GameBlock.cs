@@ -166,6 +166,8 @@ public class GameBlock : LogicBlock
     public override void Reset()
     {
         base.Reset();
+        // A freed block comes back for a refill, and must count towards the goals again.
+        HasBeenCollected = false;
         EatProgressAdded = false;
         EatAnimationName = null;
         EatEffectName = null;

@@ -351,6 +351,9 @@ namespace Game.Tests
             Assert.Equal("UIMission", Popup());
             CloseAll();
 
+            // Other tests of the shared game may have collected today's reward already.
+            DB.SetInt("DailyGetRewardDay", 0);
+            DB.SetInt("DailyRewardedDay", 0);
             int coins = LocalUser.Current.Coins;
             m_game.Do("click DailyRewardBtn");
             Assert.Equal("UIDailyRewards", Popup());
