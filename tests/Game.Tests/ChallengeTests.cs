@@ -166,6 +166,8 @@ namespace Game.Tests
         {
             Assert.True(LocalUser.Current.FinishedStageCount < 40);
             Assert.Equal(1, LocalUser.Current.ChallengeTakePetCount);
+            // Other tests of the shared game may have put a pet in the free slot.
+            PetManager.Singleton.PetsUsedInChallenge[0] = PetEnum.None;
             OpenLobby();
 
             Assert.Contains("UIBuyPetPosition (", Run("click Pet2Btn", "frames 20", "tree CenterAnchor"));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 
 namespace Game.Tests
 {
@@ -67,6 +68,81 @@ namespace Game.Tests
                 }
             }
             return null;
+        }
+    }
+
+    /// <summary>
+    /// The host as a child process driven a batch of commands at a time, for play that reads the
+    /// board before each move. A click on a node that does not exist marks the end of a batch.
+    /// </summary>
+    public sealed class HostSession : IDisposable
+    {
+        private readonly Process m_process;
+        private readonly StringBuilder m_errors = new StringBuilder();
+        private int m_batch;
+
+        public HostSession(string dataFolder)
+        {
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                WorkingDirectory = AppContext.BaseDirectory,
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            info.ArgumentList.Add("--data");
+            info.ArgumentList.Add(dataFolder);
+            m_process = Process.Start(info);
+            m_process.ErrorDataReceived += (sender, e) => { lock (m_errors) m_errors.AppendLine(e.Data); };
+            m_process.BeginErrorReadLine();
+        }
+
+        /// <summary>What the game wrote to standard error so far.</summary>
+        public string Errors
+        {
+            get { lock (m_errors) return m_errors.ToString(); }
+        }
+
+        /// <summary>Runs the commands and returns what they printed.</summary>
+        public string Do(params string[] commands)
+        {
+            string end = "__end" + ++m_batch;
+            foreach (var command in commands)
+            {
+                m_process.StandardInput.WriteLine(command);
+            }
+            m_process.StandardInput.WriteLine("click " + end);
+            var output = new StringBuilder();
+            string line;
+            while ((line = m_process.StandardOutput.ReadLine()) != null && line != "no active node " + end)
+            {
+                output.AppendLine(line);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>Quits the game as a phone would (it saves) and returns what it wrote to standard error.</summary>
+        public string Quit()
+        {
+            if (!m_process.HasExited)
+            {
+                m_process.StandardInput.WriteLine("quit");
+                m_process.StandardInput.Close();
+                m_process.StandardOutput.ReadToEnd();
+                if (!m_process.WaitForExit(60000))
+                {
+                    m_process.Kill();
+                }
+            }
+            return Errors;
+        }
+
+        public void Dispose()
+        {
+            Quit();
+            m_process.Dispose();
         }
     }
 }

@@ -16,7 +16,7 @@ namespace Game.Tests
     /// </summary>
     public class LevelTests
     {
-        static readonly string[] PlayStage1 = { "frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 100" };
+        internal static readonly string[] PlayStage1 = { "frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 100" };
 
         [Fact]
         public void StageInfoShowsTheStageClosesAndPlaySpendsAHeartToStartTheLevel()
@@ -135,15 +135,20 @@ namespace Game.Tests
             return data;
         }
 
-        /// <summary>Makes lines of red, the goal of stage 1, until the result window shows.</summary>
-        static string PlayToTheResult(HostSession game)
+        /// <summary>
+        /// Makes lines of red, the goal of stage 1, until the result window shows; returns what the
+        /// level printed on the way (its notices) and the result window.
+        /// </summary>
+        internal static string PlayToTheResult(HostSession game)
         {
+            var printed = new StringBuilder();
             for (int turn = 0; turn < 40; turn++)
             {
-                var output = game.Do(FindSwap(game.Do("tree Blocks"), true) ?? "wait 1", "frames 150", "tree UIRetry");
+                var output = game.Do(FindSwap(game.Do("tree Blocks"), true) ?? "wait 1", "frames 150", "tree UIInGameNotice", "tree UIRetry");
+                printed.Append(output);
                 if (output.Contains("UIRetry"))
                 {
-                    return output;
+                    return printed.ToString();
                 }
             }
             Assert.Fail("no result window");
@@ -369,72 +374,6 @@ namespace Game.Tests
             }
             Assert.DoesNotContain("error:", output.ToString());
             return output.ToString();
-        }
-    }
-
-    /// <summary>
-    /// A host child process that takes its commands a batch at a time, for play that reads the
-    /// board between swaps (the host's script is otherwise written before the start).
-    /// </summary>
-    sealed class HostSession : IDisposable
-    {
-        readonly Process m_process;
-        readonly Task<string> m_errors;
-        int m_batch;
-
-        public HostSession(string dataFolder)
-        {
-            var info = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false,
-                WorkingDirectory = AppContext.BaseDirectory,
-            };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            info.ArgumentList.Add("--data");
-            info.ArgumentList.Add(dataFolder);
-            m_process = Process.Start(info);
-            m_errors = m_process.StandardError.ReadToEndAsync();
-        }
-
-        /// <summary>Runs the commands and returns what they printed; a click on no node marks the end.</summary>
-        public string Do(params string[] commands)
-        {
-            string end = "end" + ++m_batch;
-            foreach (var command in commands)
-            {
-                m_process.StandardInput.WriteLine(command);
-            }
-            m_process.StandardInput.WriteLine("click " + end);
-            m_process.StandardInput.Flush();
-            var output = new StringBuilder();
-            string line;
-            while ((line = m_process.StandardOutput.ReadLine()) != null && line != "no active node " + end)
-            {
-                output.AppendLine(line);
-            }
-            return output.ToString();
-        }
-
-        /// <summary>Quits the game as a phone would (it saves) and returns what it wrote to standard error.</summary>
-        public string Quit()
-        {
-            m_process.StandardInput.WriteLine("quit");
-            m_process.StandardInput.Close();
-            m_process.StandardOutput.ReadToEnd();
-            m_process.WaitForExit(120000);
-            return m_errors.Result;
-        }
-
-        public void Dispose()
-        {
-            if (!m_process.HasExited)
-            {
-                m_process.Kill();
-            }
-            m_process.Dispose();
         }
     }
 }
