@@ -6,9 +6,9 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Plays a level: it sets the board (a GameBlockArea) up for GlobalVars.CurStageData, takes the
 /// player's swaps from the mouse, runs the board every frame, keeps the steps, the score and the
-/// goals, plays the special combinations, the hint and the shuffle, and ends the level won or
-/// lost. Its visual members move and change the nodes of the board's view and run their
-/// callbacks on time.
+/// goals, plays the special combinations, the hint and the shuffle, applies the player's items
+/// (pre-game and in-level), and ends the level won or lost. Its visual members move and change
+/// the nodes of the board's view and run their callbacks on time.
 ///
 /// It sits on the root of the board's view (StartObjects/GameArea, which
 /// Match3Application.LoadGameArea makes) and runs while the view is shown. A level starts with
@@ -71,6 +71,10 @@ public class GameLogic : MonoBehaviour
     const float CollectFlyTime = 0.6f;
     /// <summary>How often the shuffle tries for a board with a move and no line.</summary>
     const int RestoreTries = 30;
+    /// <summary>The moves the pre-game step item adds.</summary>
+    const int StartItemSteps = 3;
+    /// <summary>The steps the chocolate and time stopper items hold for.</summary>
+    const int ItemStopSteps = 5;
 
     public static GameLogic Singleton { get; private set; }
 
@@ -139,6 +143,11 @@ public class GameLogic : MonoBehaviour
     float m_lastActionTime;
 
     float m_nextRewardTime;
+
+    /// <summary>True while the swap playing is the Exchange item's: it is not judged as a move.</summary>
+    bool m_itemExchange;
+    /// <summary>The steps left in which the time bombs keep their count (the time stopper item).</summary>
+    int m_timeStopLeftStep;
 
     void Awake()
     {
@@ -283,6 +292,8 @@ public class GameLogic : MonoBehaviour
         timerMoveBlock = new GameTimer();
         m_hasHelp = false;
         m_helpShown = false;
+        m_itemExchange = false;
+        m_timeStopLeftStep = 0;
         for (int x = 0; x < BlockCountX; x++)
         {
             m_swapLock[x] = -1;
@@ -290,6 +301,7 @@ public class GameLogic : MonoBehaviour
 
         m_gameArea.CurTime = Timer.GetGameTimeSinceStartUp();
         m_gameArea.InitStage(seed >= 0 ? seed : stage.Seed);
+        ApplyStartItems();
         m_gameArea.m_needCheckStageFinished = true;
         for (int x = 0; x < BlockCountX; x++)
         {
@@ -717,17 +729,9 @@ public class GameLogic : MonoBehaviour
             SetGameFlow(TGameFlow.EGameState_EndEatingSpecial);
             return;
         }
-        List<Position> candidates = new List<Position>();
-        ForEachBlock((block, x, y) =>
+        Position pos = RandomPlainCell();
+        if (pos.IsAvailable())
         {
-            if (block.special == TSpecialBlock.Normal && block.SelectAble() && !PlayingStageData.CheckFlag(x, y, GridFlag.Cage))
-            {
-                candidates.Add(new Position(x, y));
-            }
-        });
-        if (candidates.Count > 0)
-        {
-            Position pos = candidates[m_gameArea.m_gameSeed.Next(0, candidates.Count)];
             LogicBlock block = m_gameArea.m_blocks[pos.x, pos.y];
             block.special = m_gameArea.m_gameSeed.Next() % 2 == 0 ? TSpecialBlock.EatLineDir0 : TSpecialBlock.EatLineDir1;
             block.RefreshBlockSprite();
@@ -758,9 +762,20 @@ public class GameLogic : MonoBehaviour
         Position cell = PosToCell(m_board.InverseTransformPoint(world));
         if (Input.GetMouseButtonDown(0))
         {
+            ClearHelpPoint();
+            PurchasedItem item = GetChosenItem();
+            if (item != PurchasedItem.None && item != PurchasedItem.ItemInGame_Exchange)
+            {
+                // An item chosen on the bottom window works on the touched block instead of a swap.
+                m_pressed = false;
+                if (cell.IsAvailable())
+                {
+                    ApplyItem(item, cell);
+                }
+                return;
+            }
             m_pressed = cell.IsAvailable() && IsSwappable(cell);
             m_pressedPos = cell;
-            ClearHelpPoint();
             return;
         }
         if (!m_pressed || (!Input.GetMouseButton(0) && !Input.GetMouseButtonUp(0)))
@@ -772,6 +787,7 @@ public class GameLogic : MonoBehaviour
             m_pressed = false;
             if (Math.Abs(cell.x - m_pressedPos.x) + Math.Abs(cell.y - m_pressedPos.y) == 1 && IsSwappable(cell))
             {
+                m_itemExchange = GetChosenItem() == PurchasedItem.ItemInGame_Exchange && UseChosenItem();
                 StartSwap(m_pressedPos, cell);
             }
         }
@@ -806,6 +822,16 @@ public class GameLogic : MonoBehaviour
             m_swapBack = false;
             return;
         }
+        if (m_itemExchange)
+        {
+            // The Exchange item's swap stays without a match; a line it made is eaten as the board settles.
+            m_itemExchange = false;
+            m_hasHelp = false;
+            m_gameArea.SetIdleStateEatPos(m_swapP0);
+            m_gameArea.SetIdleStateEatPos(m_swapP1);
+            m_gameArea.m_needProcessDropDownEnd = true;
+            return;
+        }
         m_gameArea.ProcessExchange(m_swapP0, m_swapP1);
     }
 
@@ -824,6 +850,144 @@ public class GameLogic : MonoBehaviour
         m_hasHelp = false;
         ClearHelpPoint();
         RefreshStep();
+        if (m_timeStopLeftStep > 0)
+        {
+            // The time bombs keep their count: the end of this turn takes off the one added here.
+            m_timeStopLeftStep--;
+            ForEachBlock((block, x, y) =>
+            {
+                if (block.special == TSpecialBlock.TimeBomb)
+                {
+                    block.TimeBombCountDown++;
+                }
+            });
+        }
+    }
+    #endregion
+
+    #region Items
+    /// <summary>
+    /// Applies the pre-game items chosen on the stage window, each used from the bag (one not
+    /// owned is not applied), and the free one granted by a video, not used: 3 more moves, a bomb
+    /// or a rainbow bomb on the board. The choices are cleared.
+    /// </summary>
+    void ApplyStartItems()
+    {
+        GameUserItemManager.ItemEvent = "PreGame";
+        for (int i = 0; i < GlobalVars.StartStageItem.Length; i++)
+        {
+            if (GlobalVars.StartStageItem[i] != PurchasedItem.None && GameUserItemManager.Instance.UseItem(GlobalVars.StartStageItem[i], 1))
+            {
+                ApplyStartItem(GlobalVars.StartStageItem[i]);
+            }
+            GlobalVars.StartStageItem[i] = PurchasedItem.None;
+        }
+        if (GlobalVars.FreeStartStageItem != PurchasedItem.None)
+        {
+            ApplyStartItem(GlobalVars.FreeStartStageItem);
+            GlobalVars.FreeStartStageItem = PurchasedItem.None;
+        }
+    }
+
+    void ApplyStartItem(PurchasedItem item)
+    {
+        TSpecialBlock special;
+        switch (item)
+        {
+            case PurchasedItem.ItemPreGame_PlusStep:
+                AddStep(StartItemSteps);
+                return;
+            case PurchasedItem.ItemPreGame_AddBomb:
+                special = TSpecialBlock.Bomb;
+                break;
+            case PurchasedItem.ItemPreGame_AddEatColor:
+                special = TSpecialBlock.Rainbow;
+                break;
+            default:
+                return;
+        }
+        Position pos = RandomPlainCell();
+        if (pos.IsAvailable())
+        {
+            m_gameArea.m_blocks[pos.x, pos.y].special = special;
+            m_gameArea.m_blocks[pos.x, pos.y].RefreshBlockSprite();
+        }
+    }
+
+    /// <summary>A random cell with a plain block that may be swapped and is not caged, or UnAvailablePos.</summary>
+    Position RandomPlainCell()
+    {
+        List<Position> candidates = new List<Position>();
+        ForEachBlock((block, x, y) =>
+        {
+            if (block.special == TSpecialBlock.Normal && block.SelectAble() && !PlayingStageData.CheckFlag(x, y, GridFlag.Cage))
+            {
+                candidates.Add(new Position(x, y));
+            }
+        });
+        return candidates.Count > 0 ? candidates[m_gameArea.m_gameSeed.Next(0, candidates.Count)] : Position.UnAvailablePos;
+    }
+
+    /// <summary>The in-level item chosen on the bottom window for the next touch, or None.</summary>
+    PurchasedItem GetChosenItem()
+    {
+        if (!UIWindowManager.Singleton.IsVisible<UIGameBottom>())
+        {
+            return PurchasedItem.None;
+        }
+        return UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().ChosenItem;
+    }
+
+    /// <summary>Spends the chosen item and lets the choice go; false when none is owned.</summary>
+    bool UseChosenItem()
+    {
+        bool used = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().UseChosenItem();
+        GlobalVars.UsingItem = PurchasedItem.None;
+        return used;
+    }
+
+    /// <summary>
+    /// Uses the chosen in-level item on the touched block, which must be at rest: the shuffle, the
+    /// hammer (smashes the piece), the chocolate and time stoppers (for ItemStopSteps steps), the
+    /// rainbow (a plain piece becomes a rainbow bomb). No step is used; a block the item cannot
+    /// work on keeps the choice.
+    /// </summary>
+    void ApplyItem(PurchasedItem item, Position pos)
+    {
+        LogicBlock block = m_gameArea.m_blocks[pos.x, pos.y];
+        if (block == null || block.CurState != BlockState.Normal
+            || (item == PurchasedItem.ItemInGame_Rainbow && (block.special != TSpecialBlock.Normal || !block.SelectAble())))
+        {
+            return;
+        }
+        if (!UseChosenItem())
+        {
+            return;
+        }
+        switch (item)
+        {
+            case PurchasedItem.ItemInGame_Resort:
+                Restore();
+                break;
+            case PurchasedItem.ItemInGame_Hammer:
+                m_gameArea.EatBlock(pos, CapsConfig.EatEffect, "Eat", CapsConfig.EatAnim);
+                break;
+            case PurchasedItem.ItemInGame_ChocoStoper:
+                m_gameArea.m_chocolateMachineGrownLeftStep = ItemStopSteps;
+                break;
+            case PurchasedItem.ItemInGame_TimeStoper:
+                m_timeStopLeftStep = ItemStopSteps;
+                break;
+            case PurchasedItem.ItemInGame_Rainbow:
+                block.special = TSpecialBlock.Rainbow;
+                block.RefreshBlockSprite();
+                AddGridFlash(pos, 0f);
+                break;
+        }
+        m_lastActionTime = m_gameArea.CurTime;
+        // The board changed: the hint is found again (and the stage checked) once it has settled.
+        m_hasHelp = false;
+        m_gameArea.m_needCheckStageFinished = true;
     }
     #endregion
 
@@ -1203,10 +1367,15 @@ public class GameLogic : MonoBehaviour
     #endregion
 
     #region Board jobs
-    /// <summary>The board's turn has settled: the scores earned are shown and the items of random item boxes given.</summary>
+    /// <summary>The board's turn has settled: the scores earned and the jet bottles hit are shown, and the items of random item boxes given.</summary>
     public void OnDropEndFinished()
     {
         FlushScores();
+        // A jet bottle shows the hits it has left.
+        foreach (Position pos in m_gameArea.m_bottleHitMap.Keys)
+        {
+            ProcessGridSprites(pos.x, pos.y);
+        }
         foreach (var pair in m_gameArea.m_genItems)
         {
             GameUserItemManager.Instance.AddItem(pair.Value, 1);

@@ -168,6 +168,7 @@ public class LogicBlock
         nutIndex = 0;
 		TimeBombCountDown		= 0;
 		IsRealEat				= false;
+		HasBeenCollected		= false;
 		x_move					= 0;
 		y_move					= 0;
 		x						= 0;
