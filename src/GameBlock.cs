@@ -166,8 +166,6 @@ public class GameBlock : LogicBlock
     public override void Reset()
     {
         base.Reset();
-        // A freed block comes back for a refill, and must count towards the goals again.
-        HasBeenCollected = false;
         EatProgressAdded = false;
         EatAnimationName = null;
         EatEffectName = null;

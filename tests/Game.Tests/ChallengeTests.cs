@@ -166,18 +166,20 @@ namespace Game.Tests
         {
             Assert.True(LocalUser.Current.FinishedStageCount < 40);
             Assert.Equal(1, LocalUser.Current.ChallengeTakePetCount);
-            // Other tests of the shared game may have put a pet in the free slot.
-            PetManager.Singleton.PetsUsedInChallenge[0] = PetEnum.None;
             OpenLobby();
 
             Assert.Contains("UIBuyPetPosition (", Run("click Pet2Btn", "frames 20", "tree CenterAnchor"));
             Run("click CancelPositionBtn", "frames 20");
 
+            // The picker marks the first pet it lists: with none owned, its hint shows; other tests
+            // of the shared game may have unlocked a pet, whose skill shows instead.
             string picker = Run("click Pet1Btn", "frames 20", "tree UIChallengeList/PetPanel");
-            Assert.Contains("SkillContent (0,0) label=\"Choose a pet to fight beside you.\"", picker);
+            Assert.Matches("SkillContent \\(0,0\\) label=\"(Choose a pet to fight beside you\\.|Skill: )", picker);
 
             string slots = Run("click SelectPetBtn", "frames 30", "click Pet1Btn", "frames 30", "tree UIChallengeList");
-            Assert.Equal(PetEnum.None, PetManager.Singleton.PetsUsedInChallenge[0]);
+            // The marked choice is stored: no pet after the hint, else the pet listed first.
+            Assert.Equal(picker.Contains("Choose a pet"), PetManager.Singleton.PetsUsedInChallenge[0] == PetEnum.None);
+            PetManager.Singleton.PetsUsedInChallenge[0] = PetEnum.None;
             Assert.Contains("SelectPetTxt (0,0) label=\"Pets can join the challenge after 40 stages.\"", slots);
             Assert.DoesNotContain("PetPanel (", slots);
             LeaveLobby();

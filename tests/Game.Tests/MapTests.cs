@@ -346,14 +346,14 @@ namespace Game.Tests
             var menu = Tree("LeftMenu");
             Assert.Contains("DailyRewardBtn", menu);
             Assert.DoesNotContain("MissionBtn", menu);
+            // Other tests of the shared game may have collected today's reward already.
+            DB.SetInt("DailyGetRewardDay", 0);
+            DB.SetInt("DailyRewardedDay", 0);
             SetProgress(5, 4);
             m_game.Do("click MissionBtn");
             Assert.Equal("UIMission", Popup());
             CloseAll();
 
-            // Other tests of the shared game may have collected today's reward already.
-            DB.SetInt("DailyGetRewardDay", 0);
-            DB.SetInt("DailyRewardedDay", 0);
             int coins = LocalUser.Current.Coins;
             m_game.Do("click DailyRewardBtn");
             Assert.Equal("UIDailyRewards", Popup());
