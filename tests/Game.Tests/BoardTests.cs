@@ -60,13 +60,6 @@ namespace Game.Tests
         /// <summary>Starts the stage file's level and runs it until the player may swap.</summary>
         void Enter(string stageName)
         {
-            // The start may hand over before the loading is over: it waits for the cloud's answer.
-            var loading = System.Diagnostics.Stopwatch.StartNew();
-            while (!Match3Application.Singleton.LoadingFinished && loading.ElapsedMilliseconds < 20000)
-            {
-                m_game.Frames(1);
-                System.Threading.Thread.Sleep(1);
-            }
             Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
             var stage = StageData.CreateStageData();
             stage.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Stages", stageName + ".txt")));

@@ -80,7 +80,6 @@ namespace Game.Tests
         public CloudWindowTests(GameFixture game)
         {
             m_game = game;
-            m_game.Until(() => Match3Application.Singleton.LoadingFinished);
             m_game.Frames(60);
         }
 

@@ -21,7 +21,8 @@ namespace Game.Tests
             return dir;
         }
 
-        public static HostRun Start(string dataFolder, params string[] commands)
+        /// <summary>Starts the host on the data folder, its standard streams redirected.</summary>
+        internal static Process Launch(string dataFolder)
         {
             var info = new ProcessStartInfo("dotnet")
             {
@@ -34,7 +35,12 @@ namespace Game.Tests
             info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
             info.ArgumentList.Add("--data");
             info.ArgumentList.Add(dataFolder);
-            using (var process = Process.Start(info))
+            return Process.Start(info);
+        }
+
+        public static HostRun Start(string dataFolder, params string[] commands)
+        {
+            using (var process = Launch(dataFolder))
             {
                 var errors = process.StandardError.ReadToEndAsync();
                 foreach (var command in commands)
@@ -83,18 +89,7 @@ namespace Game.Tests
 
         public HostSession(string dataFolder)
         {
-            var info = new ProcessStartInfo("dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-                UseShellExecute = false,
-                WorkingDirectory = AppContext.BaseDirectory,
-            };
-            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-            info.ArgumentList.Add("--data");
-            info.ArgumentList.Add(dataFolder);
-            m_process = Process.Start(info);
+            m_process = HostRun.Launch(dataFolder);
             m_process.ErrorDataReceived += (sender, e) => { lock (m_errors) m_errors.AppendLine(e.Data); };
             m_process.BeginErrorReadLine();
         }

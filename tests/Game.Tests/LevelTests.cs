@@ -243,12 +243,6 @@ namespace Game.Tests
         public LevelEndTests(GameFixture game)
         {
             m_game = game;
-            // The start's frames may all run before the cloud's failed calls, answered on another
-            // thread, let the loading finish.
-            for (var until = DateTime.UtcNow.AddSeconds(30); !Match3Application.Singleton.LoadingFinished && DateTime.UtcNow < until; Thread.Sleep(10))
-            {
-                game.Frames(1);
-            }
             PaymentManager.GetInstance().ConsumeCoins(m_coins);
         }
 

@@ -95,7 +95,6 @@ namespace Game.Tests
         public MapRuleTests(GameFixture game)
         {
             m_game = game;
-            m_game.Until(() => Match3Application.Singleton.LoadingFinished);
             m_saved = IntKeys.Select(k => DB.HasKey(k) ? (object)DB.GetInt(k) : null)
                 .Concat(TextKeys.Select(k => DB.HasKey(k) ? DB.GetString(k) : null)).ToArray();
             m_items = Items.Select(GameUserItemManager.Instance.GetItemCount).ToArray();

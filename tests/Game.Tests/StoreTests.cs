@@ -121,7 +121,6 @@ namespace Game.Tests
         public StorePurchaseTests(GameFixture game)
         {
             m_game = game;
-            m_game.Until(() => Match3Application.Singleton.LoadingFinished);
             m_game.Frames(60);
         }
 
