@@ -352,6 +352,8 @@ public class UIPetList : UIWindow
         m_selectPet = pet;
         // The upgrade buttons are rebound on every click so they call level-up for owned pets and
         // unlock for hidden ones.
+        m_levelUpBtn.onClick.Clear();
+        m_levelUpGoldBtn.onClick.Clear();
         if (PetManager.Singleton.GetPetObj(pet.id) != null)
         {
             UIToolkits.FindComponent<UISprite>(UIButton.current.transform, "Select").gameObject.SetActive(true); 
