@@ -162,26 +162,34 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PetSlotsOfferTheFreeSlotTheLockedOneToBuyAndCloseBeforeFortyStages()
+        public void PetSlotsOfferTheLockedOneToBuyFromFortyStagesAndCloseBeforeThem()
         {
-            Assert.True(LocalUser.Current.FinishedStageCount < 40);
-            Assert.Equal(1, LocalUser.Current.ChallengeTakePetCount);
+            var user = LocalUser.Current;
+            int finished = user.FinishedStageCount;
+            Assert.True(finished < 40);
+            Assert.Equal(1, user.ChallengeTakePetCount);
             OpenLobby();
+            var lobby = UIWindowManager.Singleton.GetUIWindow<UIChallengeList>();
+            try
+            {
+                // From 40 finished stages the first locked slot offers to buy it.
+                user.FinishedStageCount = 40;
+                lobby.RefreshPetPosition();
+                Assert.Contains("UIBuyPetPosition (", Run("click Pet2Btn", "frames 20", "tree CenterAnchor"));
+                Run("click CancelPositionBtn", "frames 20");
 
-            Assert.Contains("UIBuyPetPosition (", Run("click Pet2Btn", "frames 20", "tree CenterAnchor"));
-            Run("click CancelPositionBtn", "frames 20");
-
-            // The picker marks the first pet it lists: with none owned, its hint shows; other tests
-            // of the shared game may have unlocked a pet, whose skill shows instead.
-            string picker = Run("click Pet1Btn", "frames 20", "tree UIChallengeList/PetPanel");
-            Assert.Matches("SkillContent \\(0,0\\) label=\"(Choose a pet to fight beside you\\.|Skill: )", picker);
-
-            string slots = Run("click SelectPetBtn", "frames 30", "click Pet1Btn", "frames 30", "tree UIChallengeList");
-            // The marked choice is stored: no pet after the hint, else the pet listed first.
-            Assert.Equal(picker.Contains("Choose a pet"), PetManager.Singleton.PetsUsedInChallenge[0] == PetEnum.None);
-            PetManager.Singleton.PetsUsedInChallenge[0] = PetEnum.None;
-            Assert.Contains("SelectPetTxt (0,0) label=\"Pets can join the challenge after 40 stages.\"", slots);
-            Assert.DoesNotContain("PetPanel (", slots);
+                // Before them every slot closes.
+                user.FinishedStageCount = finished;
+                lobby.RefreshPetPosition();
+                string slots = Run("click Pet1Btn", "click Pet2Btn", "frames 30", "tree CenterAnchor");
+                Assert.Contains("SelectPetTxt (0,0) label=\"Pets can join the challenge after 40 stages.\"", slots);
+                Assert.DoesNotContain("PetPanel (", slots);
+                Assert.DoesNotContain("UIBuyPetPosition (", slots);
+            }
+            finally
+            {
+                user.FinishedStageCount = finished;
+            }
             LeaveLobby();
         }
 

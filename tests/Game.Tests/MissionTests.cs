@@ -93,6 +93,9 @@ namespace Game.Tests
             int coins = user.Coins;
             try
             {
+                // Other tests of the shared game may have moved the first mission on already.
+                Assert.Equal(1, MissionManager.Instance.GetCurMissionID());
+                user.CurMissionProgress = 0;
                 // Passed stages count their best: going back to fewer does not lower the progress.
                 user.FinishedStageCount = 3;
                 m_game.Frames(2);
