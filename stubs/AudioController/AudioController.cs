@@ -1,12 +1,11 @@
 // Stand-in for the ClockStone Audio Toolkit's AudioController: plays nothing and keeps its settings
-// (musicEnabled, DisableAudio, Volume).
+// (musicEnabled, DisableAudio).
 using UnityEngine;
 
 public class AudioController : SingletonMonoBehaviour<AudioController>
 {
     public bool DisableAudio;
     public bool musicEnabled = true;
-    public float Volume = 1f;
 
     private void Awake()
     {

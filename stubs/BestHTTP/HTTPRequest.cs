@@ -15,18 +15,8 @@ namespace BestHTTP
         internal CancellationTokenSource Cancellation;
         internal bool AbortRequested;
 
-        public HTTPRequest(Uri uri)
-            : this(uri, HTTPMethods.Get, HTTPManager.KeepAliveDefaultValue, null)
-        {
-        }
-
         public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback)
             : this(uri, HTTPMethods.Get, HTTPManager.KeepAliveDefaultValue, callback)
-        {
-        }
-
-        public HTTPRequest(Uri uri, HTTPMethods methodType)
-            : this(uri, methodType, HTTPManager.KeepAliveDefaultValue, null)
         {
         }
 
@@ -70,44 +60,9 @@ namespace BestHTTP
         /// <summary>Why the request failed, when its State is Error.</summary>
         public Exception Exception { get; internal set; }
 
-        public void AddHeader(string name, string value)
-        {
-            List<string> values;
-            if (!Headers.TryGetValue(name, out values))
-            {
-                values = new List<string>();
-                Headers[name] = values;
-            }
-            values.Add(value);
-        }
-
         public void SetHeader(string name, string value)
         {
             Headers[name] = new List<string> { value };
-        }
-
-        public void AddField(string name, string value)
-        {
-            Fields.Add(new KeyValuePair<string, string>(name, value));
-        }
-
-        public HTTPRequest Send()
-        {
-            return HTTPManager.SendRequest(this);
-        }
-
-        /// <summary>Stops a request on its way; its callback then runs with the state Aborted.</summary>
-        public void Abort()
-        {
-            if (State != HTTPRequestStates.Queued && State != HTTPRequestStates.Processing)
-            {
-                return;
-            }
-            AbortRequested = true;
-            if (Cancellation != null)
-            {
-                Cancellation.Cancel();
-            }
         }
     }
 }

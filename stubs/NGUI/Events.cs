@@ -24,24 +24,12 @@ public class EventDelegate
 
     public EventDelegate() { }
     public EventDelegate(Callback call) { Set(call); }
-    public EventDelegate(MonoBehaviour target, string methodName) { Set(target, methodName); }
-
-    public MonoBehaviour target { get { return mTarget; } }
-    public string methodName { get { return mMethodName; } }
-    public bool isValid { get { return mCallback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
 
     void Set(Callback call)
     {
         mCallback = call;
         mTarget = call == null ? null : call.Target as MonoBehaviour;
         mMethodName = mTarget == null ? null : call.Method.Name;
-    }
-
-    void Set(MonoBehaviour target, string methodName)
-    {
-        mCallback = null;
-        mTarget = target;
-        mMethodName = methodName;
     }
 
     bool Matches(Callback call)
@@ -77,13 +65,6 @@ public class EventDelegate
         }
     }
 
-    public static bool IsValid(List<EventDelegate> list)
-    {
-        if (list == null) return false;
-        foreach (var del in list) if (del != null && del.isValid) return true;
-        return false;
-    }
-
     /// <summary>Replaces the list's callbacks with this one.</summary>
     public static EventDelegate Set(List<EventDelegate> list, Callback callback)
     {
@@ -92,13 +73,6 @@ public class EventDelegate
         var del = new EventDelegate(callback);
         list.Add(del);
         return del;
-    }
-
-    public static void Set(List<EventDelegate> list, EventDelegate del)
-    {
-        if (list == null) return;
-        list.Clear();
-        list.Add(del);
     }
 
     /// <summary>Adds the callback unless the list already has it.</summary>
@@ -112,24 +86,6 @@ public class EventDelegate
         list.Add(del);
         return del;
     }
-
-    public static void Add(List<EventDelegate> list, EventDelegate del) { Add(list, del, del != null && del.oneShot); }
-    public static void Add(List<EventDelegate> list, EventDelegate del, bool oneShot)
-    {
-        if (list == null || del == null || list.Contains(del)) return;
-        del.oneShot = oneShot;
-        list.Add(del);
-    }
-
-    public static bool Remove(List<EventDelegate> list, Callback callback)
-    {
-        if (list == null) return false;
-        for (int i = 0; i < list.Count; i++)
-            if (list[i] != null && list[i].Matches(callback)) { list.RemoveAt(i); return true; }
-        return false;
-    }
-
-    public static bool Remove(List<EventDelegate> list, EventDelegate del) { return list != null && list.Remove(del); }
 }
 
 /// <summary>
@@ -143,13 +99,10 @@ public class UICamera : MonoBehaviour
     {
         public Vector2 pos;
         public Vector2 lastPos;
-        public Vector2 delta;
-        public Vector2 totalDelta;
         public GameObject current;
         public GameObject pressed;
         public GameObject last;
         public int clickCount;
-        public bool dragStarted;
     }
 
     /// <summary>The UICamera handling the event being sent, or null.</summary>
@@ -158,11 +111,9 @@ public class UICamera : MonoBehaviour
     public static MouseOrTouch currentTouch;
     public static int currentTouchID = -1;
     public static Vector2 lastTouchPosition;
-    public static GameObject hoveredObject;
 
     [NonSerialized] Camera mCamera;
     public Camera cachedCamera { get { if (mCamera == null) mCamera = GetComponent<Camera>(); return mCamera; } }
-    public static Camera currentCamera { get { return current != null ? current.cachedCamera : Camera.main; } }
 
     /// <summary>Sends the message to the object's scripts, as NGUI does for a touch on it.</summary>
     public static void Notify(GameObject go, string funcName, object obj)
@@ -214,8 +165,6 @@ public class UIEventListener : MonoBehaviour
     public delegate void VectorDelegate(GameObject go, Vector2 delta);
     public delegate void ObjectDelegate(GameObject go, GameObject obj);
 
-    public object parameter;
-    public VoidDelegate onSubmit;
     public VoidDelegate onClick;
     public VoidDelegate onDoubleClick;
     public BoolDelegate onHover;
@@ -227,7 +176,6 @@ public class UIEventListener : MonoBehaviour
     public VoidDelegate onDragEnd;
     public ObjectDelegate onDrop;
 
-    void OnSubmit() { if (onSubmit != null) onSubmit(gameObject); }
     void OnClick() { if (onClick != null) onClick(gameObject); }
     void OnDoubleClick() { if (onDoubleClick != null) onDoubleClick(gameObject); }
     void OnHover(bool isOver) { if (onHover != null) onHover(gameObject, isOver); }
@@ -257,13 +205,10 @@ public class UIButtonColor : MonoBehaviour
     public Color hover = new Color(0.88f, 0.88f, 0.88f, 1f);
     public Color pressed = new Color(0.72f, 0.72f, 0.72f, 1f);
     public Color disabledColor = Color.grey;
-    public float duration = 0.2f;
 
     [SerializeField] protected Color mDefaultColor = Color.white;
     [SerializeField] protected bool mInitDone;
     [SerializeField] protected State mState = State.Normal;
-
-    public State state { get { return mState; } set { SetState(value, false); } }
 
     /// <summary>The colour of the Normal state; by default the target widget's own colour.</summary>
     public Color defaultColor

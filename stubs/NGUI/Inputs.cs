@@ -14,7 +14,6 @@ public class UIInput : MonoBehaviour
     public UILabel label;
     public int characterLimit;
     public List<EventDelegate> onChange = new List<EventDelegate>();
-    public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
     [SerializeField] string mValue = "";
     [SerializeField] string mDefaultText;
@@ -27,13 +26,6 @@ public class UIInput : MonoBehaviour
         if (label == null) label = GetComponentInChildren<UILabel>(true);
         if (label != null && mDefaultText == null) mDefaultText = label.text;
         return label;
-    }
-
-    /// <summary>What the label shows while the value is empty.</summary>
-    public string defaultText
-    {
-        get { EnsureLabel(); return mDefaultText ?? ""; }
-        set { EnsureLabel(); mDefaultText = value ?? ""; UpdateLabel(); }
     }
 
     public string value
@@ -67,11 +59,6 @@ public class UIInput : MonoBehaviour
         if (l != null) l.text = mValue.Length > 0 ? mValue : (mDefaultText ?? "");
     }
 
-    /// <summary>Sends the value as if the player pressed return.</summary>
-    public void Submit() { Changed(onSubmit); }
-
-    public void RemoveFocus() { mSelected = false; }
-
     void Changed(List<EventDelegate> list)
     {
         var prev = current;
@@ -98,8 +85,6 @@ public class UIToggle : MonoBehaviour
 
     /// <summary>Sets the value without running onChange.</summary>
     public void SetWithoutTrigger(bool state) { Set(state, false); }
-
-    public void Set(bool state) { Set(state, true); }
 
     void Set(bool state, bool notify)
     {
@@ -139,13 +124,5 @@ public class UIToggle : MonoBehaviour
     {
         if (!enabled) return;
         value = !value;
-    }
-
-    /// <summary>The toggle of the group that is on, or null.</summary>
-    public static UIToggle GetActiveToggle(int group)
-    {
-        foreach (var t in FindObjectsOfType<UIToggle>())
-            if (t.group == group && t.mValue) return t;
-        return null;
     }
 }

@@ -24,16 +24,12 @@ public abstract class UITweener : MonoBehaviour
     public bool ignoreTimeScale = true;
     public float delay;
     public float duration = 1f;
-    public int tweenGroup;
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     [SerializeField] float mFactor;
     [SerializeField] bool mReverse;
     [SerializeField] bool mStarted;
     [SerializeField] float mStartTime;
-
-    /// <summary>How far the tween is, from 0 (from) to 1 (to).</summary>
-    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 
     public float amountPerDelta { get { return (duration > 0f ? 1f / duration : 1000f) * (mReverse ? -1f : 1f); } }
 
@@ -122,12 +118,6 @@ public abstract class UITweener : MonoBehaviour
     public void PlayForward() { Play(true); }
     public void PlayReverse() { Play(false); }
 
-    /// <summary>Plays in the other direction: back if it has moved, else forward.</summary>
-    public void Toggle()
-    {
-        if (mFactor > 0f) PlayReverse(); else PlayForward();
-    }
-
     /// <summary>Goes back to the start of the current direction, its delay to wait again.</summary>
     public void ResetToBeginning()
     {
@@ -157,10 +147,6 @@ public class TweenPosition : UITweener
     }
 
     protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
-
-
-    public void SetStartToCurrentValue() { from = value; }
-    public void SetEndToCurrentValue() { to = value; }
 }
 
 /// <summary>Tweens the local scale from 'from' to 'to'.</summary>
@@ -177,10 +163,6 @@ public class TweenScale : UITweener
     }
 
     protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
-
-
-    public void SetStartToCurrentValue() { from = value; }
-    public void SetEndToCurrentValue() { to = value; }
 }
 
 /// <summary>Tweens the alpha of the object's widget or panel.</summary>

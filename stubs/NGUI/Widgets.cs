@@ -8,21 +8,16 @@ using UnityEngine;
 public abstract class UIRect : MonoBehaviour
 {
     public abstract float alpha { get; set; }
-
-    public GameObject cachedGameObject { get { return gameObject; } }
-    public Transform cachedTransform { get { return transform; } }
 }
 
 public class UIWidget : UIRect
 {
-    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
     public enum AspectRatioSource { Free, BasedOnWidth, BasedOnHeight }
 
     [SerializeField] protected Color mColor = Color.white;
     [SerializeField] protected int mWidth = 100;
     [SerializeField] protected int mHeight = 100;
     [SerializeField] protected int mDepth;
-    [SerializeField] protected Pivot mPivot = Pivot.Center;
 
     public AspectRatioSource keepAspectRatio = AspectRatioSource.Free;
     public float aspectRatio = 1f;
@@ -53,8 +48,6 @@ public class UIWidget : UIRect
     }
 
     public int depth { get { return mDepth; } set { mDepth = value; } }
-    public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
-    public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
 
     /// <summary>Would be drawn: active, enabled, and not faded out by itself or its panels.</summary>
     public bool isVisible
@@ -68,22 +61,18 @@ public class UIWidget : UIRect
         }
     }
 
-    public void SetDimensions(int w, int h) { mWidth = Math.Max(0, w); mHeight = Math.Max(0, h); }
     public virtual void MakePixelPerfect() { }
-    public virtual void MarkAsChanged() { }
 }
 
 public class UILabel : UIWidget
 {
     public enum Effect { None, Shadow, Outline, Outline8 }
-    public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
 
     [SerializeField] string mText = "";
     [SerializeField] int mFontSize = 20;
 
     public Color effectColor = Color.black;
     public Effect effectStyle = Effect.None;
-    public Overflow overflowMethod = Overflow.ShrinkContent;
     public Vector2 effectDistance = Vector2.one;
     public bool applyGradient;
     public Color gradientTop = Color.white;
@@ -97,19 +86,8 @@ public class UILabel : UIWidget
 
 public class UIBasicSprite : UIWidget
 {
-    public enum Type { Simple, Sliced, Tiled, Filled, Advanced }
-    public enum FillDirection { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-    public enum Flip { Nothing, Horizontally, Vertically, Both }
-
-    [SerializeField] protected Type mType = Type.Simple;
     [SerializeField] protected float mFillAmount = 1f;
-    [SerializeField] protected Flip mFlip = Flip.Nothing;
-    public FillDirection fillDirection = FillDirection.Radial360;
-    public bool invert;
-
-    public Type type { get { return mType; } set { mType = value; } }
     public float fillAmount { get { return mFillAmount; } set { mFillAmount = Mathf.Clamp01(value); } }
-    public Flip flip { get { return mFlip; } set { mFlip = value; } }
 }
 
 public class UISprite : UIBasicSprite

@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop: one frame loop that the host and the tests call. Each frame
-// advances Time by a fixed step, runs Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate and
+// advances Time by a fixed step, runs Start, FixedUpdate, Update, coroutines, LateUpdate and
 // end-of-frame coroutines, then destroys what was destroyed during the frame. It also holds the
 // scene roots, Instantiate's deep copy, and the life cycle calls (Awake, OnEnable, OnDisable,
 // OnDestroy, OnApplicationPause, OnApplicationQuit), all called by name as Unity does.
@@ -27,8 +27,6 @@ namespace UnityEngine
         public static bool QuitRequested { get; private set; }
         /// <summary>How many exceptions the game's scripts threw and the loop logged.</summary>
         public static int ExceptionCount { get; private set; }
-
-        internal class Invocation { public string method; public float time; public float repeat; }
 
         #region Scene
         internal static void AddRoot(GameObject go) { if (!s_roots.Contains(go)) s_roots.Add(go); }
@@ -297,7 +295,6 @@ namespace UnityEngine
             {
                 if (active) Disable(mb);
                 foreach (var co in mb.m_coroutines.ToArray()) co.Stop();
-                mb.m_invokes.Clear();
                 if (mb.m_awoken) Call(mb, "OnDestroy");
                 s_behaviours.Remove(mb);
             }
@@ -314,12 +311,6 @@ namespace UnityEngine
             Register(owner);
             co.Step();
             return co;
-        }
-
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
-        {
-            mb.m_invokes.Add(new Invocation { method = method, time = Time.time + time, repeat = repeat });
-            Register(mb);
         }
 
         internal static void WaitEndOfFrame(Coroutine co) { s_endOfFrame.Add(co); }
@@ -354,14 +345,6 @@ namespace UnityEngine
             foreach (var mb in s_behaviours.ToArray())
                 foreach (var co in mb.m_coroutines.ToArray())
                     if (!co.m_waitEndOfFrame && co.m_startFrame != Time.frameCount) co.Step();
-
-            foreach (var mb in Live())
-                foreach (var inv in mb.m_invokes.ToArray())
-                {
-                    if (inv.time > Time.time) continue;
-                    if (inv.repeat >= 0) inv.time += Math.Max(inv.repeat, FrameStep); else mb.m_invokes.Remove(inv);
-                    Call(mb, inv.method);
-                }
 
             foreach (var mb in Live()) if (mb.m_started) Call(mb, "LateUpdate");
 
@@ -416,7 +399,6 @@ namespace UnityEngine
     }
 
     public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -426,26 +408,9 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return !m_predicate(); } }
-    }
-
-    public class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return m_predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }

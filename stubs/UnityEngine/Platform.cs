@@ -20,10 +20,7 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = Engine.FrameStep;
-        public static float fixedTime { get { return time; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -39,27 +36,15 @@ namespace UnityEngine
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { Chinese = 6, English = 10, Thai = 35, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
     public static class Application
     {
         static string s_persistentDataPath = Path.GetFullPath("save");
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = 30;
-        public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "com.match3.game";
-        public static string bundleIdentifier { get { return identifier; } }
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         /// <summary>The save folder; the host sets it from its command line.</summary>
         public static string persistentDataPath
         {
@@ -67,54 +52,30 @@ namespace UnityEngine
             set { s_persistentDataPath = Path.GetFullPath(value); }
         }
         public static void Quit() { Engine.Quit(); }
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 640;
         public static int height { get; set; } = 1136;
-        public static float dpi { get { return 326f; } }
-        public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; } = true;
     }
-
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class SystemInfo
     {
         public static int systemMemorySize { get { return 2048; } }
-        public static int graphicsMemorySize { get { return 512; } }
         public static int graphicsShaderLevel { get { return 30; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static string deviceUniqueIdentifier { get { return "0123456789abcdef"; } }
-        public static string deviceModel { get { return "Headless Phone"; } }
-        public static string deviceName { get { return "headless"; } }
-        public static string operatingSystem { get { return "Android OS 9 / API-28"; } }
-        public static DeviceType deviceType { get { return DeviceType.Handheld; } }
-        public static bool supportsVibration { get { return false; } }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return false; } }
         static void Write(string level, object message)
         {
             Console.Error.WriteLine(level + (message ?? "Null"));
         }
         public static void Log(object message) { Write("", message); }
-        public static void Log(object message, Object context) { Write("", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
-        public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args)); }
         public static void LogError(object message) { Write("Error: ", message); }
-        public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args)); }
         public static void LogException(Exception e) { Engine.CountException(); Write("Exception: ", e); }
-        public static void Assert(bool condition) { if (!condition) Write("Assertion failed", ""); }
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
     }
 
     /// <summary>Kept in memory; written to "PlayerPrefs.txt" in the save folder by Save and on quit.</summary>
@@ -164,7 +125,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
@@ -184,16 +144,6 @@ namespace UnityEngine
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
-    public struct Touch
-    {
-        public int fingerId;
-        public Vector2 position;
-        public Vector2 deltaPosition;
-        public TouchPhase phase;
-        public int tapCount;
-    }
 
     /// <summary>The mouse (and one finger) as the host sets it; button edges are counted per frame.</summary>
     public static class Input
@@ -201,7 +151,6 @@ namespace UnityEngine
         static bool s_pressed, s_wasPressed, s_pending;
         static Vector3 s_position, s_lastPosition;
         static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>(), s_pendingKeys = new HashSet<KeyCode>();
-        public static bool multiTouchEnabled { get; set; }
 
         /// <summary>Sets where the pointer is and whether it is pressed from the next frame on.</summary>
         public static void SetMouse(Vector3 position, bool pressed)
@@ -209,8 +158,6 @@ namespace UnityEngine
             s_position = position;
             s_pending = pressed;
         }
-        /// <summary>Presses a key (such as Escape, the phone's back button) for the next frame.</summary>
-        public static void PressKey(KeyCode key) { s_pendingKeys.Add(key); }
 
         internal static void BeginFrame()
         {
@@ -227,20 +174,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return button == 0 && s_pressed; }
         public static bool GetMouseButtonDown(int button) { return button == 0 && s_pressed && !s_wasPressed; }
         public static bool GetMouseButtonUp(int button) { return button == 0 && !s_pressed && s_wasPressed; }
-        public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetKey(KeyCode key) { return s_keysDown.Contains(key); }
-        public static int touchCount { get { return s_pressed || s_wasPressed ? 1 : 0; } }
-        public static Touch GetTouch(int index)
-        {
-            var phase = s_pressed && !s_wasPressed ? TouchPhase.Began : !s_pressed ? TouchPhase.Ended
-                : mousePosition != s_lastPosition ? TouchPhase.Moved : TouchPhase.Stationary;
-            return new Touch { position = mousePosition, deltaPosition = mousePosition - s_lastPosition, phase = phase, tapCount = 1 };
-        }
-        public static float GetAxis(string axis) { return 0f; }
     }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>Screen and world are one plane: world (0, 0) is the screen's centre, one unit a pixel.</summary>
     public class Camera : Behaviour
@@ -249,34 +183,15 @@ namespace UnityEngine
         {
             get { return Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>(); }
         }
-        public static Camera current { get { return main; } }
-        public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>(); } }
-        public float orthographicSize { get; set; } = 1f;
-        public bool orthographic { get; set; } = true;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = -10f;
-        public float farClipPlane { get; set; } = 10f;
-        public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         public Vector3 ScreenToWorldPoint(Vector3 p) { return new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, p.z); }
         public Vector3 WorldToScreenPoint(Vector3 p) { return new Vector3(p.x + Screen.width / 2f, p.y + Screen.height / 2f, p.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 p) { return ScreenToWorldPoint(ViewportToScreenPoint(p)); }
-        public Vector3 WorldToViewportPoint(Vector3 p) { return ScreenToViewportPoint(WorldToScreenPoint(p)); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * Screen.width, p.y * Screen.height, p.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
     }
 
     public class TextAsset : Object
     {
         readonly byte[] m_bytes;
-        public TextAsset(string text) { m_bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         public TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text { get { return Encoding.UTF8.GetString(m_bytes); } }
         public byte[] bytes { get { return m_bytes; } }
@@ -290,7 +205,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return true; } }
     }
 
     /// <summary>No scene files: a load keeps the objects that are there and completes next frame.</summary>
@@ -298,7 +212,6 @@ namespace UnityEngine.SceneManagement
     {
         static Scene s_active = new Scene { name = "Main" };
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static Scene GetActiveScene() { return s_active; }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -311,7 +224,6 @@ namespace UnityEngine.SceneManagement
             });
             return op;
         }
-        public static void LoadScene(string sceneName) { LoadSceneAsync(sceneName); }
     }
 }
 
@@ -321,24 +233,13 @@ namespace UnityEngine
     public class AndroidJavaObject : IDisposable
     {
         public AndroidJavaObject(string className, params object[] args) { }
-        public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
         public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-        public T Get<T>(string fieldName) { return default(T); }
         public T GetStatic<T>(string fieldName) { return default(T); }
-        public void Set<T>(string fieldName, T value) { }
-        public void SetStatic<T>(string fieldName, T value) { }
         public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) : base(className) { }
-    }
-
-    public class AndroidJavaProxy
-    {
-        public AndroidJavaProxy(string javaInterface) { }
     }
 }

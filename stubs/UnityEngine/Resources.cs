@@ -46,10 +46,6 @@ namespace UnityEngine
             return result;
         }
 
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
-        public static void UnloadAsset(Object asset) { }
-        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-
         static GameObject LoadView(string path, string[] lines)
         {
             var root = new GameObject(Path.GetFileName(path), true) { m_isAsset = true };

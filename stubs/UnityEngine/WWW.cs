@@ -18,7 +18,6 @@ namespace UnityEngine
         public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
         public bool isDone { get { return m_task.IsCompleted; } }
         public override bool keepWaiting { get { return !isDone; } }
-        public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
         public Texture2D texture
         {
             get { var t = new Texture2D(); t.LoadImage(bytes); return t; }

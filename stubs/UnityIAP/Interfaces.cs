@@ -20,15 +20,7 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
 
-        void InitiatePurchase(Product product, string payload);
-
-        void InitiatePurchase(string productId, string payload);
-
         void InitiatePurchase(Product product);
-
-        void InitiatePurchase(string productId);
-
-        void ConfirmPendingPurchase(Product product);
     }
 
     public interface IPurchasingModule

@@ -15,11 +15,6 @@ namespace UnityEngine.Purchasing
             enabled = true;
         }
 
-        public ProductDefinition(string id, ProductType type)
-            : this(id, id, type)
-        {
-        }
-
         public string id { get; private set; }
 
         public string storeSpecificId { get; private set; }
@@ -45,14 +40,6 @@ namespace UnityEngine.Purchasing
     {
         private readonly Dictionary<string, string> m_ids = new Dictionary<string, string>();
 
-        public void Add(string id, params string[] stores)
-        {
-            foreach (string store in stores)
-            {
-                m_ids[store] = id;
-            }
-        }
-
         internal string ForStore(string store, string fallback)
         {
             string id;
@@ -73,11 +60,6 @@ namespace UnityEngine.Purchasing
     public static class GooglePlay
     {
         public const string Name = "GooglePlay";
-    }
-
-    public static class AppleAppStore
-    {
-        public const string Name = "AppleAppStore";
     }
 
     public class ProductMetadata
@@ -121,11 +103,6 @@ namespace UnityEngine.Purchasing
 
         public string receipt { get; internal set; }
 
-        public bool hasReceipt
-        {
-            get { return !string.IsNullOrEmpty(receipt); }
-        }
-
         public override bool Equals(object obj)
         {
             var other = obj as Product;
@@ -150,11 +127,6 @@ namespace UnityEngine.Purchasing
         public Product[] all
         {
             get { return m_products; }
-        }
-
-        public HashSet<Product> set
-        {
-            get { return new HashSet<Product>(m_products); }
         }
 
         public Product WithID(string id)

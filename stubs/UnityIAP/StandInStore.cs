@@ -58,31 +58,9 @@ namespace UnityEngine.Purchasing
             PurchasingDispatcher.NextFrame(() => Complete(known));
         }
 
-        public void InitiatePurchase(string productId, string payload)
-        {
-            Product known = m_products.WithID(productId);
-            if (known == null)
-            {
-                known = new Product(new ProductDefinition(productId, ProductType.Consumable), new ProductMetadata(string.Empty, productId, string.Empty, string.Empty, 0m), false);
-                Answer(known, PurchaseFailureReason.ProductUnavailable);
-                return;
-            }
-            InitiatePurchase(known, payload);
-        }
-
         public void InitiatePurchase(Product product)
         {
             InitiatePurchase(product, string.Empty);
-        }
-
-        public void InitiatePurchase(string productId)
-        {
-            InitiatePurchase(productId, string.Empty);
-        }
-
-        public void ConfirmPendingPurchase(Product product)
-        {
-            // Nothing is kept for a pending purchase: the stand-in store never delivers one again.
         }
 
         public T GetExtension<T>() where T : IStoreExtension
