@@ -21,12 +21,6 @@ public abstract class BaseApplication : MonoBehaviour
 {
     public static BaseApplication BaseSingleton { get; private set; }
 
-    /// <summary>Alias of BaseSingleton for callers that name the base class.</summary>
-    public static BaseApplication Singleton
-    {
-        get { return BaseSingleton; }
-    }
-
     public State mCurGameState;
     public StateEnum CurStateEnum { get; private set; }
 

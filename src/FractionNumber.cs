@@ -8,20 +8,9 @@ using UnityEngine;
 public class FractionNumber : MonoBehaviour
 {
     public string NumeratorSurName = "Num";
-    public string DenominatorSurName = "Num";
 
     protected int m_numerator;
     protected int m_denominator;
-
-    public int Numerator
-    {
-        get { return m_numerator; }
-    }
-
-    public int Denominator
-    {
-        get { return m_denominator; }
-    }
 
     public void SetNumber(int numerator, int denominator)
     {

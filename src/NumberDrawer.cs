@@ -21,12 +21,6 @@ public class NumberDrawer : MonoBehaviour
     bool m_digitsShown = true;
     UILabel m_label;
 
-    /// <summary>The number shown now.</summary>
-    public int Number
-    {
-        get { return m_shownNumber; }
-    }
-
     void Awake()
     {
         m_label = GetComponent<UILabel>();

@@ -8,11 +8,6 @@ public class TimeNumber : MonoBehaviour
 {
     protected int m_second;
 
-    public int Second
-    {
-        get { return m_second; }
-    }
-
     public void SetSecond(int second)
     {
         m_second = Mathf.Max(0, second);

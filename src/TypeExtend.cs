@@ -56,11 +56,6 @@ public static class TypeExtend
         go.transform.LocalPositionX(x);
     }
 
-    public static void LocalPositionY(this GameObject go, float y)
-    {
-        go.transform.LocalPositionY(y);
-    }
-
     public static void LocalScaleX(this Component c, float x)
     {
         c.transform.localScale = new Vector3(x, c.transform.localScale.y, c.transform.localScale.z);
