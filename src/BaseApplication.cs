@@ -21,6 +21,12 @@ public abstract class BaseApplication : MonoBehaviour
 {
     public static BaseApplication BaseSingleton { get; private set; }
 
+    /// <summary>The same instance; Match3Application hides it with its own typed Singleton.</summary>
+    public static BaseApplication Singleton
+    {
+        get { return BaseSingleton; }
+    }
+
     public State mCurGameState;
     public StateEnum CurStateEnum { get; private set; }
 
