@@ -23,12 +23,15 @@ namespace Game.Tests
         public void QuitSavesAndASecondStartKeepsTheProgress()
         {
             var data = HostRun.NewDataFolder();
-            HostRun.Start(data, "quit");
+            HostRun.Start(data, "wait 10", "quit");
             var firstStart = HostRun.Saved(data, "StartDate");
-            Assert.NotNull(firstStart);
+            float played = float.Parse(HostRun.Saved(data, "PlayTime"), System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(played, 10f, 30f);
 
-            HostRun.Start(data, "quit");
+            // The second session adds its play time to the first's and keeps the first start date.
+            HostRun.Start(data, "wait 10", "quit");
             Assert.Equal(firstStart, HostRun.Saved(data, "StartDate"));
+            Assert.InRange(float.Parse(HostRun.Saved(data, "PlayTime"), System.Globalization.CultureInfo.InvariantCulture), played + 10f, played + 30f);
         }
     }
 }
