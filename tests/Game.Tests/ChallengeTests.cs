@@ -27,23 +27,10 @@ namespace Game.Tests
         /// <summary>Runs host commands in the shared game and returns what they print.</summary>
         private string Run(params string[] commands)
         {
-            var old = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                foreach (var command in commands)
-                {
-                    m_game.Do(command);
-                }
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            Assert.DoesNotContain("error:", text.ToString());
-            Assert.DoesNotContain("no active node", text.ToString());
-            return text.ToString();
+            string text = m_game.Print(commands);
+            Assert.DoesNotContain("error:", text);
+            Assert.DoesNotContain("no active node", text);
+            return text;
         }
 
         /// <summary>Runs frames until the cloud's (failed) answer, which comes from another thread, is in.</summary>

@@ -35,6 +35,26 @@ namespace Game.Tests
             return done();
         }
 
+        /// <summary>Runs host commands and returns what they print.</summary>
+        public string Print(params string[] commands)
+        {
+            var old = System.Console.Out;
+            var text = new System.IO.StringWriter();
+            System.Console.SetOut(text);
+            try
+            {
+                foreach (var command in commands)
+                {
+                    Do(command);
+                }
+            }
+            finally
+            {
+                System.Console.SetOut(old);
+            }
+            return text.ToString();
+        }
+
         /// <summary>Runs one host command, e.g. "click CloseBtn".</summary>
         public void Do(string command)
         {

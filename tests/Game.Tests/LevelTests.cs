@@ -352,22 +352,9 @@ namespace Game.Tests
         /// <summary>Runs host commands in the shared game and returns what they printed.</summary>
         string Run(params string[] commands)
         {
-            var previous = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                foreach (var command in commands)
-                {
-                    m_game.Do(command);
-                }
-            }
-            finally
-            {
-                Console.SetOut(previous);
-            }
-            Assert.DoesNotContain("error:", output.ToString());
-            return output.ToString();
+            string output = m_game.Print(commands);
+            Assert.DoesNotContain("error:", output);
+            return output;
         }
     }
 }

@@ -154,18 +154,7 @@ namespace Game.Tests
         /// <summary>What the host's tree prints under the path.</summary>
         string Tree(string path)
         {
-            var old = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                m_game.Do("tree " + path);
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return text.ToString();
+            return m_game.Print("tree " + path);
         }
 
         /// <summary>The stage point's sprite name as the tree prints it.</summary>

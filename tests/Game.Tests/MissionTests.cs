@@ -221,18 +221,7 @@ namespace Game.Tests
     {
         public static string Tree(GameFixture game, string path)
         {
-            var old = Console.Out;
-            var text = new StringWriter();
-            Console.SetOut(text);
-            try
-            {
-                game.Do("tree " + path);
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return text.ToString();
+            return game.Print("tree " + path);
         }
 
         /// <summary>Runs frames until the tree under path shows what, for up to 20 s of game time.</summary>

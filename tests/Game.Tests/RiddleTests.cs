@@ -312,21 +312,7 @@ namespace Game.Tests
         /// <summary>Runs host commands in the shared game and returns what they printed.</summary>
         public static string Print(GameFixture game, params string[] commands)
         {
-            var old = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                foreach (var command in commands)
-                {
-                    game.Do(command);
-                }
-            }
-            finally
-            {
-                Console.SetOut(old);
-            }
-            return output.ToString();
+            return game.Print(commands);
         }
     }
 }
