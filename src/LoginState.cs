@@ -42,9 +42,16 @@ public class LoginState : State
         {
             PetManager.Singleton.CheckNormalPetUnlock();
         }
-        Initor.CheckMapInit();
         GlobalVars.CurAppFlow = TAppFlow.Map;
-        MapController.Instance.ShowMapObj();
+        if (MapController.Instance == null)
+        {
+            // Builds the map, which shows it.
+            Initor.CheckMapInit();
+        }
+        else
+        {
+            MapController.Instance.ShowMapObj();
+        }
         if (HudManager.Instance != null)
         {
             HudManager.Instance.ShowMapItems();
