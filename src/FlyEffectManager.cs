@@ -16,7 +16,7 @@ public class FlyEffectManager
 
     public static FlyEffectManager Singleton { get; private set; }
 
-    /// <summary>Creates the manager once, when the map is first built.</summary>
+    /// <summary>Creates the manager once, when the map or a level is first built.</summary>
     public static void CheckInit()
     {
         if (Singleton == null)

@@ -43,6 +43,8 @@ public class GameState : State
         {
             MapController.Instance.HideMapObj();
         }
+        // The level's windows fly their rewards even when no map was built before (the intro comic's level).
+        FlyEffectManager.CheckInit();
         m_gameArea = Match3Application.Singleton.LoadGameArea();
         m_gameArea.SetActive(true);
         if (HudManager.Instance != null)
@@ -51,15 +53,34 @@ public class GameState : State
         }
         UILoading.HideLoading();
 
-        // Riddles have no opening talk; the other levels start once theirs is over.
+        // Riddles have no opening talk; the other levels start once theirs is over. The first
+        // level after a blocker opened a new area tells that area's story before.
         if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle)
         {
             StartLevel();
         }
+        else if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal && GlobalVars.NeedPlayArearTip == 1)
+        {
+            var story = UIWindowManager.Singleton.GetUIWindow<UIStory>();
+            story.ShowWindow();
+            story.ShowAreaText(() =>
+            {
+                story.HideWindow(true);
+                GlobalVars.NeedPlayArearTip = 0;
+                DB.SetInt("NeedPlayArearTip", GlobalVars.NeedPlayArearTip);
+                TriggerStartDialog();
+            });
+        }
         else
         {
-            UIWindowManager.Singleton.GetUIWindow<UIDialog>().TriggerDialog(GlobalVars.CurStageNum, DialogTriggerPos.StageStart, StartLevel);
+            TriggerStartDialog();
         }
+    }
+
+    /// <summary>Starts the level once the stage's opening talk is over.</summary>
+    private void TriggerStartDialog()
+    {
+        UIWindowManager.Singleton.GetUIWindow<UIDialog>().TriggerDialog(GlobalVars.CurStageNum, DialogTriggerPos.StageStart, StartLevel);
     }
 
     public override void DoExit()
@@ -129,6 +150,19 @@ public class GameState : State
         var target = UIWindowManager.Singleton.GetUIWindow<UIStageTarget>();
         target.Mode = UIStageTarget.TargetMode.GameStart;
         target.ShowWindow();
+
+        // A stage's first-time guidance shows over it until the player has finished it once.
+        if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal && FtueManager.Instance != null && FtueManager.Instance.HasFtue())
+        {
+            if (FtueManager.Instance.CurrentFtue.ftueType == FTUEFlow.FTUEFlow_Step)
+            {
+                PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIFTUE>());
+            }
+            else
+            {
+                PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIFTUENew>());
+            }
+        }
     }
 
     /// <summary>Leaves the level for the map (the Login state) at once.</summary>

@@ -199,6 +199,7 @@ public class Match3Application : BaseApplication
         go12.transform.localPosition = new Vector3(0, 0, 0);
         go12.transform.localScale = new Vector3(1, 1, 1);
         go12.name = "UIHud";
+        new CookyHudManager();
     }
     #endregion
 
@@ -837,6 +838,7 @@ public class Match3Application : BaseApplication
             #region Step13
             new InGameNoticeManager();
             new CameraEffectManager();
+            new FtueManager();
             new FilterWord();
             TDGAMission.OnBegin("Init_6");
             TDGAMission.OnCompleted("Init_6");

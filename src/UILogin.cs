@@ -17,11 +17,18 @@ public class UILogin : UIWindow
         });
     }
 
-    /// <summary>Builds the HUD and enters the map.</summary>
+    /// <summary>
+    /// Enters the game: a new player's first start opens the intro comic, which starts stage 1;
+    /// any other start builds the HUD and enters the map.
+    /// </summary>
     public static void EnterGame()
     {
+        if (GameEnviroment.Instance.useComic && LocalUser.Current.FinishedStageCount == 0 && DB.GetInt("StarterStep_" + StarterStep.FinishComic) == 0)
+        {
+            LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIComic>());
+            return;
+        }
         Match3Application.Singleton.EnterLoading();
-        new CookyHudManager();
         LoginState.Instance.EnterMap();
     }
 }

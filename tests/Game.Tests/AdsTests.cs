@@ -13,7 +13,7 @@ namespace Game.Tests
         public void WithNoVideoReadyTheVideoOffersStayHiddenAndTheGameGoesOn()
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tHeartCount\t0\n");
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tHeartCount\t0\n");
             var run = HostRun.Start(data, "wait 2", "click Stage1", "frames 30", "tree UINoMoreHearts", "click CloseBtn", "frames 30",
                 "click AddCoinBtn", "frames 30", "click CloseBtn", "frames 30", "tree", "click Stage1", "frames 30", "tree UINoMoreHearts", "quit");
             var parts = Regex.Split(run.Output, "^clicked .*$", RegexOptions.Multiline);
@@ -36,7 +36,7 @@ namespace Game.Tests
             Assert.Contains("show native ad", HostRun.Start(HostRun.NewDataFolder(), pause).Errors);
 
             var data = HostRun.NewDataFolder();
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tAdsRemoved\t1\n");
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tAdsRemoved\t1\n");
             var run = HostRun.Start(data, pause);
             Assert.Contains("MainMenu/MainBtn", run.Output);
             Assert.DoesNotContain("show native ad", run.Errors);

@@ -13,10 +13,9 @@ namespace Game.Tests
         [Fact]
         public void AStageFromTheMapIsPlayedByDragging()
         {
-            var run = HostRun.Start(HostRun.NewDataFolder(),
-                "frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 200", "tree UIGameHead",
+            var run = HostRun.Start(HostRun.NewDataFolder(), LevelTests.Script(LevelTests.PlayStage1, "frames 100", "tree UIGameHead",
                 "drag 40 848 110 848", "frames 50", "tree UIGameHead", "tree Blocks",
-                "drag 320 638 320 568", "frames 100", "tree UIGameHead", "tree Blocks", "quit");
+                "drag 320 638 320 568", "frames 100", "tree UIGameHead", "tree Blocks", "quit"));
 
             // Before the swaps, after the swap that makes no line, after the line.
             var parts = run.Output.Split("dragged");
@@ -66,6 +65,7 @@ namespace Game.Tests
             GlobalVars.CurStageData = stage;
             GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
             BaseApplication.BaseSingleton.ChangeState((int)StateEnum.Game);
+            m_game.Print(LevelTests.EndTalk);
             for (int i = 0; i < 500 && Logic.GetGameFlow() != TGameFlow.EGameState_Playing; i++)
             {
                 m_game.Frames(1);

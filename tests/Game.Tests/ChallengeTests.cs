@@ -65,7 +65,7 @@ namespace Game.Tests
         public void HudKeepsTheChallengeEntryHiddenWhileOffline()
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tHasOpenChallenge\t1\n");
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tHasOpenChallenge\t1\n");
             var run = HostRun.Start(data, "frames 100", "tree UIHud", "click ChallengeBtn", "quit");
 
             Assert.Contains("MoneyNumber", run.Output);
@@ -217,6 +217,7 @@ namespace Game.Tests
             OpenLobby();
 
             PressStart();
+            Run(LevelTests.EndTalk);
             string level = Run("frames 200", "tree UIGameChallengeHead");
             Assert.Equal(StateEnum.Game, BaseApplication.BaseSingleton.CurStateEnum);
             Assert.Equal(TAppFlow.GameMode_Challenge, GlobalVars.CurAppFlow);

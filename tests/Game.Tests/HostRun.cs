@@ -14,10 +14,15 @@ namespace Game.Tests
         public string Output { get; private set; }
         public string Errors { get; private set; }
 
+        /// <summary>
+        /// A data folder whose save is a new player's who has seen the intro comic (else a start
+        /// opens it) and stage 1's guidance (else it holds the map's menu).
+        /// </summary>
         public static string NewDataFolder()
         {
             var dir = Path.Combine(Path.GetTempPath(), "m3-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "PlayerPrefs.txt"), "i\tStarterStep_FinishComic\t1\ni\tStageFTUEFinished\t1\n");
             return dir;
         }
 

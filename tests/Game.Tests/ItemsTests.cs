@@ -21,7 +21,7 @@ namespace Game.Tests
         static string Prepare(params string[] lines)
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllLines(Path.Combine(data, "PlayerPrefs.txt"), lines);
+            File.AppendAllLines(Path.Combine(data, "PlayerPrefs.txt"), lines);
             return data;
         }
 

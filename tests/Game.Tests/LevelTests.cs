@@ -16,16 +16,18 @@ namespace Game.Tests
     /// </summary>
     public class LevelTests
     {
-        internal static readonly string[] PlayStage1 = { "frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 100" };
+        /// <summary>Taps through stage 1's opening talk: each line is finished, then passed.</summary>
+        internal static readonly string[] EndTalk = { "frames 30", "click UIDialog/Dialog", "click UIDialog/Dialog", "click UIDialog/Dialog", "click UIDialog/Dialog" };
+        internal static readonly string[] PlayStage1 = Script("frames 100", "click Stage1", "frames 30", "click PlayBtn", EndTalk, "frames 100");
 
         [Fact]
         public void StageInfoShowsTheStageClosesAndPlaySpendsAHeartToStartTheLevel()
         {
             var data = HostRun.NewDataFolder();
-            var run = HostRun.Start(data, "frames 100", "click Stage1", "frames 30", "tree UIStageInfo",
+            var run = HostRun.Start(data, Script("frames 100", "click Stage1", "frames 30", "tree UIStageInfo",
                 "click CloseBtn", "frames 30", "click PlayBtn",
-                "click Stage1", "frames 30", "click PlayBtn", "frames 10", "tree UIStageTarget",
-                "frames 100", "tree NGUIRootGameArea", "quit");
+                "click Stage1", "frames 30", "click PlayBtn", EndTalk, "frames 10", "tree UIStageTarget",
+                "frames 100", "tree NGUIRootGameArea", "quit"));
 
             Assert.Contains("StageLabel (0,0) label=\"Level 1\"", run.Output);
             Assert.Contains("TargetItem1 (0,0) sprite=Block1", run.Output);
@@ -41,6 +43,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Stage1TalksBeforeItStartsLineByLineAtEachTap()
+        {
+            var run = HostRun.Start(HostRun.NewDataFolder(), "frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 30",
+                "tree UIDialog", "click UIDialog/Dialog", "tree UIDialog", "click UIDialog/Dialog", "click UIDialog/Dialog",
+                "tree NGUIRootGameArea", "click UIDialog/Dialog", "frames 50", "tree UIGameHead", "quit");
+
+            var taps = run.Output.Split("clicked NGUIRootUI/CenterAnchor/UIDialog/Dialog");
+            Assert.Contains("DialogImg (0,0) sprite=StoryHead1", taps[0]);
+            Assert.DoesNotContain("DialogContent (0,0) label=\"Hello! The candy shop is empty and the sweets are all mixed up.\"", taps[0]);
+            // The first tap shows all of the line being typed; the next one goes on to the next line.
+            Assert.Contains("DialogContent (0,0) label=\"Hello! The candy shop is empty and the sweets are all mixed up.\"", taps[1]);
+            Assert.DoesNotContain("UIGameHead", taps[3]);
+            Assert.Contains("MoveStep (0,0) label=\"20\"", taps[4]);
+            Assert.DoesNotContain("Exception", run.Errors);
+        }
+
+        [Fact]
+        public void Stage1GuidanceShowsItsStepsOneATapOnceForGood()
+        {
+            var data = HostRun.NewDataFolder();
+            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tStarterStep_FinishComic\t1\n");
+            var run = HostRun.Start(data, Script(PlayStage1, "tree UIFTUE", "click UIFTUE/Mask", "tree UIFTUE",
+                "click UIFTUE/Mask", "frames 10", "tree UIFTUE", "quit"));
+
+            var steps = run.Output.Split("clicked NGUIRootUI/CenterAnchor/UIFTUE/Mask");
+            Assert.Contains("DialogContent (0,0) label=\"Swap two pieces to make a line of three.\"", steps[0]);
+            Assert.Contains("DialogContent (0,0) label=\"Reach the target before the moves run out!\"", steps[1]);
+            Assert.DoesNotContain("UIFTUE", steps[2]);
+            Assert.Equal("1", HostRun.Saved(data, "StageFTUEFinished"));
+
+            var again = HostRun.Start(data, Script(PlayStage1, "tree UIFTUE", "quit"));
+            Assert.DoesNotContain("UIFTUE", again.Output);
+        }
+
+        [Fact]
         public void QuitWindowResumesOrQuitsToTheRetryWindowWhichPlaysAgain()
         {
             var data = HostRun.NewDataFolder();
@@ -48,7 +85,7 @@ namespace Game.Tests
                 "click MainBtn", "click OutBtn1", "frames 30", "tree UIQuitGame", "click GoBackBtn", "frames 30",
                 "drag 320 638 320 568", "frames 100", "tree UIGameHead",
                 "click MainBtn", "click OutBtn1", "frames 30", "click QuitBtn", "wait 2", "tree UIRetry",
-                "click RetryBtn", "frames 30", "click PlayBtn", "frames 100", "tree MoveStep", "quit"));
+                "click RetryBtn", "frames 30", "click PlayBtn", EndTalk, "frames 100", "tree MoveStep", "quit"));
 
             Assert.Contains("LevelBoardText (0,0) label=\"Level 1\"", run.Output);
             // Back in the level, a swap counts a step and the red it took.
@@ -122,7 +159,7 @@ namespace Game.Tests
         }
 
         /// <summary>A host script of the commands and command lists given.</summary>
-        static string[] Script(params object[] parts)
+        internal static string[] Script(params object[] parts)
         {
             return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
         }
@@ -131,7 +168,7 @@ namespace Game.Tests
         static string DataWith(params string[] lines)
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllLines(Path.Combine(data, "PlayerPrefs.txt"), lines);
+            File.AppendAllLines(Path.Combine(data, "PlayerPrefs.txt"), lines);
             return data;
         }
 
@@ -324,7 +361,7 @@ namespace Game.Tests
         void PlayStage1()
         {
             HeartManager.AddHeart();
-            Run("frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 100");
+            Run(LevelTests.PlayStage1);
         }
 
         /// <summary>Plays the last step, with a swap that takes no red.</summary>

@@ -34,7 +34,7 @@ namespace Game.Tests
         public void HudShowsTheSavedHeartsAndItsMusicAndSoundSwitchesSurviveARestart()
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"),
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"),
                 "i\tHeartCount\t2\ns\tHeartTime\t" + DateTime.UtcNow.Ticks + "\n");
             // Music is switched off in the HUD's menu, sound in the settings window.
             var first = HostRun.Start(data, "wait 1", "tree UIHud", "click MainBtn", "frames 3", "click MusicBtn",
@@ -57,7 +57,7 @@ namespace Game.Tests
         public void HudButtonsOpenTheirWindowsAndQuitEndsTheGame()
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"),
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"),
                 "i\tHeartCount\t2\ns\tHeartTime\t" + DateTime.UtcNow.Ticks + "\n");
             var run = HostRun.Start(data, "wait 1", "click MainBtn", "frames 3",
                 "click HelpBtn", "wait 1", "tree UIHowToPlay", "click UIHowToPlay/Board/CloseBtn", "wait 1",
@@ -83,7 +83,7 @@ namespace Game.Tests
     [Collection("Game")]
     public class MapRuleTests : IDisposable
     {
-        static readonly string[] IntKeys = { "StageAvailableCount", "FinishedStageCount", "PassedBlockerStage", "NeedMoveHeadToNextStage", "Coins", "HeartCount", "DailyGetRewardDay", "DailyRewardedDay" };
+        static readonly string[] IntKeys = { "StageAvailableCount", "FinishedStageCount", "PassedBlockerStage", "NeedMoveHeadToNextStage", "Coins", "HeartCount", "DailyGetRewardDay", "DailyRewardedDay", "NeedPlayArearTip" };
         static readonly string[] TextKeys = { "StageStars", "HeartTime", "EveryDayFlag" };
 
         static readonly PurchasedItem[] Items = { PurchasedItem.ItemPreGame_UnlockLevel, PurchasedItem.ItemInGame_Hammer };
@@ -181,7 +181,7 @@ namespace Game.Tests
             DB.SetInt("NeedMoveHeadToNextStage", 1);
             DB.Save();
             var data = HostRun.NewDataFolder();
-            File.Copy(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"), Path.Combine(data, "PlayerPrefs.txt"));
+            File.Copy(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"), Path.Combine(data, "PlayerPrefs.txt"), true);
 
             var run = HostRun.Start(data, "wait 1", "click StartBtn", "frames 1", "tree Head", "wait 2", "tree Map3D", "quit");
 
@@ -200,19 +200,19 @@ namespace Game.Tests
         [Fact]
         public void BlockerPassesWithAnOwnedItemOrCoinsAndRefusesTooFewCoins()
         {
-            SetProgress(16, 15, Enumerable.Repeat(1, 15).ToArray());
+            SetProgress(21, 20, Enumerable.Repeat(1, 20).ToArray());
             int coins = LocalUser.Current.Coins;
             if (coins >= 150) PaymentManager.GetInstance().ConsumeCoins(coins - 100);
 
             m_game.Do("click Blocker1");
             Assert.Equal("UIBlocker", Popup());
-            Assert.Contains("StarCountLabel (0,0) label=\"15/30\"", Tree("UIBlocker"));
+            Assert.Contains("StarCountLabel (0,0) label=\"20/30\"", Tree("UIBlocker"));
             m_game.Do("click BuyBtn");
             m_game.Frames(30);
             // Too few coins: the store opens and the blocker holds.
             Assert.Equal("UIStore", Popup());
             Assert.Equal(0, DB.GetInt("PassedBlockerStage"));
-            Assert.Equal("MapPointLock", Point(16));
+            Assert.Contains("MapArea1 ", Tree("Map3D"));
             CloseAll();
 
             GameUserItemManager.Instance.AddItem(PurchasedItem.ItemPreGame_UnlockLevel, 1);
@@ -223,27 +223,27 @@ namespace Game.Tests
             // The owned item is used first; the coins stay.
             Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemPreGame_UnlockLevel));
             Assert.Equal(before, LocalUser.Current.Coins);
-            Assert.Equal(16, DB.GetInt("PassedBlockerStage"));
+            Assert.Equal(21, DB.GetInt("PassedBlockerStage"));
             Assert.Contains("UIFlash", Tree("NGUIRootUI/CenterAnchor"));
             Assert.Null(Popup());
             m_game.Frames(100);
-            Assert.Equal("MapPointStar0", Point(16));
-            Assert.Matches(@"Stage16 \(.*\n.*\n +Current ", Tree("Stage16"));
-            Assert.Contains("Head (0,1776)", Tree("Areas/Head"));
+            Assert.Equal("MapPointStar0", Point(21));
+            Assert.Matches(@"Stage21 \(.*\n.*\n +Current ", Tree("Stage21"));
+            Assert.Contains("Head (-150,126)", Tree("Areas/Head"));
 
             DB.DeleteKey("PassedBlockerStage");
-            SetProgress(16, 15);
+            SetProgress(21, 20);
             PaymentManager.GetInstance().AddCoins(100);
             m_game.Do("click Blocker1");
             m_game.Do("click BuyBtn");
             Assert.Equal(before + 100 - 150, LocalUser.Current.Coins);
-            Assert.Equal(16, DB.GetInt("PassedBlockerStage"));
+            Assert.Equal(21, DB.GetInt("PassedBlockerStage"));
         }
 
         [Fact]
         public void StarsShortOfTheBlockerListStagesToReplayAndEnoughStarsPassIt()
         {
-            SetProgress(16, 15, new[] { 3, 1, 3, 2 }.Concat(Enumerable.Repeat(1, 11)).ToArray());
+            SetProgress(21, 20, new[] { 3, 1, 3, 2 }.Concat(Enumerable.Repeat(1, 16)).ToArray());
             m_game.Do("click Blocker1");
             m_game.Do("click CollectMoreStar");
             Assert.Equal("UIGetMoreStar", Popup());
@@ -259,20 +259,46 @@ namespace Game.Tests
             Assert.Contains("label=\"Level 2\"", Tree("UIStageInfo/StageBoard/StageLabel"));
             CloseAll();
 
-            SetProgress(16, 15, Enumerable.Repeat(2, 15).ToArray());
-            m_game.Do("click Stage16");
+            SetProgress(21, 20, Enumerable.Repeat(2, 20).ToArray());
+            m_game.Do("click Blocker1");
             Assert.Equal("UIBlockComplete", Popup());
-            Assert.Contains("label=\"[88ff88]30[-]/30\"", Tree("UIBlockComplete"));
+            Assert.Contains("label=\"[88ff88]40[-]/30\"", Tree("UIBlockComplete"));
             m_game.Do("click UIBlockComplete/Board/ConfirmBtn");
-            Assert.Equal(16, DB.GetInt("PassedBlockerStage"));
+            Assert.Equal(21, DB.GetInt("PassedBlockerStage"));
             Assert.Null(Popup());
             m_game.Frames(100);
-            Assert.Equal("MapPointStar0", Point(16));
+            Assert.Equal("MapPointStar0", Point(21));
+        }
+
+        [Fact]
+        public void PassingTheAreaBlockerTellsTheNewAreasStoryOnceInItsFirstLevelWhichCanThenBeQuit()
+        {
+            SetProgress(21, 20, Enumerable.Repeat(2, 20).ToArray());
+            HeartManager.AddHeart();
+            m_game.Do("click Blocker1");
+            m_game.Do("click UIBlockComplete/Board/ConfirmBtn");
+            Assert.Equal(1, DB.GetInt("NeedPlayArearTip"));
+
+            var story = m_game.Print("wait 2", "click Stage21", "frames 30", "click PlayBtn", "frames 30", "tree UIStory");
+            Assert.Contains("DialogContent (0,0) label=\"A new land!", story);
+            // The level cannot be quit while the story is told; each tap shows the next tip once the last is typed.
+            m_game.Do("click MainBtn");
+            m_game.Do("click OutBtn1");
+            Assert.Null(GameState.Instance.GetPopUpWindow());
+            Assert.Contains("label=\"The stages get harder", m_game.Print("wait 4", "click UIStory/Dialog", "wait 4", "tree UIStory"));
+            var level = m_game.Print("click UIStory/Dialog", "frames 100", "tree");
+            Assert.DoesNotContain("UIStory (", level);
+            Assert.Contains("MoveStep (", level);
+            Assert.Equal(0, DB.GetInt("NeedPlayArearTip"));
+
+            m_game.Print("click MainBtn", "click OutBtn1", "frames 30", "click QuitBtn", "wait 2", "click MapBtn", "frames 100");
+            Assert.Equal(StateEnum.Login, BaseApplication.BaseSingleton.CurStateEnum);
         }
 
         [Fact]
         public void TheNextAreaOpensWithTheHeadFlyingInAndTheOverviewAndPortalsChangeAreas()
         {
+            DB.SetInt("PassedBlockerStage", 21);
             SetProgress(21, 20, Enumerable.Repeat(3, 20).ToArray());
             var map = Tree("Map3D");
             Assert.Contains("MapArea2 ", map);

@@ -67,7 +67,7 @@ namespace Game.Tests
         public void WithPushOffQuitSchedulesNothing()
         {
             var data = HostRun.NewDataFolder();
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tUsePush\t0\n");
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tUsePush\t0\n");
             var run = HostRun.Start(data, "quit");
             Assert.DoesNotContain("Notifications scheduled", run.Errors);
             Assert.Null(HostRun.Saved(data, "PushBackTime"));

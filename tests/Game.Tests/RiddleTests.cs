@@ -284,7 +284,7 @@ namespace Game.Tests
                 DB.ClearCoreResourceChange();
             }
             var folder = HostRun.NewDataFolder();
-            File.WriteAllLines(Path.Combine(folder, "PlayerPrefs.txt"), lines);
+            File.AppendAllLines(Path.Combine(folder, "PlayerPrefs.txt"), lines);
             return folder;
         }
 

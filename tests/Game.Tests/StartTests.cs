@@ -1,8 +1,12 @@
+using System.IO;
 using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The start: loading to 100 %, then the map with the HUD; progress survives a restart.</summary>
+    /// <summary>
+    /// The start: loading to 100 %, then the map with the HUD (a new player's first start opens the
+    /// intro comic instead); progress survives a restart.
+    /// </summary>
     public class StartTests
     {
         [Fact]
@@ -17,6 +21,29 @@ namespace Game.Tests
             Assert.Contains("HeartCount (0,0) label=\"5\"", run.Output);
             Assert.Contains("MoneyNumber (0,0) label=\"0\"", run.Output);
             Assert.DoesNotContain("Exception", run.Errors);
+        }
+
+        [Fact]
+        public void ANewPlayersFirstStartShowsTheComicWhoseSkipPlaysStage1AndTheMapFollowsTheLevel()
+        {
+            var data = HostRun.NewDataFolder();
+            File.Delete(Path.Combine(data, "PlayerPrefs.txt"));
+            using (var game = new HostSession(data))
+            {
+                var comic = game.Do("frames 100", "tree");
+                Assert.Contains("SkipLabel (0,0) label=\"Tap to go on\"", comic);
+                Assert.DoesNotContain("Stage1 ", comic);
+                game.Do(LevelTests.Script("click BtSkip", LevelTests.EndTalk, "click UIFTUE/Mask", "click UIFTUE/Mask", "frames 100"));
+                Assert.Contains("ResultLabel (0,0) label=\"Level complete!\"", LevelTests.PlayToTheResult(game));
+                var map = game.Do("click MapBtn", "frames 100", "tree");
+                Assert.Contains("Stage2 ", map);
+                Assert.Contains("HeartCount (0,0) label=", map);
+                Assert.DoesNotContain("Exception", game.Quit());
+            }
+
+            var again = HostRun.Start(data, "frames 100", "tree", "click StartBtn", "frames 100", "tree Map3D", "quit");
+            Assert.DoesNotContain("UIComic", again.Output);
+            Assert.Contains("Stage2 ", again.Output);
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Game.Tests
         {
             var data = HostRun.NewDataFolder();
             var expires = DateTime.Now.AddSeconds(120).Ticks;
-            File.WriteAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tTimeBag\t13\ns\tTimeBagExpireDate\t" + expires + "\n");
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tTimeBag\t13\ns\tTimeBagExpireDate\t" + expires + "\n");
 
             // The coin tab is shown twice before the offer is bought.
             var run = InStore(data, "tree BuyItem0Btn", "click TabBtn1", "click TabBtn3", "click TimeBagBtn", "frames 10",
