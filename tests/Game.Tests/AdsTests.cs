@@ -6,26 +6,20 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Ads through the adapter to the ad SDK stand-in, where no ad is ever ready (issue 12).</summary>
+    /// <summary>Ads through the adapter to the ad SDK stand-in, where no ad is ever ready.</summary>
     public class AdsTests
     {
         [Fact]
         public void WithNoVideoReadyTheVideoOffersStayHiddenAndTheGameGoesOn()
         {
-            var data = HostRun.NewDataFolder();
-            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "i\tHeartCount\t0\n");
-            var run = HostRun.Start(data, "wait 2", "click Stage1", "frames 30", "tree UINoMoreHearts", "click CloseBtn", "frames 30",
-                "click AddCoinBtn", "frames 30", "click CloseBtn", "frames 30", "tree", "click Stage1", "frames 30", "tree UINoMoreHearts", "quit");
+            var run = HostRun.Start(HostRun.NewDataFolder(), "wait 2", "click AddCoinBtn", "frames 30", "click CloseBtn", "frames 30", "tree", "quit");
             var parts = Regex.Split(run.Output, "^clicked .*$", RegexOptions.Multiline);
 
-            // Out of lives: the board of other ways to a life instead of the free-life video.
-            Assert.Contains("AdBoard", parts[1]);
-            Assert.DoesNotContain("WatchVideoBtn", parts[1]);
             // Fewer than 100 coins: closing the store closes it instead of offering the coins video.
-            Assert.DoesNotContain("UIStore", parts[4]);
-            Assert.DoesNotContain("UIAdsGetCoins", parts[4]);
-            Assert.DoesNotContain("VideoADBtn", parts[4]);
-            Assert.Contains("UINoMoreHearts", parts[5]);
+            Assert.DoesNotContain("UIStore", parts[2]);
+            Assert.DoesNotContain("UIAdsGetCoins", parts[2]);
+            Assert.DoesNotContain("VideoADBtn", parts[2]);
+            Assert.Contains("Stage1 ", parts[2]);
             Assert.DoesNotContain("Exception", run.Errors);
         }
 

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The challenge (issue 10): its lobby, the windows it opens, a run, and the rules beneath.
+    /// The challenge: its lobby, the windows it opens, a run, and the rules beneath.
     /// Offline (always here) the HUD hides its challenge board, so the host cannot click into the
     /// lobby; and the lobby hides its own ChallengeBtn on every show. The tests in the shared game
     /// therefore open the lobby through the HUD button's own handler and start a run through the

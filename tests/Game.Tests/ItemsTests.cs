@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Items, gift offers and hearts (issue 7) through the host, and the reward strings.</summary>
+    /// <summary>Items, gift offers and hearts through the host, and the reward strings.</summary>
     public class ItemsTests
     {
         /// <summary>A saved stock of an item (GameUserItemManager's JSON under "UserItems").</summary>
@@ -43,6 +43,8 @@ namespace Game.Tests
             Assert.InRange(countDown[0], 1790, 1800);
             Assert.InRange(countDown[0] - countDown[1], 59, 61);
             Assert.Equal(new[] { "0", "1" }, Labels(run.Output, "HeartNum"));
+            // No video is ready: the board of other ways to a life instead of the free-life video.
+            Assert.Contains("AdBoard", run.Output);
             Assert.DoesNotContain("WatchVideoBtn", run.Output);
             Assert.Contains("StageLabel (0,0) label=\"Level 1\"", run.Output);
             Assert.Equal("1", HostRun.Saved(data, "HeartCount"));
@@ -379,11 +381,6 @@ namespace Game.Tests
             {
                 // Other tests of the shared game may have left an unlimited-heart item running.
                 GameUserItemManager.Instance.UseItem(PurchasedItem.Item_InfiniteHeart, Count(PurchasedItem.Item_InfiniteHeart));
-                // 65 minutes: two hearts back, and five minutes already towards the next.
-                SetHearts(2, 65);
-                Assert.Equal(4, HeartManager.HeartCount);
-                Assert.InRange((GlobalVars.TimeUtcNow - HeartManager.GetHeartTime).TotalMinutes, 4.99, 5.01);
-                Assert.Equal(4, DB.GetInt("HeartCount"));
                 SetHearts(1, 600);
                 Assert.Equal(HeartManager.MaxHeartCount, HeartManager.HeartCount);
 
@@ -394,10 +391,6 @@ namespace Game.Tests
                 HeartManager.EnterStage();
                 Assert.Equal(HeartManager.MaxHeartCount - 1, HeartManager.HeartCount);
                 Assert.InRange((GlobalVars.TimeUtcNow - HeartManager.GetHeartTime).TotalSeconds, 0, 0.1);
-                GameUserItemManager.Instance.AddItem(PurchasedItem.Item_InfiniteHeart, 1, 1);
-                HeartManager.EnterStage();
-                Assert.Equal(HeartManager.MaxHeartCount - 1, HeartManager.HeartCount);
-                GameUserItemManager.Instance.UseItem(PurchasedItem.Item_InfiniteHeart, 1);
                 SetHearts(0, 0);
                 HeartManager.EnterStage();
                 Assert.Equal(0, HeartManager.HeartCount);

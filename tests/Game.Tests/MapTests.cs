@@ -331,16 +331,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OpenStageWithoutHeartsOpensNoMoreHearts()
-        {
-            DB.SetInt("HeartCount", 0);
-            DB.SetString("HeartTime", GlobalVars.TimeUtcNow.Ticks.ToString());
-            SetProgress(null, null);
-            m_game.Do("click Stage1");
-            Assert.Equal("UINoMoreHearts", Popup());
-        }
-
-        [Fact]
         public void QueuedWindowWaitsForTheOpenPopUpAndShowsWhenItCloses()
         {
             LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UISetting>());

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Missions, achievements, the daily reward, in-game notices and notifications (issue 11).
+    /// Missions, achievements, the daily reward, in-game notices and notifications.
     /// </summary>
     public class MissionTests
     {

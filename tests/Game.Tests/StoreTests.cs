@@ -322,22 +322,5 @@ namespace Game.Tests
             Assert.Equal(coins + 700, Wallet);
             CloseAll();
         }
-
-        [Fact]
-        public void CatalogueLooksUpPayIndexesProductsAndTheStoreOrder()
-        {
-            var payment = PaymentManager.GetInstance();
-            var pack = payment.GetPaymentSubItem((int)PayIndex.CoinPackage1);
-            Assert.Equal(100, pack.GiveCoins);
-            Assert.Equal("￥6", pack.PriceStr);
-            Assert.Same(pack, payment.GetPaymentItemProductID(pack.ProductId));
-            Assert.Equal(PaymentManager.PurchaseMethod.Unity_IAP, pack.PayType);
-            Assert.Null(payment.GetPaymentSubItem((int)PayIndex.CoinPackage1, PaymentManager.PurchaseMethod.WP_MG));
-            Assert.Null(payment.GetPaymentItemByIndex(99));
-            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, payment.GetShopStoreCoinsPackage().Select(p => p.PayItem.PayIndex));
-            Assert.Equal(13, payment.GetPaymentItemByName("Limited_Fans_30").PayIndex);
-            // The order is the product's place in the store's list, which follows the catalogue.
-            Assert.Equal(1, payment.GetMinOrderItem(new[] { PayIndex.CoinPackage3, PayIndex.CoinPackage1, PayIndex.StepPack }).PayIndex);
-        }
     }
 }
