@@ -156,36 +156,14 @@ public class UICamera : MonoBehaviour
     }
 }
 
-/// <summary>Forwards the UI messages an object gets to its delegates: UIEventListener.Get(go).onClick += ...</summary>
+/// <summary>Forwards the clicks an object gets to its delegate: UIEventListener.Get(go).onClick += ...</summary>
 public class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
-    public delegate void FloatDelegate(GameObject go, float delta);
-    public delegate void VectorDelegate(GameObject go, Vector2 delta);
-    public delegate void ObjectDelegate(GameObject go, GameObject obj);
 
     public VoidDelegate onClick;
-    public VoidDelegate onDoubleClick;
-    public BoolDelegate onHover;
-    public BoolDelegate onPress;
-    public BoolDelegate onSelect;
-    public FloatDelegate onScroll;
-    public VoidDelegate onDragStart;
-    public VectorDelegate onDrag;
-    public VoidDelegate onDragEnd;
-    public ObjectDelegate onDrop;
 
     void OnClick() { if (onClick != null) onClick(gameObject); }
-    void OnDoubleClick() { if (onDoubleClick != null) onDoubleClick(gameObject); }
-    void OnHover(bool isOver) { if (onHover != null) onHover(gameObject, isOver); }
-    void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
-    void OnSelect(bool selected) { if (onSelect != null) onSelect(gameObject, selected); }
-    void OnScroll(float delta) { if (onScroll != null) onScroll(gameObject, delta); }
-    void OnDragStart() { if (onDragStart != null) onDragStart(gameObject); }
-    void OnDrag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
-    void OnDragEnd() { if (onDragEnd != null) onDragEnd(gameObject); }
-    void OnDrop(GameObject go) { if (onDrop != null) onDrop(gameObject, go); }
 
     /// <summary>The object's listener, added if it has none.</summary>
     public static UIEventListener Get(GameObject go)
@@ -271,9 +249,6 @@ public class UIButton : UIButtonColor
 
     public List<EventDelegate> onClick = new List<EventDelegate>();
     public string normalSprite;
-    public string hoverSprite;
-    public string pressedSprite;
-    public string disabledSprite;
     public bool pixelSnap;
 
     [SerializeField] bool mIsEnabled = true;
@@ -308,9 +283,7 @@ public class UIButton : UIButtonColor
         base.SetState(state, instant);
         var sprite = TargetWidget as UISprite;
         if (sprite == null) return;
-        string name = state == State.Hover ? hoverSprite : state == State.Pressed ? pressedSprite
-            : state == State.Disabled ? disabledSprite : normalSprite;
-        if (!string.IsNullOrEmpty(name)) sprite.spriteName = name;
+        if (state == State.Normal && !string.IsNullOrEmpty(normalSprite)) sprite.spriteName = normalSprite;
     }
 
     protected virtual void OnClick()

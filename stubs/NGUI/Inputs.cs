@@ -12,7 +12,6 @@ public class UIInput : MonoBehaviour
     public static UIInput current;
 
     public UILabel label;
-    public int characterLimit;
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     [SerializeField] string mValue = "";
@@ -34,7 +33,6 @@ public class UIInput : MonoBehaviour
         set
         {
             value = value ?? "";
-            if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
             bool changed = value != mValue;
             mValue = value;
             UpdateLabel();
@@ -75,8 +73,6 @@ public class UIToggle : MonoBehaviour
     public static UIToggle current;
 
     public int group;
-    public UIWidget activeSprite;
-    public bool optionCanBeNone;
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     [SerializeField] bool mValue;
@@ -88,8 +84,8 @@ public class UIToggle : MonoBehaviour
 
     void Set(bool state, bool notify)
     {
-        if (state == mValue) { ShowState(); return; }
-        if (!state && group != 0 && !optionCanBeNone && OthersOn() == 0) return; // one of a group stays on
+        if (state == mValue) return;
+        if (!state && group != 0 && OthersOn() == 0) return; // one of a group stays on
         if (state && group != 0)
             foreach (var other in FindObjectsOfType<UIToggle>())
                 if (other != this && other.group == group && other.mValue) other.Apply(false, notify);
@@ -99,7 +95,6 @@ public class UIToggle : MonoBehaviour
     void Apply(bool state, bool notify)
     {
         mValue = state;
-        ShowState();
         if (!notify) return;
         var prev = current;
         current = this;
@@ -113,11 +108,6 @@ public class UIToggle : MonoBehaviour
         foreach (var other in FindObjectsOfType<UIToggle>())
             if (other != this && other.group == group && other.mValue) n++;
         return n;
-    }
-
-    void ShowState()
-    {
-        if (activeSprite != null) activeSprite.alpha = mValue ? 1f : 0f;
     }
 
     void OnClick()
