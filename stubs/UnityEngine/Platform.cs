@@ -143,14 +143,11 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323 }
-
     /// <summary>The mouse (and one finger) as the host sets it; button edges are counted per frame.</summary>
     public static class Input
     {
         static bool s_pressed, s_wasPressed, s_pending;
-        static Vector3 s_position, s_lastPosition;
-        static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>(), s_pendingKeys = new HashSet<KeyCode>();
+        static Vector3 s_position;
 
         /// <summary>Sets where the pointer is and whether it is pressed from the next frame on.</summary>
         public static void SetMouse(Vector3 position, bool pressed)
@@ -163,10 +160,6 @@ namespace UnityEngine
         {
             s_wasPressed = s_pressed;
             s_pressed = s_pending;
-            s_keysDown.Clear();
-            s_keysDown.UnionWith(s_pendingKeys);
-            s_pendingKeys.Clear();
-            s_lastPosition = mousePosition;
             mousePosition = s_position;
         }
 
@@ -200,28 +193,13 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     /// <summary>No scene files: a load keeps the objects that are there and completes next frame.</summary>
     public static class SceneManager
     {
-        static Scene s_active = new Scene { name = "Main" };
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             var op = new AsyncOperation();
-            Engine.NextFrame(() =>
-            {
-                s_active = new Scene { name = sceneName };
-                op.Complete();
-                sceneLoaded?.Invoke(s_active, mode);
-            });
+            Engine.NextFrame(() => op.Complete());
             return op;
         }
     }
