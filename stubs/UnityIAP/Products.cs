@@ -64,24 +64,12 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string priceString)
         {
             localizedPriceString = priceString;
-            localizedTitle = title;
-            localizedDescription = description;
-            isoCurrencyCode = currencyCode;
-            this.localizedPrice = localizedPrice;
         }
 
         public string localizedPriceString { get; internal set; }
-
-        public string localizedTitle { get; internal set; }
-
-        public string localizedDescription { get; internal set; }
-
-        public string isoCurrencyCode { get; internal set; }
-
-        public decimal localizedPrice { get; internal set; }
     }
 
     public class Product
@@ -131,12 +119,7 @@ namespace UnityEngine.Purchasing
 
         public Product WithID(string id)
         {
-            return m_products.FirstOrDefault(p => p.definition.id == id) ?? WithStoreSpecificID(id);
-        }
-
-        public Product WithStoreSpecificID(string id)
-        {
-            return m_products.FirstOrDefault(p => p.definition.storeSpecificId == id);
+            return m_products.FirstOrDefault(p => p.definition.id == id);
         }
     }
 

@@ -21,7 +21,7 @@ namespace UnityEngine.Purchasing
         {
             m_listener = listener;
             m_products = new ProductCollection(definitions.Select(d =>
-                new Product(d, new ProductMetadata(string.Empty, d.id, string.Empty, string.Empty, 0m), true)));
+                new Product(d, new ProductMetadata(string.Empty), true)));
         }
 
         public ProductCollection products
