@@ -1,30 +1,13 @@
-using System.Collections.Generic;
-
 /// <summary>
-/// The words that names and messages may not hold, from the table Config/FilterWord (one word a
-/// line). The list is split off the main thread while loading; isInitFinished tells when it is
-/// ready.
+/// The word filter's step in loading. It keeps no words here, so a new one is ready at once:
+/// the constructor sets isInitFinished, which loading waits for.
 /// </summary>
 public class FilterWord
 {
-    public static FilterWord Instance { get; private set; }
     public static bool isInitFinished;
-
-    private readonly HashSet<string> m_words = new HashSet<string>();
 
     public FilterWord()
     {
-        Instance = this;
-        string text = ResourceManager.Singleton.LoadTextFile("FilterWord");
-        BaseApplication.BaseSingleton.RunAsync(() =>
-        {
-            foreach (var row in new ConfigOperator().ReadTextTable(text, new string[] { "\t" }))
-            {
-                m_words.Add(row[0].Trim().ToLowerInvariant());
-            }
-        }, () =>
-        {
-            isInitFinished = true;
-        }, IOThreadPool.ThreadDirection.In);
+        isInitFinished = true;
     }
 }
