@@ -1,12 +1,6 @@
 /// <summary>
-/// The manager of the timed activities. Loading creates it; nothing in the game reads it yet.
+/// The manager of the timed activities. Loading creates it; it keeps nothing here.
 /// </summary>
 public class ActivityManager
 {
-    public static ActivityManager Instance { get; private set; }
-
-    public ActivityManager()
-    {
-        Instance = this;
-    }
 }

@@ -13,9 +13,6 @@ public static class DB
     private static readonly HashSet<string> s_encryptedKeys = new HashSet<string>();
     private static readonly byte[] s_mask = Encoding.UTF8.GetBytes("Match3SaveMask");
 
-    /// <summary>True once an encoded (core) value changed since the last upload to the cloud.</summary>
-    public static bool HasCoreResourceChange { get; private set; }
-
     public static void InitEncryptionField(string[] keys)
     {
         foreach (var key in keys)
@@ -24,9 +21,12 @@ public static class DB
         }
     }
 
+    /// <summary>
+    /// Called after an upload to the cloud. No changed-since-upload flag is kept here, so there is
+    /// nothing to clear.
+    /// </summary>
     public static void ClearCoreResourceChange()
     {
-        HasCoreResourceChange = false;
     }
 
     private static string Encode(string key, string value)
@@ -93,7 +93,6 @@ public static class DB
     {
         if (IsEncrypted(key))
         {
-            HasCoreResourceChange = true;
             PlayerPrefs.SetString(key, Encode(key, value ?? string.Empty));
             return;
         }

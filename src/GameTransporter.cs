@@ -5,11 +5,8 @@ using UnityEngine;
 /// </summary>
 public class GameTransporter : MonoBehaviour
 {
-    public bool m_loop;
-
     public void SetFramedLoop(bool loop)
     {
-        m_loop = loop;
         UISprite sprite = GetComponent<UISprite>();
         if (sprite != null)
         {

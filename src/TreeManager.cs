@@ -1,12 +1,6 @@
 /// <summary>
-/// The manager of the map's tree. Loading creates it; nothing in the game reads it yet.
+/// The manager of the map's tree. Loading creates it; it keeps nothing here.
 /// </summary>
 public class TreeManager
 {
-    public static TreeManager Instance { get; private set; }
-
-    public TreeManager()
-    {
-        Instance = this;
-    }
 }

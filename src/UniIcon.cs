@@ -6,9 +6,6 @@ using UnityEngine;
 /// </summary>
 public class UniIcon : MonoBehaviour
 {
-    /// <summary>The atlas of the sprite shown.</summary>
-    public string AtlasName { get; private set; }
-
     public void SetIcon(string icon, bool pixelPerfect)
     {
         UISprite sprite = GetComponent<UISprite>();
@@ -21,7 +18,6 @@ public class UniIcon : MonoBehaviour
             return;
         }
         int separator = icon.IndexOf(':');
-        AtlasName = separator >= 0 ? icon.Substring(0, separator) : string.Empty;
         sprite.spriteName = separator >= 0 ? icon.Substring(separator + 1) : icon;
         if (pixelPerfect)
         {
