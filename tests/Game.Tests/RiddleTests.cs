@@ -263,7 +263,6 @@ namespace Game.Tests
         public static string Save(string[] encoded, params string[] plain)
         {
             var lines = new List<string>(plain);
-            bool changed = DB.HasCoreResourceChange;
             foreach (var pair in encoded)
             {
                 var key = pair.Substring(0, pair.IndexOf('='));
@@ -278,10 +277,6 @@ namespace Game.Tests
                 {
                     PlayerPrefs.SetString(key, old);
                 }
-            }
-            if (!changed)
-            {
-                DB.ClearCoreResourceChange();
             }
             var folder = HostRun.NewDataFolder();
             File.AppendAllLines(Path.Combine(folder, "PlayerPrefs.txt"), lines);
