@@ -23,13 +23,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            return AddProduct(id, type, null);
-        }
-
-        public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
-        {
-            string storeSpecificId = storeIDs != null ? storeIDs.ForStore(GooglePlay.Name, id) : id;
-            m_products.Add(new ProductDefinition(id, storeSpecificId, type));
+            m_products.Add(new ProductDefinition(id, id, type));
             return this;
         }
     }

@@ -1,5 +1,4 @@
 // Stand-in for Unity IAP (namespace UnityEngine.Purchasing): products, their definitions and store data.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -32,28 +31,6 @@ namespace UnityEngine.Purchasing
         public override int GetHashCode()
         {
             return id.GetHashCode();
-        }
-    }
-
-    /// <summary>Store-specific product ids, by store name.</summary>
-    public class IDs : IEnumerable<KeyValuePair<string, string>>
-    {
-        private readonly Dictionary<string, string> m_ids = new Dictionary<string, string>();
-
-        internal string ForStore(string store, string fallback)
-        {
-            string id;
-            return m_ids.TryGetValue(store, out id) ? id : fallback;
-        }
-
-        public IEnumerator<KeyValuePair<string, string>> GetEnumerator()
-        {
-            return m_ids.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
