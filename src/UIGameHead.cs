@@ -187,10 +187,10 @@ public class UIGameHead : UIWindow
     public override void OnUpdate()
     {
         base.OnUpdate();
-        // The shown score moves a part of the way to the target every frame and is redrawn after
-        // it has moved at least 50, or when it arrives.
+        // The shown score moves a part of the way (at least 1) to the target every frame and is
+        // redrawn after it has moved at least 50, or when it arrives.
         int lastScore = m_currentScore;
-        m_currentScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5);
+        m_currentScore = Mathf.CeilToInt(Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5));
         if (m_targetScore - m_currentScore < 5)
         {
             m_currentScore = m_targetScore;

@@ -64,6 +64,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheHeadCountsUpToTheScoreTheRetryWindowShows()
+        {
+            var run = HostRun.Start(HostRun.NewDataFolder(), Script(PlayStage1, "drag 320 638 320 568", "wait 10", "tree ScoreNumber",
+                "click MainBtn", "click OutBtn1", "frames 30", "click QuitBtn", "wait 2", "tree ScoreLabel", "quit"));
+
+            var score = Regex.Match(run.Output, "Score: (\\d+)").Groups[1].Value;
+            Assert.Contains("ScoreNumber (0,0) label=\"" + score + "\"", run.Output);
+            Assert.DoesNotContain("Exception", run.Errors);
+        }
+
+        [Fact]
         public void AWinKeepsTheStarsAndScoreAndOpensTheNextStageAfterARestart()
         {
             var data = HostRun.NewDataFolder();
