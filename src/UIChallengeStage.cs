@@ -366,8 +366,9 @@ public class UIChallengeStage : UIWindow
             {
                 GlobalVars.CurStageNum = 0;
                 // From here on, CurrChallengeProgress counts stages finished. That is why the
-                // reward index used below is progress - 1.
+                // reward index used below is progress - 1. The total takes the stage's points.
                 ChallengeManager.CurrChallengeProgress++;
+                ChallengeManager.CurrChallengeScore += GameLogic.Singleton.GetProgress();
                 m_lastLevelTotalScore = ChallengeManager.CurrChallengeScore;
                 MissionManager.Instance.InvokeMissionOnce(MissionManager.MissionCase.FinishChallengeStage,
                                                           ChallengeManager.CurrChallengeProgress);

@@ -252,6 +252,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWonRoundAddsItsScoreToTheRunPaysItsFirstPassCoinsAndIsKeptOnQuitting()
+        {
+            PaymentManager.GetInstance().AddCoins(TicketPrice, false);
+            CloudLoginManager.Instance.CurrentUser.ChallengeLevel = -1;
+            OpenLobby();
+            PressStart();
+            Run("frames 200");
+            LocalUser.Current.HasPassedChallenge[0] = 0;
+            ChallengeManager.CanGetChallengeRewardLevelToday[0] = 0;
+            int coins = LocalUser.Current.Coins;
+            // Every goal met: the next swap wins the round.
+            GlobalVars.CurStageData.CollectCount.CopyTo(GameLogic.Singleton.PlayingStageData.CollectCount, 0);
+            Run(LevelTests.FindSwap(Run("tree Blocks"), false));
+            Assert.True(m_game.Until(() => m_game.Print("tree UIChallengeStage/ConfirmBtn").Contains("ConfirmBtn (")));
+            int score = GameLogic.Singleton.GetProgress();
+            Assert.Contains("TotalScore (0,0) label=\"" + score + "\"", Run("tree UIChallengeStage"));
+            Assert.Equal(coins + CapsConfig.ChallengeFirstReward[0], LocalUser.Current.Coins);
+
+            // Giving up round 2 ends the run with round 1's score.
+            Run("click UIChallengeStage/ConfirmBtn", "frames 200", "click MainBtn", "frames 20", "click MainMenu/OutBtn1", "frames 20",
+                "click UIQuitGame/BackBoard/QuitBtn", "wait 3", "click UIChallengeStage/ConfirmBtn", "wait 3");
+            Assert.Equal(new[] { 1, score }, new[] { CloudLoginManager.Instance.CurrentUser.ChallengeLevel, CloudLoginManager.Instance.CurrentUser.ChallengeScore });
+            LeaveLobby();
+        }
+
+        [Fact]
         public void RewardBandsPayOnlyTheTopHalfAndNameTheRankToReach()
         {
             // users, rank => gold, reputation, rank to reach
