@@ -37,7 +37,7 @@ public class UINoticeAlert : UIWindow
                 else if (item.Type == GameRewardType.Item)
                 {
                     GameUserItemManager.ItemEvent = "Notice";
-                    GameUserItemManager.Instance.AddItem(item.ItemId, item.Value);
+                    GameUserItemManager.Instance.AddItem(item.ItemId, item.Value, item.TimeLimit);
                     HudManager.Instance.PlayFlyItem(item.ItemId, m_list[count], item.Value);
                     totalTime = Mathf.Max(totalTime, 1.5f);
                     if (GameEnviroment.Instance.EnableGA)

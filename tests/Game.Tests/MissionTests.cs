@@ -64,6 +64,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheWeekNoticesUnlimitedHeartsLastTheirTwoHours()
+        {
+            var data = HostRun.NewDataFolder();
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "s\tPushBackTime\t" + DateTime.Now.AddDays(-8).Ticks + "\n");
+            var run = HostRun.Start(data, "wait 2", "tree UINoticeAlert", "click MidBtn", "wait 3", "quit");
+
+            Assert.Contains("sprite=Item_InfiniteHeart", run.Output);
+            var end = Regex.Match(HostRun.Saved(data, "UserItems"), "\"Item\":19,\"Count\":1,\"Type\":1,\"EndTime\":\"([^\"]+)\"").Groups[1].Value;
+            Assert.Equal(2, Math.Round((DateTime.Parse(end).ToUniversalTime() - DateTime.UtcNow).TotalHours, 1));
+            Assert.DoesNotContain("Exception", run.Errors);
+        }
+
+        [Fact]
         public void WithPushOffQuitSchedulesNothing()
         {
             var data = HostRun.NewDataFolder();
