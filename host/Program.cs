@@ -1,7 +1,7 @@
 // The start: a console program that does the engine's part. It builds the scene objects that the
 // game looks up, adds Match3Application to a GameObject, runs the frame loop through loading, then
 // reads one command a line from standard input:
-//   frames N | wait S | tree [PATH] | click PATH | type PATH TEXT | drag X1 Y1 X2 Y2 | quit
+//   frames N | wait S | tree [PATH] | click PATH [N] | type PATH TEXT | drag X1 Y1 X2 Y2 | quit
 using System;
 using System.Globalization;
 using System.Linq;
@@ -104,7 +104,7 @@ public static class Program
                 break;
             case "click":
                 {
-                    var go = FindByPath(parts[1]);
+                    var go = FindByPath(parts[1], parts.Length > 2 ? int.Parse(parts[2]) : 1);
                     if (go == null) { Console.WriteLine("no active node " + parts[1]); return; }
                     UICamera.Notify(go, "OnClick", null);
                     Console.WriteLine("clicked " + PathOf(go.transform));
@@ -156,25 +156,25 @@ public static class Program
         return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }
 
-    /// <summary>The first active node, depth first, whose path is PATH or ends with "/PATH".</summary>
-    static GameObject FindByPath(string path)
+    /// <summary>The n-th (first by default) active node, depth first, whose path is PATH or ends with "/PATH".</summary>
+    static GameObject FindByPath(string path, int n = 1)
     {
         foreach (var root in Engine.SceneRoots)
         {
-            var found = Find(root.transform, path);
+            var found = Find(root.transform, path, ref n);
             if (found != null) return found;
         }
         return null;
     }
 
-    static GameObject Find(Transform t, string path)
+    static GameObject Find(Transform t, string path, ref int n)
     {
         if (!t.gameObject.activeInHierarchy) return null;
         var full = PathOf(t);
-        if (full == path || full.EndsWith("/" + path)) return t.gameObject;
+        if ((full == path || full.EndsWith("/" + path)) && --n == 0) return t.gameObject;
         foreach (Transform child in t)
         {
-            var found = Find(child, path);
+            var found = Find(child, path, ref n);
             if (found != null) return found;
         }
         return null;
