@@ -69,7 +69,8 @@ public class UINewItem : UIWindow {
 			});
 		}
 
-		HudManager.Instance.PlayFlyEffect( HudFlyEffect.Gold, m_goldFrom,m_addGold);
+		if (m_addGold > 0)
+			HudManager.Instance.PlayFlyEffect( HudFlyEffect.Gold, m_goldFrom,m_addGold);
         Timer.AddDelayFunc(0.5f,()=>{
             LocalUser.Current.Coins += tempNum;
         });

@@ -270,6 +270,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SecondBagIsTheCoinPackWhoseItemsCloseTheirWindowOnOk()
+        {
+            PaymentManager.GetInstance().AddCoins(300);
+            int coins = Wallet;
+            int hammers = Hammers;
+            int exceptions = Engine.ExceptionCount;
+            try
+            {
+                LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.GIFT);
+                m_game.Do("click GiftItem1/Texture 2");
+                m_game.Do("click ConfirmBtn");
+                m_game.Frames(5);
+                Assert.Equal(coins - 300, Wallet);
+                Assert.Equal(hammers + 2, Hammers);
+                var shown = UIWindowManager.Singleton.GetUIWindow<UINewItem>();
+                Assert.True(Shown(shown, "Item2"));
+                m_game.Do("click UINewItem/Body/OKBtn");
+                m_game.Frames(100);
+                Assert.False(shown.Visible);
+                Assert.Equal(exceptions, Engine.ExceptionCount);
+            }
+            finally
+            {
+                CloseAll();
+            }
+        }
+
+        [Fact]
         public void StoreItemTakesItsPriceForOneOrThreeAtTheDiscount()
         {
             PaymentManager.GetInstance().AddCoins(300);
