@@ -488,6 +488,11 @@ public class UITimeStage : UIWindow
         m_openCountDown = false;
         m_collectReward = false;
         m_currentIndex = -1;
+        // The HUD hidden while rewards were shown or collected comes back on the map.
+        if (GlobalVars.CurAppFlow == TAppFlow.Map)
+        {
+            HudManager.Instance.ShowMapItems();
+        }
     }
 
     /// <summary>

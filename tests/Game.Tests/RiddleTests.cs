@@ -99,11 +99,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FinishedTimedTargetsRewardsAreCollectedOnce()
+        public void FinishedTimedTargetsRewardsAreCollectedOnceAndTheHudComesBackAfter()
         {
             var data = Session.Save(new[] { "FinishedStageCount=34", "StageAvailableCount=35", "Coins=100" },
                 "s\tMyPets\t1:1,2:1,3:1", "s\tTimeStageTargets\t34,37,40", "s\tTimeStageEndTime\t" + DateTime.Now.AddDays(1).Ticks);
-            var run = Session.Run(data, "click Stage35", "frames 300", "tree UITimeStage", "click BtCollect", "frames 300");
+            var run = Session.Run(data, "click Stage35", "frames 300", "tree UITimeStage", "click BtCollect", "frames 300",
+                "click UIStageInfo/StageBoard/CloseBtn", "frames 100", "tree UIHud");
             // The next session shows the coins on the map, and the box stays open with nothing to collect.
             var next = Session.Run(data, "tree MoneyNumber", "click Stage35", "frames 300", "tree UITimeStage");
 
@@ -112,6 +113,7 @@ namespace Game.Tests
             Assert.Contains("StageNum (0,0) label=\"37\"", run.Output);
             Assert.Contains("BtCollect", run.Output);
             Assert.Equal("0", HostRun.Saved(data, "TimeStageRewardIndex"));
+            Assert.Contains("HeartCount (0,0) label=\"5\"", run.Output);
             Assert.Contains("MoneyNumber (0,0) label=\"150\"", next.Output);
             Assert.Contains("Box1_1", next.Output);
             Assert.DoesNotContain("BtCollect", next.Output);
