@@ -76,10 +76,7 @@ public class RiddleManager
 
     /// <summary>Boxes claimed, per riddle.</summary>
     private int[] m_boxProgress;
-    /// <summary>
-    /// Friends who helped to cut a countdown. Help comes as cloud messages, and the game plays
-    /// offline, so the list stays empty.
-    /// </summary>
+    /// <summary>Friends who helped to cut a countdown, filled from the player's cloud messages.</summary>
     private readonly List<CloudFriendData> m_helpedFriends = new List<CloudFriendData>();
 
     public RiddleManager()
@@ -439,16 +436,23 @@ public class RiddleManager
 
     #region Friends' help
 
-    /// <summary>The friends who helped to cut a countdown.</summary>
+    /// <summary>The friends who helped to cut a countdown: the senders of SendReduceRiddleTime messages.</summary>
     public List<CloudFriendData> GetHelpedFriends()
     {
+        m_helpedFriends.Clear();
+        m_helpedFriends.AddRange(GetHelpMessages().Select(p => CloudStore.Instance.GetFriend(p.FromUserId)).Where(p => p != null).Distinct());
         return m_helpedFriends;
     }
 
-    /// <summary>The user ids of the friends whose help counts for the riddle.</summary>
+    /// <summary>The user ids of the friends whose help counts for the riddle (the message's data is its level).</summary>
     public HashSet<string> GetRecievedHelpFriends(int level)
     {
-        return new HashSet<string>(m_helpedFriends.Select(p => p.FriendUserId));
+        return new HashSet<string>(GetHelpMessages().Where(p => p.MsgData == level.ToString()).Select(p => p.FromUserId));
+    }
+
+    private static IEnumerable<CloudMessageData> GetHelpMessages()
+    {
+        return CloudLoginManager.Instance.CurrentUser.Messages.Where(p => p.MsgType == KiiMsgType.SendReduceRiddleTime);
     }
 
     public int GetHelpFriendCount()

@@ -170,6 +170,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FriendsHelpComesFromTheirReduceTimeMessagesAndCountsForItsRiddle()
+        {
+            var user = CloudLoginManager.Instance.CurrentUser;
+            var friend = new CloudFriendData { FriendUserId = "f1", DisplayName = "Ann" };
+            user.Friends.Add(friend);
+            user.Messages.Add(new CloudMessageData { FromUserId = "f1", MsgType = KiiMsgType.SendReduceRiddleTime, MsgData = "2" });
+            user.Messages.Add(new CloudMessageData { FromUserId = "f1", MsgType = KiiMsgType.AskHeart });
+            try
+            {
+                Assert.Equal(new[] { friend }, RiddleManager.Singleton.GetHelpedFriends());
+                Assert.Equal(new[] { "f1" }, RiddleManager.Singleton.GetRecievedHelpFriends(2));
+                Assert.Empty(RiddleManager.Singleton.GetRecievedHelpFriends(1));
+            }
+            finally
+            {
+                user.Friends.Remove(friend);
+                user.Messages.RemoveAll(p => p.FromUserId == "f1");
+            }
+        }
+
+        [Fact]
         public void RiddleStatesRunInOrderAndTheOpenPriceFollowsTheTimeLeft()
         {
             var riddles = RiddleManager.Singleton;
