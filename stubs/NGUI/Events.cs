@@ -270,13 +270,25 @@ public class UIButton : UIButtonColor
     public static UIButton current;
 
     public List<EventDelegate> onClick = new List<EventDelegate>();
-    public string normalSprite;
+    [SerializeField] string mNormalSprite;
     public string hoverSprite;
     public string pressedSprite;
     public string disabledSprite;
     public bool pixelSnap;
 
     [SerializeField] bool mIsEnabled = true;
+
+    /// <summary>The sprite of the Normal state: setting it draws it on the target sprite, as NGUI does.</summary>
+    public string normalSprite
+    {
+        get { return mNormalSprite; }
+        set
+        {
+            mNormalSprite = value;
+            var sprite = TargetWidget as UISprite;
+            if (sprite != null) sprite.spriteName = value;
+        }
+    }
 
     /// <summary>Clickable: the script is enabled, isEnabled was not turned off and any collider is enabled.</summary>
     public override bool isEnabled

@@ -43,6 +43,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PetListDrawsOwnedLockedAndHiddenPetsApart()
+        {
+            var data = Session.Save(new[] { "FinishedStageCount=40", "StageAvailableCount=40", "PetPoint=150" }, "s\tMyPets\t2:1");
+            var run = Session.Run(data, Lobby.Concat(new[] { "click PetItem(Clone)/PetLevel", "frames 60", "tree UIPetList/Body/List" }).ToArray());
+
+            // The bear is owned, the pirate a stage pet still locked, the rest hidden pets.
+            Assert.Contains("Pet(Clone) (0,-108) sprite=Block2", run.Output);
+            Assert.Contains("Pet(Clone) (108,0) sprite=Block3_1", run.Output);
+            Assert.Contains("Pet(Clone) (108,-108) sprite=None", run.Output);
+            Assert.DoesNotContain("Exception", run.Errors);
+        }
+
+        [Fact]
         public void PetIsLevelledWithPetPointsAndTooFewCoinsOpenTheStore()
         {
             var data = Session.Save(new[] { "FinishedStageCount=40", "StageAvailableCount=40", "Coins=0", "PetPoint=200" }, "s\tMyPets\t2:1,3:1");
