@@ -10,8 +10,8 @@ namespace Game.Tests
     /// Pets (UIUnlockPet, UIPetList, UIBuyPetPosition, pets in a level). Stage pets are due from
     /// stage 10 and the pet list opens only from the challenge lobby (whose pet slots work from
     /// stage 40), which the host reaches when the goat's unlock opens it; the saves are prepared as
-    /// in RiddleTests. A hidden pet cannot be picked by a host click (every pet button after the
-    /// first has the same name), so drawing one, and the rules, run in the shared game.
+    /// in RiddleTests. Drawing a hidden pet (picked as the N-th of the same-named pet buttons) and
+    /// the rules run in the shared game.
     /// </summary>
     [Collection("Game")]
     public class PetTests
@@ -152,10 +152,10 @@ namespace Game.Tests
                 UIWindowManager.Singleton.CreateWindow<UIPetList>().SetShowPet(owned.petData.id);
                 LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIPetList>());
                 m_game.Frames(30);
-                // The list puts the three stage pets first, then owned hidden pets, then the others.
-                var list = GameObject.Find("NGUIRootUI/CenterAnchor/UIPetList/Body/List").transform;
-                UICamera.Notify(list.GetChild(3 + pets.MyPets.Values.Count(p => p.petData.weight > 0)).gameObject, "OnClick", null);
-                var hidden = Session.Print(m_game, "frames 10", "tree UIPetList/Body/Info", "click LevelUpBtn", "frames 100");
+                // The list puts the three stage pets first (the first is "Pet", the others "Pet(Clone)"),
+                // then owned hidden pets, then the others.
+                var hidden = Session.Print(m_game, "click Pet(Clone) " + (3 + pets.MyPets.Values.Count(p => p.petData.weight > 0)),
+                    "frames 10", "tree UIPetList/Body/Info", "click LevelUpBtn", "frames 100");
                 var drawn = pets.MyPets.Values.FirstOrDefault(p => !before.Contains(p.petData.id));
                 var shown = Session.Print(m_game, "tree UIPetList/Body/Info", "click UIPetList/Body/CancelBtn", "frames 30");
 
