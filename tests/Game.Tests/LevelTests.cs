@@ -46,7 +46,7 @@ namespace Game.Tests
         public void Stage1TalksBeforeItStartsLineByLineAtEachTap()
         {
             var run = HostRun.Start(HostRun.NewDataFolder(), "frames 100", "click Stage1", "frames 30", "click PlayBtn", "frames 30",
-                "tree UIDialog", "click UIDialog/Dialog", "tree UIDialog", "click UIDialog/Dialog", "click UIDialog/Dialog",
+                "tree UIDialog", "click UIDialog/Dialog", "tree UIDialog", "click UIDialog/Dialog", "frames 10", "tree UIDialog", "click UIDialog/Dialog",
                 "tree NGUIRootGameArea", "click UIDialog/Dialog", "frames 50", "tree UIGameHead", "quit");
 
             var taps = run.Output.Split("clicked NGUIRootUI/CenterAnchor/UIDialog/Dialog");
@@ -54,6 +54,7 @@ namespace Game.Tests
             Assert.DoesNotContain("DialogContent (0,0) label=\"Hello! The candy shop is empty and the sweets are all mixed up.\"", taps[0]);
             // The first tap shows all of the line being typed; the next one goes on to the next line.
             Assert.Contains("DialogContent (0,0) label=\"Hello! The candy shop is empty and the sweets are all mixed up.\"", taps[1]);
+            Assert.Contains("DialogContent (0,0) label=\"Help", taps[2]);
             Assert.DoesNotContain("UIGameHead", taps[3]);
             Assert.Contains("MoveStep (0,0) label=\"20\"", taps[4]);
             Assert.DoesNotContain("Exception", run.Errors);
