@@ -1,6 +1,6 @@
 /// <summary>
-/// The word filter's step in loading. It keeps no words here, so a new one is ready at once:
-/// the constructor sets isInitFinished, which loading waits for.
+/// The word filter's step in loading. It keeps no words here; it is ready once the reads queued
+/// before it on the In thread (the statistics) are done, which loading's finish relies on.
 /// </summary>
 public class FilterWord
 {
@@ -8,6 +8,9 @@ public class FilterWord
 
     public FilterWord()
     {
-        isInitFinished = true;
+        BaseApplication.BaseSingleton.RunAsync(() => { }, () =>
+        {
+            isInitFinished = true;
+        }, IOThreadPool.ThreadDirection.In);
     }
 }

@@ -4,8 +4,9 @@ using System.Threading.Tasks;
 using UnityEngine;
 
 /// <summary>
-/// Runs file and parse work off the main thread. The completion callback is queued and runs on the
-/// main thread from Update, which the application calls every frame.
+/// Runs file and parse work off the main thread, one piece at a time and in order for each direction.
+/// The completion callback is queued and runs on the main thread from Update, which the application
+/// calls every frame.
 /// </summary>
 public static class IOThreadPool
 {
@@ -17,24 +18,30 @@ public static class IOThreadPool
     }
 
     private static readonly Queue<Action> s_done = new Queue<Action>();
+    private static readonly Task[] s_last = { Task.CompletedTask, Task.CompletedTask };
 
     public static void Run(Action work, Action done, ThreadDirection direction)
     {
-        Task.Run(() =>
+        lock (s_last)
         {
-            try
-            {
-                work();
-            }
-            catch (Exception e)
-            {
-                Debug.LogError("IOThreadPool " + direction + ": " + e);
-            }
-            lock (s_done)
-            {
-                s_done.Enqueue(done);
-            }
-        });
+            s_last[(int)direction] = s_last[(int)direction].ContinueWith(_ => Work(work, done, direction));
+        }
+    }
+
+    private static void Work(Action work, Action done, ThreadDirection direction)
+    {
+        try
+        {
+            work();
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("IOThreadPool " + direction + ": " + e);
+        }
+        lock (s_done)
+        {
+            s_done.Enqueue(done);
+        }
     }
 
     public static void Update()

@@ -24,6 +24,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SavedStatisticsThatTakeAWhileToReadStillLoadToTheMap()
+        {
+            // Loading's finish waits for the statistics that a worker thread parses; a long save
+            // keeps it parsing past the other loading steps.
+            var data = HostRun.NewDataFolder();
+            string statistics = "{\"Padding\":[" + string.Join(",", new string('1', 3000000).ToCharArray()) + "]}";
+            File.AppendAllText(Path.Combine(data, "PlayerPrefs.txt"), "s\tGameStatistics\t" + statistics + "\n");
+            var run = HostRun.Start(data, "frames 10", "tree Map3D", "quit");
+
+            Assert.Contains("loaded", run.Output);
+            Assert.Contains("Stage1 ", run.Output);
+            Assert.DoesNotContain("Exception", run.Errors);
+        }
+
+        [Fact]
         public void ANewPlayersFirstStartShowsTheComicWhoseSkipPlaysStage1AndTheMapFollowsTheLevel()
         {
             var data = HostRun.NewDataFolder();
