@@ -687,6 +687,7 @@ public class CloudLoginManager
             {
                 if (headTexture.hasDestroyed)
                 {
+                    m_downLoadHeadMap.Remove(headurl);
                     return;
                 }
                 if (resp != null)
@@ -802,6 +803,7 @@ public class CloudLoginManager
                     }
                     else
                     {
+                        m_downLoadHeadMap.Remove(headurl);
                         if (callback != null)
                         {
                             callback(null);
@@ -810,6 +812,7 @@ public class CloudLoginManager
                 }
                 else
                 {
+                    m_downLoadHeadMap.Remove(headurl);
                     if (callback != null)
                     {
                         callback(null);

@@ -288,5 +288,35 @@ namespace Game.Tests
             Assert.Equal(-9999, code.ResponseCode);
             Assert.EndsWith("/api/apps/match3game/server-code/versions/current/getScore", code.Url);
         }
+
+        [Fact]
+        public void AHeadWhoseDownloadFailedOrWhoseTextureWentIsDownloadedForTheNextRequest()
+        {
+            string failed = CloudInitializing.ServerUrl + "/failed.png";
+            Assert.True(Answered(failed));
+            Assert.True(Answered(failed));
+
+            // A head server that takes its time: the texture goes before the download ends.
+            var server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            server.Start();
+            string gone = "http://127.0.0.1:" + ((System.Net.IPEndPoint)server.LocalEndpoint).Port + "/gone.png";
+            var head = new GameObject("GoneHead").AddComponent<SocialHeadTexture>();
+            head.TryDisplayHead(gone);
+            UnityEngine.Object.Destroy(head.gameObject);
+            m_game.Frames(1);
+            server.Stop();
+            Assert.True(Answered(gone));
+        }
+
+        /// <summary>Asks for the head each frame until a request is answered (one asked while it downloads is not).</summary>
+        bool Answered(string url)
+        {
+            bool answered = false;
+            return m_game.Until(() =>
+            {
+                CloudLoginManager.Instance.DownLoadHead(url, img => answered = true);
+                return answered;
+            }, 10);
+        }
     }
 }
