@@ -1,6 +1,6 @@
 /// <summary>
 /// The word filter's step in loading. It keeps no words here; it is ready once the reads queued
-/// before it on the In thread (the statistics) are done, which loading's finish relies on.
+/// before it on the In thread (the statistics) are done.
 /// </summary>
 public class FilterWord
 {

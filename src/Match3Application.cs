@@ -546,8 +546,8 @@ public class Match3Application : BaseApplication
             DB.SetInt(DbKeys.FINISHED_STAGE_COUNT, LocalUser.Current.FinishedStageCount);
 
             // The user info is flagged for upload because the count was derived rather than
-            // loaded. The stored value is read back at line 490.
-            GlobalVars.NeedSaveUserInfo++;
+            // loaded. The stored value is read back below.
+            GlobalVars.NeedSaveUserInfo = DB.GetInt("NeedSaveUserInfo") + 1;
             DB.SetInt("NeedSaveUserInfo", GlobalVars.NeedSaveUserInfo);
         }
 
@@ -908,11 +908,11 @@ public class Match3Application : BaseApplication
             int progress = 90;
             float lastTime = Time.realtimeSinceStartup;
             // This waits, one frame at a time, for async initialization and the background
-            // statistics parse. It exits early when FastEnter is on or when the cloud store,
-            // achievements and word filter report finished.
+            // statistics parse. Once the statistics are parsed, it exits early when FastEnter is on
+            // or when the cloud store, achievements and word filter report finished.
             while (!CheckLoadingFinished() || LocalUser.Current.GameStatistics == null)
             {
-                if (GameEnviroment.Instance.FastEnter || (CloudStore.isInitFinished && ArchivementManager.isInitFinished && FilterWord.isInitFinished))
+                if (LocalUser.Current.GameStatistics != null && (GameEnviroment.Instance.FastEnter || (CloudStore.isInitFinished && ArchivementManager.isInitFinished && FilterWord.isInitFinished)))
                 {
                     break;
                 }
@@ -968,7 +968,7 @@ public class Match3Application : BaseApplication
         // The login window is skipped on stage 1, when already logged in socially, at effect level
         // 0, or when the login UI is disabled. InitFinished is set here only on the direct-entry
         // path.
-        if (LocalUser.Current.StageAvailableCount == 1 || SocialLoginManager.Instance.HasLogined()
+        if (LocalUser.Current.StageAvailableCount == 1 || (!GameEnviroment.Instance.FastEnter && SocialLoginManager.Instance.HasLogined())
             || GameEnviroment.Instance.EffectLevel == 0 || !GameEnviroment.Instance.useLoginUI)
         {
             GlobalVars.InitFinished = true;
@@ -989,7 +989,10 @@ public class Match3Application : BaseApplication
             PetManager.Singleton.InitStage2();
         }
 
-        LoadServerLocalization();
+        if (!GameEnviroment.Instance.FastEnter)
+        {
+            LoadServerLocalization();
+        }
 
         // Setting this flag starts the per-tick manager updates in DoFixedUpdate.
         m_bLoadingFinished = true;
