@@ -624,6 +624,10 @@ public class CloudLoginManager
                                               {
                                                   Debug.Log("[kiicloud] bind social account failed!");
                                                   ChangeLoginState(KiiLoginState.LoginFailed);
+                                                  if (onError != null)
+                                                  {
+                                                      onError();
+                                                  }
                                               }
                                           }
                                       });
@@ -724,6 +728,11 @@ public class CloudLoginManager
                                     MyHeadImg = m_downLoadHeadMap[headurl].Img;
                                 }
                             }
+                        }
+                        else
+                        {
+                            m_downLoadHeadMap.Remove(headurl);
+                            headTexture.TryDisplayHead("Head1");
                         }
                     }
                     else
@@ -832,6 +841,7 @@ public class CloudLoginManager
         if (www.error != null)
         {
             Debug.LogError(www.error);
+            www.Dispose();
             yield break;
         }
         if (www.responseHeaders["CONTENT-TYPE"] == "image/gif")
@@ -841,10 +851,12 @@ public class CloudLoginManager
                 MyHeadImg = list[0].m_texture2d;
                 UploadHeadImage(list[0].m_texture2d.EncodeToJPG(), callback);
             }, FilterMode.Bilinear, TextureWrapMode.Clamp, false));
+            www.Dispose();
             yield break;
         }
         MyHeadImg = www.texture;
         UploadHeadImage(www.bytes, callback);
+        www.Dispose();
     }
 
     public void OffLineMode()
