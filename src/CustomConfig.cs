@@ -131,9 +131,9 @@ public class CustomConfig {
             var arr = mapAreaEndPosZStr.Split(',');
             CapsConfig.MapAreaEndPoszArray = new float[arr.Length];
             for (int i = 0; i < CapsConfig.MapAreaEndPoszArray.Length; i++) {
-                // Convert.ToSingle parses with the current culture and throws on text it cannot
-                // parse.
-                CapsConfig.MapAreaEndPoszArray[i] = System.Convert.ToSingle(arr[i]);
+                // Convert.ToSingle parses with the invariant culture (a point before the decimals)
+                // and throws on text it cannot parse.
+                CapsConfig.MapAreaEndPoszArray[i] = System.Convert.ToSingle(arr[i], System.Globalization.CultureInfo.InvariantCulture);
             }
         }
     }

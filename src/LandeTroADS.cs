@@ -337,6 +337,7 @@ public class LandeTroADS : MBSingleton<LandeTroADS>
 
         AndroidJavaClass unity = new AndroidJavaClass("org.roid.sharp.ILBridge");
         unity.CallStatic("setVideoCompleteCallback", new object[] { gameObject.name, "WatchVideoFinishCallBack", insertId });
+        unity.Dispose();
 
         MyAdvertisementManager.OnShowVideoAds();
     }
@@ -353,6 +354,7 @@ public class LandeTroADS : MBSingleton<LandeTroADS>
        
         AndroidJavaClass unity = new AndroidJavaClass("org.roid.sharp.ILBridge");
         unity.CallStatic("setVideoCompleteCallback", new object[] { gameObject.name, "WatchVideoFinishCallBack", videoId });
+        unity.Dispose();
 
         MyAdvertisementManager.OnShowVideoAds();
     }
