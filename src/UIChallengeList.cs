@@ -677,6 +677,7 @@ public class UIChallengeList: UIWindow
                 var blink = GetChildComponent<Transform>("BlinkAnim" + (i + 1));
                 var petTressel = GetChildComponent<Transform> ("PetTrans" + (i + 1));
                 if (LocalUser.Current.ChallengeTakePetCount > i) {
+                    btn.isEnabled = true;
                     if (PetManager.Singleton.PetsUsedInChallenge [i] == PetEnum.None) {
                         btn.normalSprite = "bg-partner";
                         petTressel.gameObject.SetActive (false);

@@ -149,7 +149,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PetSlotsOfferTheLockedOneToBuyFromFortyStagesAndCloseBeforeThem()
+        public void PetSlotsOpenThePickerAndOfferTheLockedOneFromFortyStagesAndCloseBeforeThem()
         {
             var user = LocalUser.Current;
             int finished = user.FinishedStageCount;
@@ -159,9 +159,13 @@ namespace Game.Tests
             var lobby = UIWindowManager.Singleton.GetUIWindow<UIChallengeList>();
             try
             {
-                // From 40 finished stages the first locked slot offers to buy it.
+                // Shown before 40 finished stages, then again from 40: the open slot opens the
+                // picker and the first locked slot offers to buy it.
+                lobby.RefreshPetPosition();
                 user.FinishedStageCount = 40;
                 lobby.RefreshPetPosition();
+                Assert.Contains("PetPanel (", Run("click Pet1Btn", "frames 20", "tree CenterAnchor"));
+                Run("click CancelPetBtn", "frames 20");
                 Assert.Contains("UIBuyPetPosition (", Run("click Pet2Btn", "frames 20", "tree CenterAnchor"));
                 Run("click CancelPositionBtn", "frames 20");
 
