@@ -346,8 +346,9 @@ public class UIChallengeStage : UIWindow
             GameLogic.Singleton.GetFailReason() == GameLogic.FailReason.Success)
         {
             // First-pass status is kept per stage index and saved locally and to the cloud. It
-            // selects CapsConfig.ChallengeFirstReward over ChallengeReward.
-            bool isFirstPass = LocalUser.Current.HasPassedChallenge[ChallengeManager.CurrChallengeProgress] == 0;
+            // selects CapsConfig.ChallengeFirstReward over ChallengeReward. A second Refresh on the
+            // same result (CurStageNum already 0) has counted the stage and marks nothing.
+            bool isFirstPass = GlobalVars.CurStageNum > 0 && LocalUser.Current.HasPassedChallenge[ChallengeManager.CurrChallengeProgress] == 0;
             if (isFirstPass)
             {
                 LocalUser.Current.HasPassedChallenge[ChallengeManager.CurrChallengeProgress] = 1;

@@ -724,12 +724,16 @@ public class UIGameChallengeHead : UIWindow
         base.OnUpdate();
 
         int lastScore = m_currentScore;
-        // Moves the shown score a fraction deltaTime × 5 of the remaining gap each frame. At 50
-        // fps, a gap of 1000 moves 100. The result is truncated to an int.
-        m_currentScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5);
-        // The number is redrawn only after it has advanced at least 50 since the last redraw. This
-        // limits redraw calls during the count-up.
-        if (lastScore != m_currentScore && (m_currentScore - m_lastChangeScore) >= 50) {
+        // Moves the shown score a fraction deltaTime × 5 of the remaining gap each frame (at least
+        // 1). At 50 fps, a gap of 1000 moves 100. Under 5 from the target it lands on the target.
+        m_currentScore = Mathf.CeilToInt(Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5));
+        if (m_targetScore - m_currentScore < 5)
+        {
+            m_currentScore = m_targetScore;
+        }
+        // The number is redrawn only after it has advanced at least 50 since the last redraw, or
+        // when it arrives. This limits redraw calls during the count-up.
+        if (lastScore != m_currentScore && ((m_currentScore - m_lastChangeScore) >= 50 || m_currentScore == m_targetScore)) {
             m_scoreDrawer.SetNumberRapid(m_currentScore);
             m_lastChangeScore = m_currentScore;
         }

@@ -267,6 +267,7 @@ namespace Game.Tests
             m_game.Print(LevelTests.EndTalk);
             Run("frames 200");
             LocalUser.Current.HasPassedChallenge[0] = 0;
+            LocalUser.Current.HasPassedChallenge[1] = 0;
             ChallengeManager.CanGetChallengeRewardLevelToday[0] = 0;
             int coins = LocalUser.Current.Coins;
             // Every goal met: the next swap wins the round.
@@ -275,6 +276,13 @@ namespace Game.Tests
             Assert.True(m_game.Until(() => m_game.Print("tree UIChallengeStage/ConfirmBtn").Contains("ConfirmBtn (")));
             int score = GameLogic.Singleton.GetProgress();
             Assert.Contains("TotalScore (0,0) label=\"" + score + "\"", Run("tree UIChallengeStage"));
+            Assert.Contains("ScoreNumber (0,0) label=\"" + score + "\"", Run("tree UIGameChallengeHead"));
+            Assert.Equal(coins + CapsConfig.ChallengeFirstReward[0], LocalUser.Current.Coins);
+
+            // The result worked out again keeps round 2 unpassed and pays nothing more.
+            GameState.Instance.PopUpChallengeStageUI(true);
+            Assert.True(m_game.Until(() => m_game.Print("tree UIChallengeStage/ConfirmBtn").Contains("ConfirmBtn (")));
+            Assert.Equal(new[] { 1, 1, 0 }, new[] { ChallengeManager.CurrChallengeProgress, LocalUser.Current.HasPassedChallenge[0], LocalUser.Current.HasPassedChallenge[1] });
             Assert.Equal(coins + CapsConfig.ChallengeFirstReward[0], LocalUser.Current.Coins);
 
             // Giving up round 2 ends the run with round 1's score.
