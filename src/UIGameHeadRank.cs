@@ -163,17 +163,16 @@ public class UIGameHeadRank : UIWindow
         // The panel's visible height expressed in score points, used to pad the ruler half a view
         // above and below the scores.
         int viewHeight = (int)(m_rankPanel.GetViewSize().y / SCORE_HEIGHT);
-        // Truncates to 15 (5000 * 0.003), so the rounding below snaps to multiples of 15 points,
-        // not of SCORE_RULER.
-        int loopHeight = (int)(SCORE_RULER * SCORE_HEIGHT);
+        // The rounding below snaps the ends to multiples of SCORE_RULER points, so every tick
+        // lands on a multiple of 5000 and every 20th on a multiple of 100000.
+        int loopHeight = (int)SCORE_RULER;
         int min = m_minScore - viewHeight / 2;
         min = (int)(min / loopHeight) * loopHeight - loopHeight;
         int max = m_maxScore + viewHeight / 2;
         // The extra 200000 extends the ruler far above the top score so ticks stay visible as the
         // player's score grows past it.
         max = (int)(max / loopHeight) * loopHeight + loopHeight + 200000;
-        // Ticks are spaced SCORE_RULER apart starting at min, so only values of min that line up
-        // with 5000 produce ticks landing on the big-tick multiple.
+        // Ticks are spaced SCORE_RULER apart starting at min, which lines up with 5000.
         for (int i = min; i <= max; i += (int)SCORE_RULER)
         {
             GameObject go;
@@ -222,8 +221,8 @@ public class UIGameHeadRank : UIWindow
 
     /// <summary>
     /// Entries at or above the player go on the main panel, the player's own is enlarged by
-    /// MY_RANK_SCALE, and lower entries go on the bottom panel. Scale is reset only when the parent
-    /// actually changes.
+    /// MY_RANK_SCALE, and lower entries go on the bottom panel. Other entries' scale is reset only
+    /// when the parent actually changes.
     /// </summary>
     private void RefreshParent(Transform trans, int index)
     {
@@ -240,8 +239,8 @@ public class UIGameHeadRank : UIWindow
             if (trans.parent != m_rankPanel.transform)
             {
                 trans.parent = m_rankPanel.transform;
-                trans.localScale = Vector3.one * MY_RANK_SCALE;
             }
+            trans.localScale = Vector3.one * MY_RANK_SCALE;
         }
         else
         {

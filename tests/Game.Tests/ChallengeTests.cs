@@ -324,6 +324,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void HeadRankEnlargesTheOwnEntryAndPutsBigTicksOnHundredThousands()
+        {
+            var head = UIWindowManager.Singleton.GetUIWindow<UIGameHeadRank>();
+            head.Init();
+            try
+            {
+                // Offline the ranking is empty: the player's own entry, at score 0, is the only one.
+                var panel = UIToolkits.FindChild(head.mUIObject.transform, "RankPanel");
+                Assert.Equal(1.2f, panel.Find("RankCrown(Clone)").localScale.x, 3);
+                var ruler = panel.Find("Ruler");
+                var big = Enumerable.Range(0, ruler.childCount).Select(ruler.GetChild).Where(t => t.name == "Big(Clone)")
+                    .Select(t => Mathf.RoundToInt(t.localPosition.y)).ToList();
+                Assert.Contains(0, big);
+                Assert.All(big, y => Assert.Equal(0, y % 300));
+            }
+            finally
+            {
+                head.Release();
+            }
+        }
+
+        [Fact]
         public void TodaysFiveStagesAreDrawnAgainAlikeAndPlayedInOrder()
         {
             try
