@@ -285,13 +285,12 @@ public class UIPassOthers : UIWindow
             {
                 SceneMoveSpeed = 0;
             }
-            // This is queued on every frame spent in Failed, so End is entered repeatedly as those
-            // delays come due.
-            Timer.AddDelayFunc(2f, ()=>
+            // Two seconds after the fall the run ends, once.
+            if (Timer.GetSysTimeSinceStartUp() - m_curStateStartTime >= 2f)
             {
                 SceneMoveSpeed =  0;
                 ChangeRunState(RunState.End);
-            });
+            }
         }
         
 
@@ -385,7 +384,7 @@ public class UIPassOthers : UIWindow
                     // Interpolates over one second using the rivals still ahead; for example, from
                     // 10 to 4 with one rival ahead after 0.5 s gives 10 + (int)(-7*0.5) = 7.
                     m_curShowingPos = m_fromPos + (int)((m_toPos - count - m_fromPos) * delta / 1.0f);
-                    if (m_curShowingPos >= m_toPos + count)
+                    if (m_curShowingPos <= m_toPos + count)
                     {
                         m_curShowingPos = m_toPos + count;
                     }

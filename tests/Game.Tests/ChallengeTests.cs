@@ -346,6 +346,39 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PassOthersCountsItsRankDownOverASecondAfterAFallEndedOnce()
+        {
+            var pass = UIWindowManager.Singleton.GetUIWindow<UIPassOthers>();
+            pass.ShowWindow();
+            try
+            {
+                // A fall: the avatar lies fallen for two seconds, then the run ends; the next run goes on.
+                pass.ChangeRunState(RunState.FailedRunning);
+                m_game.Frames(230);
+                pass.ChangeRunState(RunState.Outside);
+                pass.SetMyPos(10, 4);
+                pass.AddCompetitor("near").transform.parent.LocalPositionX(-300);
+                pass.AddCompetitor("far").transform.parent.LocalPositionX(3000);
+                pass.ChangeRunState(RunState.Passing);
+                var label = pass.mUIObject.transform.Find("Dog/NoLabel").GetComponent<UILabel>();
+                var shown = new System.Collections.Generic.List<string>();
+                for (int i = 0; i < 80; i++)
+                {
+                    m_game.Frames(1);
+                    shown.Add(label.text);
+                }
+                // Past the near rival, with the far one still ahead, the rank counts down to 5.
+                Assert.Equal(new[] { "No.10", "No.9", "No.8", "No.7", "No.6", "No.5" }, shown.Distinct());
+                Assert.Equal(2f, UIPassOthers.SceneMoveSpeed);
+            }
+            finally
+            {
+                pass.ChangeRunState(RunState.Outside);
+                pass.HideWindow(true);
+            }
+        }
+
+        [Fact]
         public void TodaysFiveStagesAreDrawnAgainAlikeAndPlayedInOrder()
         {
             try
