@@ -147,15 +147,15 @@ public class UIChallengeRoomList : UIWindow
             var uiChallengeList = UIWindowManager.Singleton.GetUIWindow<UIChallengeList>();
             uiChallengeList.InitCloudData();
 
-            // Returning true ends the wait and runs the next callback; Failed also returns false,
-            // so after a failed rank load the overlay stays up.
+            // Returning true ends the wait and runs the next callback; a failed rank load ends it
+            // too, so the overlay goes and the list shows its own loading state.
             Timer.AddDelayFunc(() =>
             {
                 if (RankManager.Singleton.CurLoadingState == RankManager.LoadingState.Succeed)
                     return true;
 
                 if (RankManager.Singleton.CurLoadingState == RankManager.LoadingState.Failed)
-                    return false;
+                    return true;
 
                 return false;
             }, () =>

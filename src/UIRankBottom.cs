@@ -231,6 +231,9 @@ public class UIRankBottom : UIWindow {
 
             CloudStore.Instance.GetLevelScoreData(GlobalVars.CurStageNum, extraGroup, (list) =>
                 {
+                    // An answer that comes after the friends tab was chosen again is dropped.
+                    if (m_displayFriend)
+                        return;
                     m_listWorldData = list;
 
                     RefreshMyInfo();
@@ -314,9 +317,9 @@ public class UIRankBottom : UIWindow {
         {
             foreach (var worldLevelData in m_listWorldData!=null?m_listWorldData:new List<CloudLevelData>())
             {
-                // This compares the packed score, stars included, with the player's local stage
-                // score.
-                if (worldLevelData.Score < LocalUser.Current.StageScores[GlobalVars.CurStageNum - 1])
+                // The packed score is compared without its stars (as the rows show it) with the
+                // player's local stage score.
+                if (worldLevelData.Score - worldLevelData.Star * 10000000 < LocalUser.Current.StageScores[GlobalVars.CurStageNum - 1])
                 {
 
                     rankLargerCnt += 1;
