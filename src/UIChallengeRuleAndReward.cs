@@ -54,6 +54,7 @@ public class UIChallengeRuleAndReward : UIWindow
     {
         base.OnShow();
         m_bShowRewards = true;
+        GetChildComponent<UILabel>("ChangeBtnLabel").text = Localization.Get("TxtTournamentRule");
         ShowReward();
     }
 
@@ -111,12 +112,15 @@ public class UIChallengeRuleAndReward : UIWindow
             // 0 or less matches no band.
             if (!bFind)
             {
-                // On reused rows, the select mark is only turned on here and never turned off at
-                // or above the matched row.
+                // On reused rows, the select mark of a row above the matched one is turned off.
                 if (RankManager.Singleton.MyRank <= m_reward[i] && RankManager.Singleton.MyRank > 0)
                 {
                     bFind = true;
                     child.FindComponent<UISprite>("select").gameObject.SetActive(true);
+                }
+                else
+                {
+                    child.FindComponent<UISprite>("select").gameObject.SetActive(false);
                 }
             }
             else

@@ -590,7 +590,7 @@ public class UIGameChallengeHead : UIWindow
     {
         PetObj collectPet = PetManager.Singleton.GetInGamePetByColor(color);
         int index = PetManager.Singleton.PetsUsedInChallenge.IndexOf(collectPet.petData.id);
-        return this.m_pets[index].transform;
+        return this.m_petCollectImgs[index].transform;
     }
 
     public void SetIcePingPong(float alpha)
