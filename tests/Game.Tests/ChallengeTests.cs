@@ -149,7 +149,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PetSlotsOfferTheLockedOneToBuyFromFortyStagesAndCloseBeforeThem()
+        public void PetSlotsOpenThePickerAndOfferTheLockedOneFromFortyStagesAndCloseBeforeThem()
         {
             var user = LocalUser.Current;
             int finished = user.FinishedStageCount;
@@ -159,9 +159,13 @@ namespace Game.Tests
             var lobby = UIWindowManager.Singleton.GetUIWindow<UIChallengeList>();
             try
             {
-                // From 40 finished stages the first locked slot offers to buy it.
+                // Shown before 40 finished stages, then again from 40: the open slot opens the
+                // picker and the first locked slot offers to buy it.
+                lobby.RefreshPetPosition();
                 user.FinishedStageCount = 40;
                 lobby.RefreshPetPosition();
+                Assert.Contains("PetPanel (", Run("click Pet1Btn", "frames 20", "tree CenterAnchor"));
+                Run("click CancelPetBtn", "frames 20");
                 Assert.Contains("UIBuyPetPosition (", Run("click Pet2Btn", "frames 20", "tree CenterAnchor"));
                 Run("click CancelPositionBtn", "frames 20");
 
@@ -263,6 +267,7 @@ namespace Game.Tests
             m_game.Print(LevelTests.EndTalk);
             Run("frames 200");
             LocalUser.Current.HasPassedChallenge[0] = 0;
+            LocalUser.Current.HasPassedChallenge[1] = 0;
             ChallengeManager.CanGetChallengeRewardLevelToday[0] = 0;
             int coins = LocalUser.Current.Coins;
             // Every goal met: the next swap wins the round.
@@ -271,6 +276,13 @@ namespace Game.Tests
             Assert.True(m_game.Until(() => m_game.Print("tree UIChallengeStage/ConfirmBtn").Contains("ConfirmBtn (")));
             int score = GameLogic.Singleton.GetProgress();
             Assert.Contains("TotalScore (0,0) label=\"" + score + "\"", Run("tree UIChallengeStage"));
+            Assert.Contains("ScoreNumber (0,0) label=\"" + score + "\"", Run("tree UIGameChallengeHead"));
+            Assert.Equal(coins + CapsConfig.ChallengeFirstReward[0], LocalUser.Current.Coins);
+
+            // The result worked out again keeps round 2 unpassed and pays nothing more.
+            GameState.Instance.PopUpChallengeStageUI(true);
+            Assert.True(m_game.Until(() => m_game.Print("tree UIChallengeStage/ConfirmBtn").Contains("ConfirmBtn (")));
+            Assert.Equal(new[] { 1, 1, 0 }, new[] { ChallengeManager.CurrChallengeProgress, LocalUser.Current.HasPassedChallenge[0], LocalUser.Current.HasPassedChallenge[1] });
             Assert.Equal(coins + CapsConfig.ChallengeFirstReward[0], LocalUser.Current.Coins);
 
             // Giving up round 2 ends the run with round 1's score.
@@ -308,6 +320,61 @@ namespace Game.Tests
                 int gold, reputation, next, bigGold, bigReputation;
                 ChallengeManager.GetChallengeReward(c[0], c[1], out gold, out reputation, out next, out bigGold, out bigReputation);
                 Assert.Equal(new[] { c[2], c[3], c[4], 500, 100 }, new[] { gold, reputation, next, bigGold, bigReputation });
+            }
+        }
+
+        [Fact]
+        public void HeadRankEnlargesTheOwnEntryAndPutsBigTicksOnHundredThousands()
+        {
+            var head = UIWindowManager.Singleton.GetUIWindow<UIGameHeadRank>();
+            head.Init();
+            try
+            {
+                // Offline the ranking is empty: the player's own entry, at score 0, is the only one.
+                var panel = UIToolkits.FindChild(head.mUIObject.transform, "RankPanel");
+                Assert.Equal(1.2f, panel.Find("RankCrown(Clone)").localScale.x, 3);
+                var ruler = panel.Find("Ruler");
+                var big = Enumerable.Range(0, ruler.childCount).Select(ruler.GetChild).Where(t => t.name == "Big(Clone)")
+                    .Select(t => Mathf.RoundToInt(t.localPosition.y)).ToList();
+                Assert.Contains(0, big);
+                Assert.All(big, y => Assert.Equal(0, y % 300));
+            }
+            finally
+            {
+                head.Release();
+            }
+        }
+
+        [Fact]
+        public void PassOthersCountsItsRankDownOverASecondAfterAFallEndedOnce()
+        {
+            var pass = UIWindowManager.Singleton.GetUIWindow<UIPassOthers>();
+            pass.ShowWindow();
+            try
+            {
+                // A fall: the avatar lies fallen for two seconds, then the run ends; the next run goes on.
+                pass.ChangeRunState(RunState.FailedRunning);
+                m_game.Frames(230);
+                pass.ChangeRunState(RunState.Outside);
+                pass.SetMyPos(10, 4);
+                pass.AddCompetitor("near").transform.parent.LocalPositionX(-300);
+                pass.AddCompetitor("far").transform.parent.LocalPositionX(3000);
+                pass.ChangeRunState(RunState.Passing);
+                var label = pass.mUIObject.transform.Find("Dog/NoLabel").GetComponent<UILabel>();
+                var shown = new System.Collections.Generic.List<string>();
+                for (int i = 0; i < 80; i++)
+                {
+                    m_game.Frames(1);
+                    shown.Add(label.text);
+                }
+                // Past the near rival, with the far one still ahead, the rank counts down to 5.
+                Assert.Equal(new[] { "No.10", "No.9", "No.8", "No.7", "No.6", "No.5" }, shown.Distinct());
+                Assert.Equal(2f, UIPassOthers.SceneMoveSpeed);
+            }
+            finally
+            {
+                pass.ChangeRunState(RunState.Outside);
+                pass.HideWindow(true);
             }
         }
 
