@@ -147,9 +147,9 @@ public class CookyMapController : MapController {
     }
 
     /// <summary>
-    /// A stage of -1 removes the pointer under the riddle itself. Any other stage places one
-    /// pointer beside the riddle, reusing an existing "RiddlePoint" under the parent so only one is
-    /// made.
+    /// A stage of -1 removes the pointer beside the riddle, under its parent. Any other stage places
+    /// one pointer beside the riddle, reusing an existing "RiddlePoint" under the parent so only one
+    /// is made.
     /// </summary>
     public override void RefreshRiddleFTUE(Transform riddle, int stage) {
         if (riddle == null)
@@ -157,7 +157,7 @@ public class CookyMapController : MapController {
         base.RefreshRiddleFTUE(riddle, stage);
 
         if (stage == -1) {
-            var point = riddle.Find("RiddlePoint");
+            var point = riddle.parent.Find("RiddlePoint");
             if (point != null) {
                 UnityEngine.Object.Destroy(point.gameObject);
             }

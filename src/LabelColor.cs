@@ -126,10 +126,10 @@ public class LabelColor : MonoBehaviour
                     label.effectStyle = UILabel.Effect.None;
                     label.applyGradient = false;
                     break;
-                // Here only the color changes, so SkinColor and applyGradient keep their earlier
-                // values.
                 case ColorEnum.BaseColor:
                     label.color = intToColor(0xfffdcaffu);
+                    label.applyGradient = false;
+                    SkinColor = label.color;
                     break;
                 case ColorEnum.BoardText:
                     label.color = intToColor(0x702a00ffu);

@@ -665,7 +665,7 @@ public class MapController : TMapController
         }
         else
         {
-            RefreshRiddleFTUE(anchor, -1);
+            RefreshRiddleFTUE(anchor.childCount > 0 ? anchor.GetChild(anchor.childCount - 1) : anchor, -1);
         }
     }
 

@@ -6,7 +6,7 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class SkinOffset : MonoBehaviour
 {
-    private bool bInited;
+    [SerializeField] private bool bInited;
     /// <summary>
     /// All three arrays are indexed together and sized to three skins.
     /// </summary>

@@ -144,7 +144,7 @@ public class UIBlockerSelector : UIWindow
 					}
 
 					int gotStarCount = 0;
-					gotStarCount = LocalUser.Current.StageStars.Skip(stageCountPerMap * i + (20 * blockIndex)).Take(20).Sum();
+					gotStarCount = LocalUser.Current.StageStars.Skip(CapsConfig.MapAreaEndStageArray[i] - stageCountPerMap + (20 * blockIndex)).Take(20).Sum();
 
 					label.text = string.Format(Localization.Get("BlockerGetStar"), gotStarCount, 60);
 				}

@@ -33,6 +33,8 @@ public class UIGetMoreStar : UIWindow
 
     public override void OnShow()
     {
+        // The items of the last showing go, however the window was closed.
+        Clear();
         int index = 0;
         // Item slots are laid out three per row, 120 apart horizontally and 150 apart vertically,
         // measured from the template's position.
@@ -74,8 +76,6 @@ public class UIGetMoreStar : UIWindow
     {
         if (m_curSelectIndex != -1)
         {
-            // Created items are destroyed only on this path, so closing any other way keeps them
-            // and the next OnShow adds more.
             Clear();
             BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow(true, false);
             // The map first scrolls to the stage and clicks it once the move is done.

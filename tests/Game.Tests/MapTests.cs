@@ -381,5 +381,76 @@ namespace Game.Tests
             m_game.Frames(100);
             Assert.Null(Popup());
         }
+
+        [Fact]
+        public void GetMoreStarListsItsLevelsOnceWhenOpenedAgainAfterACancel()
+        {
+            SetProgress(21, 20, new[] { 3, 1, 3, 2 }.Concat(Enumerable.Repeat(1, 16)).ToArray());
+            var counts = new int[2];
+            for (int i = 0; i < 2; i++)
+            {
+                m_game.Print("click Blocker1", "click CollectMoreStar", "frames 2");
+                counts[i] = Regex.Matches(Tree("ListLevel"), @"Level\(Clone\) ").Count;
+                m_game.Do("click UIGetMoreStar/Board/CancelBtn");
+                CloseAll();
+            }
+            Assert.InRange(counts[0], 18, 19);
+            Assert.Equal(counts[0], counts[1]);
+        }
+
+        [Fact]
+        public void OverviewCountsEachBlockersStarsFromItsOwnAreasStages()
+        {
+            // Areas of unequal size: the second area's blocker counts stages 16 to 35.
+            SetProgress(21, 20, Enumerable.Repeat(0, 15).Concat(Enumerable.Repeat(3, 5)).ToArray());
+            var ends = CapsConfig.MapAreaEndStageArray;
+            CapsConfig.MapAreaEndStageArray = new[] { 15, 40 };
+            try
+            {
+                HudManager.Instance.OnMapBtnClick();
+                Assert.Contains("Level (0,0) label=\"15/60\"", Tree("Map2/BlockerItem1"));
+            }
+            finally
+            {
+                CapsConfig.MapAreaEndStageArray = ends;
+            }
+        }
+
+        [Fact]
+        public void RiddlePointerPlacedBesideARiddleIsRemovedFromThere()
+        {
+            var area = new GameObject("PointerArea");
+            var riddle = new GameObject("Riddle");
+            riddle.transform.parent = area.transform;
+            MapController.Instance.RefreshRiddleFTUE(riddle.transform, 8);
+            Assert.NotNull(area.transform.Find("RiddlePoint"));
+            MapController.Instance.RefreshRiddleFTUE(riddle.transform, -1);
+            m_game.Frames(1);
+            Assert.Null(area.transform.Find("RiddlePoint"));
+            UnityEngine.Object.Destroy(area);
+        }
+
+        [Fact]
+        public void FishCrushBaseColorLabelKeepsItsSkinColorWithoutGradient()
+        {
+            var skin = GameEnviroment.Instance.CurSkin;
+            var go = new GameObject("SkinLabel");
+            var label = go.AddComponent<UILabel>();
+            var color = go.AddComponent<LabelColor>();
+            color.MyColor = ColorEnum.BaseColor;
+            label.applyGradient = true;
+            GameEnviroment.Instance.CurSkin = SkinName.FishCrush;
+            try
+            {
+                color.RefreshColor();
+            }
+            finally
+            {
+                GameEnviroment.Instance.CurSkin = skin;
+                UnityEngine.Object.Destroy(go);
+            }
+            Assert.Equal(label.color, color.SkinColor);
+            Assert.False(label.applyGradient);
+        }
     }
 }
