@@ -146,13 +146,14 @@ public class UIComic : UIWindow
         {
             m_skipLbl.text = Localization.Get("UIComicComplete");
             m_box.size = new Vector3(2048f, 2048f);
-            // Updated every frame after the animation stops, so it holds the time of the most
-            // recent frame.
-            finishTime = Timer.GetSysTimeSinceStartUp();
+            // Set once, at the first frame after the animation stops.
+            if (finishTime == 0)
+            {
+                finishTime = Timer.GetSysTimeSinceStartUp();
+            }
         }
-        // The value above 1.0 is treated as having been set; the check also relies on 2 seconds
-        // since finishTime.
-        if (finishTime > 1.0f && Timer.GetSysTimeSinceStartUp() - finishTime > 2)
+        // A value above 0 has been set; the comic ends 2 seconds after finishTime.
+        if (finishTime > 0 && Timer.GetSysTimeSinceStartUp() - finishTime > 2)
         {
             Finish();
         }

@@ -62,6 +62,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheComicLeftUntappedEndsByItselfAndPlaysStage1()
+        {
+            var data = HostRun.NewDataFolder();
+            File.Delete(Path.Combine(data, "PlayerPrefs.txt"));
+            var run = HostRun.Start(data, "wait 5", "tree", "quit");
+
+            Assert.DoesNotContain("UIComic", run.Output);
+            Assert.Contains("UIDialog", run.Output);
+            Assert.Equal("1", HostRun.Saved(data, "StarterStep_FinishComic"));
+        }
+
+        [Fact]
         public void QuitSavesAndASecondStartKeepsTheProgress()
         {
             var data = HostRun.NewDataFolder();
