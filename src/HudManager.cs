@@ -149,6 +149,7 @@ public class HudManager
     {
         m_toShowCoins = false;
         m_toShowHeart = false;
+        m_toShowAddBtn = false;
         m_toShowCampaionPoint = false;
         m_toShowButtonMenu = false;
         m_toShowMapBtn = false;
@@ -1202,6 +1203,8 @@ public class HudManager
         System.Collections.Generic.List<PurchasedItem> itemsTemp = new System.Collections.Generic.List<PurchasedItem>();
         System.Collections.Generic.List<Transform> fromsTemp = new System.Collections.Generic.List<Transform>();
         System.Collections.Generic.List<int> numsTemp = new System.Collections.Generic.List<int>();
+        // The delayed callbacks read the flag of this batch, as it is now.
+        bool submitReward = m_submitReward;
         for (int i = 0; i < rewards.Items.Count; i++)
         {
             // The loop index is copied so each delayed callback reads its own reward, not the last
@@ -1217,10 +1220,7 @@ public class HudManager
                     Timer.AddDelayFunc(goldDelayTime, delegate()
                     {
                         PetManager.Singleton.AddPetPoint(rewards.Items[index].Value);
-                        // m_submitReward is read when the delay fires; it is cleared at the end of
-                        // this method, so analytics are sent only if SubmitRewards is called again
-                        // before then.
-                        if (m_submitReward && GameEnviroment.Instance.EnableGA)
+                        if (submitReward && GameEnviroment.Instance.EnableGA)
                         {
                             GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "PetPoint", rewards.Items[index].Value, m_rewardItemType, m_rewardItemName);
                         }
@@ -1232,7 +1232,7 @@ public class HudManager
                     Timer.AddDelayFunc(goldDelayTime, delegate()
                     {
                         PaymentManager.GetInstance().AddCoins(rewards.Items[index].Value, true);
-                        if (m_submitReward && GameEnviroment.Instance.EnableGA)
+                        if (submitReward && GameEnviroment.Instance.EnableGA)
                         {
                             GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Coins", rewards.Items[index].Value, m_rewardItemType, m_rewardItemName);
                         }

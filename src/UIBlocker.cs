@@ -200,6 +200,7 @@ public class UIBlocker : UIWindow
                 // The row shifts 75 for each unused slot, for example 75 for m_cnt = 2.
                 if (i < m_cnt)
                 {
+                    m_socialHeads[i].gameObject.SetActive(true);
                     m_socialTrans.LocalPositionX((3 - m_cnt) * 75);
                     if (m_listmsg.Count > i)
                     {

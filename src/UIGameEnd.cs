@@ -167,7 +167,7 @@ public class UIGameEnd : UIWindow
                 // label.
                 float timeDiff = 1800 - (Timer.GetSysTimeSinceStartUp() - m_lastWatchVideoTime);
                 m_playWithVideoCountDown.text = StringHelper.GetTimeCountDownString((int)timeDiff);
-                if (timeDiff == 0)
+                if (timeDiff <= 0)
                 {
                     m_playWithVideoCountDown.gameObject.SetActive(false);
                     m_playWithRewardedVideo.SetState(UIButtonColor.State.Normal, true);
@@ -837,8 +837,7 @@ public class UIGameEnd : UIWindow
             BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow(true, true);
         }
 
-        // Only 5-step continues are counted here; the 2-step video reward is not. The under-40
-        // counter is a separate check, so stages below 30 also increment it.
+        // Only 5-step continues are counted here; the 2-step video reward is not.
         if (step == 5)
         {
             if (GlobalVars.CurStageNum < 15)
@@ -851,8 +850,7 @@ public class UIGameEnd : UIWindow
                 LocalUser.Current.IAPTest_UseCoinsIn16_30++;
                 DB.SetInt("IAPTest_UseCoinsIn16_30", LocalUser.Current.IAPTest_UseCoinsIn16_30);
             }
-
-            if (GlobalVars.CurStageNum < 40)
+            else if (GlobalVars.CurStageNum < 40)
             {
                 LocalUser.Current.IAPTest_UseCoinsIn31_40++;
                 DB.SetInt("IAPTest_UseCoinsIn31_40", LocalUser.Current.IAPTest_UseCoinsIn31_40);

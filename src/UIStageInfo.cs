@@ -156,8 +156,7 @@ public class UIStageInfo : UIWindow
         int count = GameUserItemManager.Instance.GetItemCount(m_items[i]);
         m_itemNumLabels[i].text = count.ToString();
 
-        // Unlocking here uses a strict "<" on StageAvailableCount, while OnUseItem only blocks on
-        // ">". At equality the button is disabled, yet a click would still be accepted.
+        // Unlocking here uses a strict "<" on StageAvailableCount; OnUseItem blocks the rest.
         if (CapsConfig.GameItems[(int)m_items[i]].UnLockStage < LocalUser.Current.StageAvailableCount || GlobalVars.DeveloperMode)
         {
             m_itemButtons[i].enabled = true;
@@ -203,7 +202,7 @@ public class UIStageInfo : UIWindow
         // The slot is found from the button that raised the click. This depends on m_itemButtons
         // holding the same buttons that were registered in OnCreate.
         int i = System.Array.IndexOf(m_itemButtons, UIButton.current);
-        if (CapsConfig.GameItems[(int)m_items[i]].UnLockStage >LocalUser.Current.StageAvailableCount && !GlobalVars.DeveloperMode)
+        if (CapsConfig.GameItems[(int)m_items[i]].UnLockStage >= LocalUser.Current.StageAvailableCount && !GlobalVars.DeveloperMode)
             return;
         // The item already granted for free cannot be toggled or bought in its slot.
         if (GlobalVars.FreeStartStageItem != PurchasedItem.None && m_items[i] == GlobalVars.FreeStartStageItem)
