@@ -135,7 +135,7 @@ public class UIGiftGuide : UIWindow
                                                                                         "StartGuide",
                                                                                         "Stage" + GlobalVars.CurStageNum);
                     }
-                    TDGAVirtualCurrency.OnReward(item.Value, "Guide");
+                    TDGAVirtualCurrency.OnReward(item.Value * doubleValue, "Guide");
                     HudManager.Instance.PlayFlyEffect(HudFlyEffect.Gold, posTrans, item.Value * doubleValue);
                 }
                 else if (item.Type == GameRewardType.Item)
@@ -395,16 +395,24 @@ public class UIGiftGuide : UIWindow
                 }
             }
 
-            // StageStars is zero-based while stage numbers start at 1.
-            egg_star.spriteName = "MapPointStar" + LocalUser.Current.StageStars[mapLevel - 1];
+            // StageStars is zero-based while stage numbers start at 1; a stage past the last has
+            // no stars.
+            if (mapLevel <= LocalUser.Current.StageStars.Length)
+            {
+                egg_star.spriteName = "MapPointStar" + LocalUser.Current.StageStars[mapLevel - 1];
+            }
         }
 
         if (canGetGift)
         {
             RefreshGift(rewardIndex);
         }
-        // OK stays disabled unless this showing can grant the gift.
+        // OK and the double button stay disabled unless this showing can grant the gift.
         m_btOK.isEnabled = canGetGift;
+        if (m_doubleBtn != null)
+        {
+            m_doubleBtn.isEnabled = canGetGift;
+        }
     }
 
     /// <summary>
@@ -505,10 +513,10 @@ public class UIGiftGuide : UIWindow
     private void RefreshGift(int rewardIndex)
     {
         // With an empty reward list, m_rewards keeps its previous value, which is null after a
-        // claim.
+        // claim. Groups past the last reward get the last reward.
         if (CustomConfig.GuideRewards.Count == 0) return;
         Debug.Log("GuideRewards lenth = " + CustomConfig.GuideRewards.Count);
-        m_rewards = CustomConfig.GuideRewards[rewardIndex];
+        m_rewards = CustomConfig.GuideRewards[Mathf.Min(rewardIndex, CustomConfig.GuideRewards.Count - 1)];
 
         // Hides all four slots first, so icons from a previous larger reward do not linger.
         for (int i = 0; i < 4; i++)

@@ -220,6 +220,55 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void GiftGuideUnderAWonReplayGrantsPastItsLastRewardThenShowsNoGift()
+        {
+            var rewards = CustomConfig.GuideRewards;
+            var last = rewards[rewards.Count - 1];
+            var guide = Window<UIGiftGuide>();
+            int level = DB.GetInt("GuideRewardLevel"), swaps = Count(PurchasedItem.ItemInGame_Exchange);
+            using (var kept = new Kept())
+            {
+                Kept.NoStarsAndNoCoins();
+                // One reward fewer than the 40 stages have groups; shown as UIRetry shows it after a
+                // won replay of an early stage, all stages finished and the groups to 32 claimed.
+                rewards.Remove(last);
+                DB.SetInt("GuideRewardLevel", 32);
+                LocalUser.Current.FinishedStageCount = 40;
+                GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
+                try
+                {
+                    // The last reward (200 coins, a swap, 50 pet points), the same for the group past
+                    // it, then stages 41 to 44, which do not exist, with no gift.
+                    for (int round = 1; round <= 3; round++)
+                    {
+                        guide.ShowWindow();
+                        m_game.Frames(150);
+                        Assert.Equal(round < 3, guide.GetChildComponent<UIButton>("BtOK").isEnabled);
+                        Assert.Equal(round < 3, guide.GetChildComponent<UIButton>("BtnDouble").isEnabled);
+                        if (round < 3)
+                        {
+                            m_game.Do("click BackroundBox");
+                            m_game.Frames(100);
+                            m_game.Do("click BtOK");
+                            m_game.Frames(100);
+                            Assert.Equal(200 * round, Coins);
+                            Assert.Equal(32 + 4 * round, DB.GetInt("GuideRewardLevel"));
+                        }
+                    }
+                    guide.HideWindow(true);
+                }
+                finally
+                {
+                    rewards.Add(last);
+                    DB.SetInt("GuideRewardLevel", level);
+                    GameUserItemManager.Instance.UseItem(PurchasedItem.ItemInGame_Exchange, Count(PurchasedItem.ItemInGame_Exchange) - swaps);
+                }
+                Assert.Equal(0, kept.Exceptions);
+            }
+            AssertBackOnTheMap();
+        }
+
         /// <summary>Runs PopGitBag as the HUD's gift button does, for a player with these stages, coins and purchases.</summary>
         bool PopGiftBag(int bagId, bool limited, int stages, int coins, float maxPurchase)
         {
