@@ -215,12 +215,12 @@ public class UIBaggage : UIWindow
             case PurchasedItem.Item_Hearts:
 
                 HeartManager.HeartEvent = "Bag";
+                int hearts = HeartManager.HeartCount;
                 HeartManager.AddHeart(6);
                 if (GameEnviroment.Instance.EnableGA)
                 {
-                    // Logged after AddHeart, so this reports the gap to the maximum remaining
-                    // after the six were added, not the six.
-                    GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Heart", (HeartManager.MaxHeartCount - HeartManager.HeartCount), "UseItem", "Add5Heart");
+                    // The hearts the six added up to the maximum.
+                    GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Heart", (HeartManager.HeartCount - hearts), "UseItem", "Add5Heart");
                 }
 
                 break;
@@ -247,9 +247,8 @@ public class UIBaggage : UIWindow
     }
 
     /// <summary>
-    /// Formats remaining time. Days are shown only when the hours are non-zero as well, so exactly
-    /// 2 days 0 hours falls through to the minutes branch. Under a minute shows "1Min", and zero or
-    /// negative time gives an empty string.
+    /// Formats remaining time. Days are shown with their hours and minutes, e.g. 2 days 0 hours as
+    /// "2d 0h 0min". Under a minute shows "1Min", and zero or negative time gives an empty string.
     /// </summary>
     public static string GetTimeCountDownString(TimeSpan span)
     {
@@ -259,7 +258,7 @@ public class UIBaggage : UIWindow
         }
         else
         {
-            if (span.Days > 0 && span.Hours > 0)
+            if (span.Days > 0)
             {
                 return span.Days + Localization.Get("TxtDays") + " " + span.Hours + Localization.Get("TxtHours") + " " + span.Minutes + Localization.Get("TxtMin");
             }

@@ -269,6 +269,13 @@ namespace Game.Tests
             AssertBackOnTheMap();
         }
 
+        [Fact]
+        public void TimedItemCountdownKeepsWholeDays()
+        {
+            Assert.Equal("2d 0h 0min", UIBaggage.GetTimeCountDownString(TimeSpan.FromDays(2)));
+            Assert.Equal("1d 3h 5min", UIBaggage.GetTimeCountDownString(new TimeSpan(1, 3, 5, 0)));
+        }
+
         /// <summary>Runs PopGitBag as the HUD's gift button does, for a player with these stages, coins and purchases.</summary>
         bool PopGiftBag(int bagId, bool limited, int stages, int coins, float maxPurchase)
         {
