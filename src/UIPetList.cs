@@ -184,12 +184,11 @@ public class UIPetList : UIWindow
 
         if (needGold == 0)
         {
-            // Disabled until DrawHidenPet finishes so the animation cannot be started twice; if
-            // UsePetPoint fails they stay disabled.
-            m_levelUpBtn.isEnabled = false;
-            m_levelUpGoldBtn.isEnabled = false;
             if (PetManager.Singleton.UsePetPoint(needPoint))
             {
+                // Disabled until DrawHidenPet finishes so the animation cannot be started twice.
+                m_levelUpBtn.isEnabled = false;
+                m_levelUpGoldBtn.isEnabled = false;
                 PlayUnlockPetAim(DrawHidenPet);
             }
 
@@ -210,6 +209,8 @@ public class UIPetList : UIWindow
                 // price.
                 if (PetManager.Singleton.UsePetPoint(LocalUser.Current.PetPoint))
                 {
+                    m_levelUpBtn.isEnabled = false;
+                    m_levelUpGoldBtn.isEnabled = false;
                     PlayUnlockPetAim(DrawHidenPet);
                 }
             }
@@ -249,10 +250,10 @@ public class UIPetList : UIWindow
 
             m_levelUpBtn.isEnabled = false;
             m_levelUpGoldBtn.isEnabled = false;
-            // The level change and save run only once the animation ends; buttons stay disabled
-            // until then.
+            // The level change and save run only once the animation ends, for the pet tapped even
+            // if another is selected meanwhile; buttons stay disabled until then.
             PlayLevelUpAim(()=>{
-                PetManager.Singleton.LevelUp(m_selectPet.id);
+                PetManager.Singleton.LevelUp(pet.petData.id);
 
                 CloudLoginManager.Instance.UploadUserData();
                 RefreshPetInfo(m_selectPet);

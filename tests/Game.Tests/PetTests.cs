@@ -174,6 +174,54 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LevelUpRaisesThePetPaidForWhenAnotherIsPickedDuringItsAnimation()
+        {
+            var pets = PetManager.Singleton;
+            using (var kept = new Kept())
+            {
+                Kept.NoStarsAndNoCoins();
+                var goat = pets.GetPetObj(PetEnum.Pet_Goat) ?? pets.UnlockNormalPet();
+                var bear = pets.GetPetObj(PetEnum.Pet_Bear) ?? pets.UnlockNormalPet();
+                pets.AddPetPoint(150);
+                UIWindowManager.Singleton.CreateWindow<UIPetList>().SetShowPet(PetEnum.Pet_Goat);
+                LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIPetList>());
+                // The goat is first in the list, the bear second (the first "Pet(Clone)").
+                Session.Print(m_game, "frames 30", "click LevelUpBtn", "frames 5", "click Pet(Clone)", "frames 100",
+                    "click UIPetList/Body/CancelBtn", "frames 30");
+
+                Assert.Equal(2, goat.level);
+                Assert.Equal(1, bear.level);
+                Assert.Equal(50, LocalUser.Current.PetPoint);
+                Assert.Equal(0, kept.Exceptions);
+            }
+            Assert.Null(LoginState.Instance.GetPopUpWindow());
+        }
+
+        [Fact]
+        public void HiddenPetBoughtWithCoinsIsPaidOnceWhenTappedAgainDuringItsAnimation()
+        {
+            var pets = PetManager.Singleton;
+            using (var kept = new Kept())
+            {
+                Kept.NoStarsAndNoCoins();
+                var owned = pets.UnlockNormalPet() ?? pets.MyPets.Values.First();
+                int count = pets.MyPets.Count;
+                PaymentManager.GetInstance().AddCoins(2000, false);
+                UIWindowManager.Singleton.CreateWindow<UIPetList>().SetShowPet(owned.petData.id);
+                LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIPetList>());
+                // With no pet points a hidden pet costs 1000 coins (two a missing point).
+                Session.Print(m_game, "frames 30", "click Pet(Clone) " + (3 + pets.MyPets.Values.Count(p => p.petData.weight > 0)),
+                    "frames 10", "click LevelUpGoldBtn", "frames 5", "click LevelUpGoldBtn", "frames 100",
+                    "click UIPetList/Body/CancelBtn", "frames 30");
+
+                Assert.Equal(count + 1, pets.MyPets.Count);
+                Assert.Equal(1000, LocalUser.Current.Coins);
+                Assert.Equal(0, kept.Exceptions);
+            }
+            Assert.Null(LoginState.Instance.GetPopUpWindow());
+        }
+
+        [Fact]
         public void BuyPetPositionSpendsThePetPointsShownAndOpensTheSlotOnlyWhenPaid()
         {
             var user = LocalUser.Current;
