@@ -127,14 +127,14 @@ public class UINoMoreHearts : UIWindow
                 m_getHeartParticle.Play();
                 ClickedStageNumber = GlobalVars.CurStageNum;
                 HeartManager.HeartEvent = "NoMoreHeart";
+                int hearts = HeartManager.HeartCount;
                 // This item adds 6 hearts through AddHeart(6), not 5.
                 HeartManager.AddHeart(6);
 
                 if (GameEnviroment.Instance.EnableGA)
                 {
-                    // Logged after AddHeart, so the amount is whatever is still missing from the
-                    // max at that point, not the number added.
-                    GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Heart", HeartManager.MaxHeartCount - HeartManager.HeartCount, "UseItem", "Add5Heart");
+                    // The hearts the six added up to the maximum.
+                    GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Heart", HeartManager.HeartCount - hearts, "UseItem", "Add5Heart");
                 }
                 RefreshHeartDisplay();
             }
@@ -184,7 +184,7 @@ public class UINoMoreHearts : UIWindow
         AddChildComponentMouseClick("WatchVideoBtn", delegate()
         {
             // Runs only when the ad reports success; each success counts toward the limit of five
-            // views checked in RefreshADBtn.
+            // views checked in RefreshADBtn, which then runs again.
             System.Action videoSuccess = delegate
             {
                 WatchVideoCount++;
@@ -233,6 +233,7 @@ public class UINoMoreHearts : UIWindow
                 // Saved in memory and in DB, so the last view time survives a restart.
                 LocalUser.Current.LastWatchHeartVideoTick = DateTime.Now.Ticks;
                 DB.SetLong("LastWatchHeartVideoTickL", LocalUser.Current.LastWatchHeartVideoTick);
+                RefreshADBtn();
             };
             GlobalVars.Ads.ShowVideo(videoSuccess, heartVideoId);
         });
