@@ -897,8 +897,8 @@ public partial class GameArea
 			}
 		}
 		// When there are three or fewer candidate pieces, all of them go to one randomly chosen
-		// bottle, but the colour loop below is in the else branch and never runs in this case. An
-		// empty m_jetMap here makes Next(0, 0) return 0, and indexing the empty key list throws.
+		// bottle. An empty m_jetMap here makes Next(0, 0) return 0, and indexing the empty key
+		// list throws.
 		if (allPositions.Count <= 3) { // total block is le than 3, so random treat one.
 			List<Position> beFiled = m_jetMap.Keys.ToList ();
 			m_jetMap [beFiled[m_gameSeed.Next (0, beFiled.Count)]] = allPositions;
@@ -937,21 +937,21 @@ public partial class GameArea
 					break;
 				}
 			}
+		}
 
-			foreach (Position keyPos in m_jetMap.Keys) {
-				if (m_jetMap [keyPos].Count > 0) {
-					List<Position> value = m_jetMap [keyPos];
-					for (int i = 0; i < value.Count; i++) {
-						m_blocks[value [i].x, value[i].y].color = m_gridDatas[keyPos.x, keyPos.y].gridColor;
-						m_blocks[value [i].x, value[i].y].IsJetBlock = true;
-						SetIdleStateEatPos (value [i]);
-						DropingBlockCount ++;
-					}
-					f = true;
-					// Resets the bottle's hp to 3. Only bottles with hp 0 are collected above, so
-					// a bottle that has fired waits until its hp drops back to 0.
-					m_gridDatas [keyPos.x, keyPos.y].hp = 3;
+		foreach (Position keyPos in m_jetMap.Keys) {
+			if (m_jetMap [keyPos].Count > 0) {
+				List<Position> value = m_jetMap [keyPos];
+				for (int i = 0; i < value.Count; i++) {
+					m_blocks[value [i].x, value[i].y].color = m_gridDatas[keyPos.x, keyPos.y].gridColor;
+					m_blocks[value [i].x, value[i].y].IsJetBlock = true;
+					SetIdleStateEatPos (value [i]);
+					DropingBlockCount ++;
 				}
+				f = true;
+				// Resets the bottle's hp to 3. Only bottles with hp 0 are collected above, so
+				// a bottle that has fired waits until its hp drops back to 0.
+				m_gridDatas [keyPos.x, keyPos.y].hp = 3;
 			}
 		}
 		return f;

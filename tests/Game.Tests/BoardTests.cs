@@ -453,5 +453,21 @@ namespace Game.Tests
             Assert.Equal(1, CountLayer("Chocolate"));
             Assert.Equal("5", TimeBombCount(8, 0));
         }
+
+        [Fact]
+        public void AJetBottleFiresOnTheLastThreePieces()
+        {
+            Enter("Jet");
+            foreach (var cell in new[] { (0, 1), (2, 1), (1, 2) })
+            {
+                Choose(PurchasedItem.ItemInGame_Hammer);
+                Swap(cell.Item1, cell.Item2, cell.Item1, cell.Item2);
+            }
+
+            // The three pieces left take the bottle's red, and the bottle fills again.
+            string[,] blocks = Blocks();
+            Assert.Equal(new[] { "Block1", "Block1", "Block1" }, new[] { blocks[4, 4], blocks[6, 4], blocks[4, 6] });
+            Assert.Equal("Bottle1_3", Cell(1, 1, "Layer2"));
+        }
     }
 }
