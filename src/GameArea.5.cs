@@ -753,14 +753,15 @@ public partial class GameArea
 					}
 
 					// Super viruses jump to any random selectable piece on the board and prefer
-					// plain pieces over bombs. If both lists are empty, Next(0, 0) returns 0 and
-					// indexing the empty bombElements list throws.
+					// plain pieces over bombs. With neither left, the virus stays where it is.
 					if (nomalElements.Count > 0) {
 						availablePos = Position.CreatePosition (nomalElements [m_gameSeed.Next (0, nomalElements.Count)]);
 						nomalElements.Remove (availablePos.ToInt ());
-					} else {
+					} else if (bombElements.Count > 0) {
 						availablePos = Position.CreatePosition (bombElements [m_gameSeed.Next (0, bombElements.Count)]);
 						bombElements.Remove (availablePos.ToInt ());
+					} else {
+						continue;
 					}
 
 					// Keys are target cells, so a cell already infected this turn is skipped as a

@@ -469,5 +469,18 @@ namespace Game.Tests
             Assert.Equal(new[] { "Block1", "Block1", "Block1" }, new[] { blocks[4, 4], blocks[6, 4], blocks[4, 6] });
             Assert.Equal("Bottle1_3", Cell(1, 1, "Layer2"));
         }
+
+        [Fact]
+        public void ASuperVirusWithNoPieceLeftToJumpToStays()
+        {
+            Enter("SuperVirus");
+            int exceptions = Engine.ExceptionCount;
+            Swap(2, 0, 2, 1, 150);
+
+            // The turn ends, and with no move left the level is lost.
+            Assert.Equal(exceptions, Engine.ExceptionCount);
+            Assert.Equal("SuperVirus2", Blocks()[8, 5]);
+            Assert.Equal(TGameFailReason.CanNotRestore, Logic.GetFailReason());
+        }
     }
 }
