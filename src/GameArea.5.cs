@@ -244,7 +244,8 @@ public partial class GameArea
 	void CreateLine (bool isColumn, int x, int y, int posStart, int posEnd, AreaGenConfig data, Position centerPos) {
 		int parentId = Position.ToInt (x, y);
 		int dealIndex = 0;
-		for (int i = x; i <= posEnd; i++) {
+		// A cross's column starts past the trigger cell, which its row has already taken.
+		for (int i = isColumn && data.actionType == 3 ? x + 1 : x; i <= posEnd; i++) {
 			GameArea.DelyGen genData = null;
 			if (!isColumn) {
 				genData = CreateReachElements (data, ref dealIndex, i, y, centerPos, 0.1f);

@@ -482,5 +482,17 @@ namespace Game.Tests
             Assert.Equal("SuperVirus2", Blocks()[8, 5]);
             Assert.Equal(TGameFailReason.CanNotRestore, Logic.GetFailReason());
         }
+
+        [Fact]
+        public void ABrokenSyrupSpreadsSingleJellyAlongItsRow()
+        {
+            Enter("SyrupCross");
+            Swap(0, 2, 1, 2);
+            Choose(PurchasedItem.ItemInGame_Hammer);
+            Swap(2, 2, 2, 2);
+
+            // Its own cell is on its row and on its column, and takes one jelly too.
+            Assert.Equal("jjjjj    ", JellyMap()[2]);
+        }
     }
 }
