@@ -458,9 +458,9 @@ public partial class GameArea
                                                 }
                                             }
                                             // Returns while the test swap is still applied, so the
-                                            // board is left swapped. This also fires when no goal
-                                            // remains and num3 is 0.
-                                            if (num3 == this.GetUnFinishedCountToCollect())
+                                            // board is left swapped. With no goal left, num3 is 0
+                                            // and nothing is met.
+                                            if (num3 > 0 && num3 == this.GetUnFinishedCountToCollect())
                                             {
                                                 return 999;
                                             }

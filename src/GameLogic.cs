@@ -1019,7 +1019,7 @@ public class GameLogic : MonoBehaviour
                 }
             }
             m_aiArea.AICopyArea(m_gameArea);
-            // With no goal left to collect the estimate stops at any swap; only one that plays counts.
+            // Only a swap that plays counts.
             if (changed.Count == 2 && SwapValue(m_aiArea, changed[0], changed[1]) > 0)
             {
                 p0 = changed[0];

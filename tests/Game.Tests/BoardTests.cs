@@ -181,6 +181,14 @@ namespace Game.Tests
             return null;
         }
 
+        /// <summary>The blocks playing an animation (the hint, once the board has rested), by node name.</summary>
+        static string Playing()
+        {
+            Transform root = Logic.transform.Find("Board/Blocks");
+            return string.Join(" ", Enumerable.Range(0, root.childCount).Select(root.GetChild)
+                .Where(n => n.gameObject.activeSelf && n.GetComponent<Animation>().isPlaying).Select(n => n.name).OrderBy(n => n));
+        }
+
         [Fact]
         public void MatchesMakeTheSpecialOfTheirShape()
         {
@@ -493,6 +501,20 @@ namespace Game.Tests
 
             // Its own cell is on its row and on its column, and takes one jelly too.
             Assert.Equal("jjjjj    ", JellyMap()[2]);
+        }
+
+        [Fact]
+        public void WithoutGoalsTheHintShowsTheLongestLine()
+        {
+            Enter("Hint");
+            m_game.Frames(50);
+            for (int i = 0; i < 400 && Playing() == ""; i++)
+            {
+                m_game.Frames(1);
+            }
+
+            // Not the line of three that the first swap the goal estimate meets makes.
+            Assert.Equal("Block3_3 Block3_4", Playing());
         }
     }
 }
