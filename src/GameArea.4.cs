@@ -469,6 +469,7 @@ public partial class GameArea
         if (block.IsEating())
             EatingBlockCount--;
 
+        bool dropping = block.IsDroping();
         m_blocks[pos.x, pos.y].CurState = BlockState.Normal;
         m_blocks[pos.x, pos.y].m_eatStartTime = 0.0f ;
         // Marking the block as hit by a bomb makes EatAround skip it, so breaking the cage does
@@ -476,7 +477,7 @@ public partial class GameArea
         m_blocks[pos.x, pos.y].hitBy = HitType.Bomb;
 
 
-        if (m_blocks[pos.x, pos.y].IsDroping())
+        if (dropping)
         {
             DropingBlockCount -= 1;
             m_blocks[pos.x, pos.y].CurState = BlockState.Normal;
