@@ -1071,6 +1071,7 @@ public partial class GameArea
         foreach (var a in area.m_autoMoveList)
             m_autoMoveList.Add(a);
 
+        m_delayProcessGridSet.Clear();
         foreach (var p in area.m_delayProcessGridSet)
         {
             m_delayProcessGridSet.Add(p);
