@@ -242,7 +242,7 @@ public partial class GameArea
 	}
 
 	void CreateLine (bool isColumn, int x, int y, int posStart, int posEnd, AreaGenConfig data, Position centerPos) {
-		int parentId = Position.ToInt (x, y);
+		int parentId = centerPos.ToInt ();
 		int dealIndex = 0;
 		// A cross's column starts past the trigger cell, which its row has already taken.
 		for (int i = isColumn && data.actionType == 3 ? x + 1 : x; i <= posEnd; i++) {
