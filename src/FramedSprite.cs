@@ -24,7 +24,7 @@ public class FramedSprite : MonoBehaviour
         m_sprite = GetComponent<UISprite>();
         m_lastFrameTime = Timer.GetSysTimeSinceStartUp();
         // The random start keeps copies of this sprite from animating in step.
-        curFrame = UnityEngine.Random.Range(0, 8);//不然一开始所有蜜蜂都同步了
+        randFrameStart = UnityEngine.Random.Range(0, 8);//不然一开始所有蜜蜂都同步了
     }
     
     public void ResetToBeginningPos()

@@ -213,10 +213,9 @@ public partial class GameArea
                         }
                     }
 
-                    // This runs only if the scan reached this row without a break. The column's
-                    // lock is set to 10 here, but a moving block or spawn cell on the last row
-                    // still overwrites it on the next iteration.
-                    if (j == GameLogic.BlockYEnd - 1)
+                    // This runs only if the scan reached the last row without a break: the column
+                    // has no moving block or spawn cell, and its lock is set to 10.
+                    if (j == GameLogic.BlockYEnd)
                     {
                         if (m_slopeDropLock[i] != 10)
                         {
@@ -726,14 +725,13 @@ public partial class GameArea
                 count = flowerColors.Count(p => { return p != TBlockColor.None; });
                 if (avaiableColors.Count > 0)
                 {
-                    // This picks the last remaining entry whose colour is not in avaiableColors.
-                    // If every remaining entry is in it, the first remaining entry is used
-                    // instead.
+                    // This picks the last remaining entry whose colour is in avaiableColors. If no
+                    // remaining entry is in it, the first remaining entry is used instead.
                     if (count > 1)
                     {
                         for (int i = 0; i < flowerColors.Count; ++i)
                         {
-                            if (avaiableColors.Contains(flowerColors[i]))
+                            if (!avaiableColors.Contains(flowerColors[i]))
                             {
                                 continue;
                             }

@@ -173,9 +173,9 @@ public partial class GameArea
 			ttCount = 0;
 			for (int i=0; i<PlayingStageData.RandBoxConfig.Length/2; i++) {
 				randVal -= PlayingStageData.RandBoxConfig [i * 2 + 1];
-				// The first pair whose running subtraction takes randVal to zero or below wins. If
-				// no pair does, randomResult stays 0, which is the line bomb case.
-				if (randVal <= 0) {
+				// The first pair whose running subtraction takes randVal below zero wins. If no
+				// pair does, randomResult stays 0, which is the line bomb case.
+				if (randVal < 0) {
 					randomResult = PlayingStageData.RandBoxConfig [i * 2];
 					break;
 				}
@@ -785,7 +785,7 @@ public partial class GameArea
 				return;
 			}
 
-			if (m_blocks[p.x, p.y] != null && IsGameType() && GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_EffectTime)
+			if (m_blocks[p.x, p.y] != null && IsGameType() && (GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_EffectTime || GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_EndEatingSpecial))
 			{
 				if (GameLogic.Singleton.GetCurSpecialEffect() == TSpecialEffect.EEatAColorNDDir &&
 					(m_blocks[p.x, p.y].special == TSpecialBlock.EatLineDir0 || m_blocks[p.x, p.y].special == TSpecialBlock.EatLineDir1) &&
