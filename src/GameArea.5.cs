@@ -242,9 +242,10 @@ public partial class GameArea
 	}
 
 	void CreateLine (bool isColumn, int x, int y, int posStart, int posEnd, AreaGenConfig data, Position centerPos) {
-		int parentId = Position.ToInt (x, y);
+		int parentId = centerPos.ToInt ();
 		int dealIndex = 0;
-		for (int i = x; i <= posEnd; i++) {
+		// A cross's column starts past the trigger cell, which its row has already taken.
+		for (int i = isColumn && data.actionType == 3 ? x + 1 : x; i <= posEnd; i++) {
 			GameArea.DelyGen genData = null;
 			if (!isColumn) {
 				genData = CreateReachElements (data, ref dealIndex, i, y, centerPos, 0.1f);
@@ -753,14 +754,15 @@ public partial class GameArea
 					}
 
 					// Super viruses jump to any random selectable piece on the board and prefer
-					// plain pieces over bombs. If both lists are empty, Next(0, 0) returns 0 and
-					// indexing the empty bombElements list throws.
+					// plain pieces over bombs. With neither left, the virus stays where it is.
 					if (nomalElements.Count > 0) {
 						availablePos = Position.CreatePosition (nomalElements [m_gameSeed.Next (0, nomalElements.Count)]);
 						nomalElements.Remove (availablePos.ToInt ());
-					} else {
+					} else if (bombElements.Count > 0) {
 						availablePos = Position.CreatePosition (bombElements [m_gameSeed.Next (0, bombElements.Count)]);
 						bombElements.Remove (availablePos.ToInt ());
+					} else {
+						continue;
 					}
 
 					// Keys are target cells, so a cell already infected this turn is skipped as a
@@ -897,8 +899,8 @@ public partial class GameArea
 			}
 		}
 		// When there are three or fewer candidate pieces, all of them go to one randomly chosen
-		// bottle, but the colour loop below is in the else branch and never runs in this case. An
-		// empty m_jetMap here makes Next(0, 0) return 0, and indexing the empty key list throws.
+		// bottle. An empty m_jetMap here makes Next(0, 0) return 0, and indexing the empty key
+		// list throws.
 		if (allPositions.Count <= 3) { // total block is le than 3, so random treat one.
 			List<Position> beFiled = m_jetMap.Keys.ToList ();
 			m_jetMap [beFiled[m_gameSeed.Next (0, beFiled.Count)]] = allPositions;
@@ -937,21 +939,21 @@ public partial class GameArea
 					break;
 				}
 			}
+		}
 
-			foreach (Position keyPos in m_jetMap.Keys) {
-				if (m_jetMap [keyPos].Count > 0) {
-					List<Position> value = m_jetMap [keyPos];
-					for (int i = 0; i < value.Count; i++) {
-						m_blocks[value [i].x, value[i].y].color = m_gridDatas[keyPos.x, keyPos.y].gridColor;
-						m_blocks[value [i].x, value[i].y].IsJetBlock = true;
-						SetIdleStateEatPos (value [i]);
-						DropingBlockCount ++;
-					}
-					f = true;
-					// Resets the bottle's hp to 3. Only bottles with hp 0 are collected above, so
-					// a bottle that has fired waits until its hp drops back to 0.
-					m_gridDatas [keyPos.x, keyPos.y].hp = 3;
+		foreach (Position keyPos in m_jetMap.Keys) {
+			if (m_jetMap [keyPos].Count > 0) {
+				List<Position> value = m_jetMap [keyPos];
+				for (int i = 0; i < value.Count; i++) {
+					m_blocks[value [i].x, value[i].y].color = m_gridDatas[keyPos.x, keyPos.y].gridColor;
+					m_blocks[value [i].x, value[i].y].IsJetBlock = true;
+					SetIdleStateEatPos (value [i]);
+					DropingBlockCount ++;
 				}
+				f = true;
+				// Resets the bottle's hp to 3. Only bottles with hp 0 are collected above, so
+				// a bottle that has fired waits until its hp drops back to 0.
+				m_gridDatas [keyPos.x, keyPos.y].hp = 3;
 			}
 		}
 		return f;

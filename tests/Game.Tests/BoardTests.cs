@@ -181,6 +181,14 @@ namespace Game.Tests
             return null;
         }
 
+        /// <summary>The blocks playing an animation (the hint, once the board has rested), by node name.</summary>
+        static string Playing()
+        {
+            Transform root = Logic.transform.Find("Board/Blocks");
+            return string.Join(" ", Enumerable.Range(0, root.childCount).Select(root.GetChild)
+                .Where(n => n.gameObject.activeSelf && n.GetComponent<Animation>().isPlaying).Select(n => n.name).OrderBy(n => n));
+        }
+
         [Fact]
         public void MatchesMakeTheSpecialOfTheirShape()
         {
@@ -452,6 +460,61 @@ namespace Game.Tests
             Assert.Equal(19, Logic.PlayingStageData.StepLimit);
             Assert.Equal(1, CountLayer("Chocolate"));
             Assert.Equal("5", TimeBombCount(8, 0));
+        }
+
+        [Fact]
+        public void AJetBottleFiresOnTheLastThreePieces()
+        {
+            Enter("Jet");
+            foreach (var cell in new[] { (0, 1), (2, 1), (1, 2) })
+            {
+                Choose(PurchasedItem.ItemInGame_Hammer);
+                Swap(cell.Item1, cell.Item2, cell.Item1, cell.Item2);
+            }
+
+            // The three pieces left take the bottle's red, and the bottle fills again.
+            string[,] blocks = Blocks();
+            Assert.Equal(new[] { "Block1", "Block1", "Block1" }, new[] { blocks[4, 4], blocks[6, 4], blocks[4, 6] });
+            Assert.Equal("Bottle1_3", Cell(1, 1, "Layer2"));
+        }
+
+        [Fact]
+        public void ASuperVirusWithNoPieceLeftToJumpToStays()
+        {
+            Enter("SuperVirus");
+            int exceptions = Engine.ExceptionCount;
+            Swap(2, 0, 2, 1, 150);
+
+            // The turn ends, and with no move left the level is lost.
+            Assert.Equal(exceptions, Engine.ExceptionCount);
+            Assert.Equal("SuperVirus2", Blocks()[8, 5]);
+            Assert.Equal(TGameFailReason.CanNotRestore, Logic.GetFailReason());
+        }
+
+        [Fact]
+        public void ABrokenSyrupSpreadsSingleJellyAlongItsRow()
+        {
+            Enter("SyrupCross");
+            Swap(0, 2, 1, 2);
+            Choose(PurchasedItem.ItemInGame_Hammer);
+            Swap(2, 2, 2, 2);
+
+            // Its own cell is on its row and on its column, and takes one jelly too.
+            Assert.Equal("jjjjj    ", JellyMap()[2]);
+        }
+
+        [Fact]
+        public void WithoutGoalsTheHintShowsTheLongestLine()
+        {
+            Enter("Hint");
+            m_game.Frames(50);
+            for (int i = 0; i < 400 && Playing() == ""; i++)
+            {
+                m_game.Frames(1);
+            }
+
+            // Not the line of three that the first swap the goal estimate meets makes.
+            Assert.Equal("Block3_3 Block3_4", Playing());
         }
     }
 }
