@@ -60,7 +60,7 @@ public class LabelColor : MonoBehaviour
                     break;
             }
         }
-        else if (GameEnviroment.Instance.CurSkin == 0)
+        else if (GameEnviroment.Instance.CurSkin == SkinName.Default)
         {
             switch (MyColor)
             {

@@ -44,7 +44,7 @@ public class LabelFont2Localize : MonoBehaviour
         }
         // Language 0 uses englishFontSize and every other language uses chineseFontSize; a size of
         // zero or less leaves the prefab size as it is.
-        if (GameEnviroment.Instance.CurLanguage == 0)
+        if (GameEnviroment.Instance.CurLanguage == Language.English)
         {
             if (englishFontSize > 0)
                 label.fontSize = englishFontSize;
