@@ -119,7 +119,7 @@ public class CookyMapController : MapController {
             case RiddleManager.LevelState.LOCKED:
                 var progress = gameObj.transform.FindChild<FractionNumber3D>("NumberPassed");
                 // level is 1-based here too. The progress shows out of 3.
-                progress.SetNumber(LocalUser.Current.RiddleProgress[level - 1], 3);
+                progress.SetNumber(LocalUser.Current.RiddleProgress[level - 1], RiddleManager.SUB_LEVEL_COUNT);
                 break;
             case RiddleManager.LevelState.CAN_NOT_OPEN:
             case RiddleManager.LevelState.CAN_OPEN:

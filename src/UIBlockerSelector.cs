@@ -383,7 +383,7 @@ public class UIBlockerSelector : UIWindow
 		}
 		// Each riddle has three parts worth up to three stars each, so two riddles give a maximum
 		// of 18.
-		var totalStarCount = totallist.Count * 3 * 3;
+		var totalStarCount = totallist.Count * RiddleManager.SUB_LEVEL_COUNT * 3;
 		if(gotStarCount >= totalStarCount)
 			starlbl.text = string.Format (Localization.Get ("HudTotalStarFull"), gotStarCount, totalStarCount);
 		else
