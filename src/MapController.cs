@@ -82,7 +82,7 @@ public class MapController : TMapController
     public void Init()
     {
         GameObject prefab = Resources.Load("StartObjects/Map/Map3D") as GameObject;
-        m_map3DObj = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        m_map3DObj = UnityEngine.Object.Instantiate(prefab);
         m_map3DObj.name = "Map3D";
         if (UIWindowManager.Singleton != null && UIWindowManager.Singleton.GameAnchorObject[(int)UIWindowManager.Anchor.Center] != null)
         {
@@ -252,7 +252,7 @@ public class MapController : TMapController
         m_riddleTimes.Clear();
 
         GameObject prefab = Resources.Load("StartObjects/Map/MapArea") as GameObject;
-        m_curMapAreaObj = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        m_curMapAreaObj = UnityEngine.Object.Instantiate(prefab);
         m_curMapAreaObj.name = "MapArea" + (mapIndex + 1);
         m_curMapAreaObj.transform.parent = m_areas;
         m_curMapAreaObj.transform.localPosition = Vector3.zero;
@@ -279,7 +279,7 @@ public class MapController : TMapController
         for (int i = 0; i < count; i++)
         {
             int stage = first + i;
-            GameObject stageObj = (GameObject)UnityEngine.Object.Instantiate(template.gameObject, template.parent);
+            GameObject stageObj = UnityEngine.Object.Instantiate(template.gameObject, template.parent);
             stageObj.name = "Stage" + stage;
             stageObj.transform.localPosition = GetStagePosition(i);
             stageObj.transform.localScale = Vector3.one;
@@ -307,14 +307,14 @@ public class MapController : TMapController
             // A blocker stands just after the last stage before the one it holds back.
             Vector3 pos = GetStagePosition(Mathf.Clamp(blocker.Stage - 1 - GetAreaFirstStage(m_curMapIndex), 0, Mathf.Max(0, m_mapStages.Length - 1))) + new Vector3(0f, 55f, 0f);
 
-            GameObject blockerObj = (GameObject)UnityEngine.Object.Instantiate(template.gameObject, template.parent);
+            GameObject blockerObj = UnityEngine.Object.Instantiate(template.gameObject, template.parent);
             blockerObj.name = "Blocker" + (i + 1);
             blockerObj.transform.localPosition = pos;
             blockerObj.transform.localScale = Vector3.one;
             blockerObj.SetActive(true);
             blockerObj.AddChildComponentMouseClick(() => OnBlockerClicked(blocker.Stage));
 
-            GameObject passedObj = (GameObject)UnityEngine.Object.Instantiate(passedTemplate.gameObject, passedTemplate.parent);
+            GameObject passedObj = UnityEngine.Object.Instantiate(passedTemplate.gameObject, passedTemplate.parent);
             passedObj.name = "Blocker" + (i + 1) + "Passed";
             passedObj.transform.localPosition = pos;
             passedObj.transform.localScale = Vector3.one;
@@ -646,7 +646,7 @@ public class MapController : TMapController
             UnityEngine.Object.Destroy(old.gameObject);
         }
         m_riddleTimes.Remove(level);
-        GameObject anchorObj = (GameObject)UnityEngine.Object.Instantiate(template.gameObject, template.parent);
+        GameObject anchorObj = UnityEngine.Object.Instantiate(template.gameObject, template.parent);
         anchorObj.name = "Riddle" + level;
         anchorObj.transform.localPosition = GetStagePosition(Mathf.Clamp(GetIndexFromStageNum(openStage), 0, Mathf.Max(0, m_mapStages.Length - 1))) + new Vector3(100f, 0f, 0f);
         anchorObj.transform.localScale = Vector3.one;

@@ -42,7 +42,7 @@ public class UIGetMoreStar : UIWindow
         {
             if (LocalUser.Current.StageStars[i] < 3)
             {
-                GameObject go = GameObject.Instantiate(m_levelItem.gameObject) as GameObject;
+                GameObject go = GameObject.Instantiate(m_levelItem.gameObject);
                 go.transform.parent = m_levelItem.transform.parent;
                 go.transform.localPosition = m_levelItem.transform.localPosition;
                 go.transform.localScale = m_levelItem.transform.localScale;

@@ -81,7 +81,7 @@ public static class UIToolkits
     /// <summary>A copy of the object placed beside it, under the same parent.</summary>
     public static GameObject Instantiate(GameObject original)
     {
-        var copy = (GameObject)Object.Instantiate(original, original.transform.parent);
+        var copy = Object.Instantiate(original, original.transform.parent);
         copy.name = original.name;
         copy.transform.localPosition = original.transform.localPosition;
         copy.transform.localRotation = original.transform.localRotation;

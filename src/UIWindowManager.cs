@@ -96,7 +96,7 @@ public class UIWindowManager
         }
         bool onGameCamera = window.GetDefaultCamera() == UIWindow.WindowCamera.GameCamera;
         var parent = (onGameCamera ? GameAnchorObject : UIAnchorObject)[(int)anchor];
-        var uiObject = (GameObject)UnityEngine.Object.Instantiate(prefab, parent != null ? parent.transform : null);
+        var uiObject = UnityEngine.Object.Instantiate(prefab, parent != null ? parent.transform : null);
         uiObject.name = prefabName;
         uiObject.transform.localPosition = Vector3.zero;
         uiObject.transform.localScale = Vector3.one;
