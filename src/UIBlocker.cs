@@ -18,7 +18,7 @@ public class UIBlocker : UIWindow
     private Transform[] m_socialHeads = new Transform[3];
     private List<CloudMessageData> m_listmsg;
 
-    private NumberDrawer m_goldcost;
+    private NumberDrawer m_goldCostNumber;
 
     private UISprite m_dialogImg;
 
@@ -36,7 +36,7 @@ public class UIBlocker : UIWindow
         }
         m_leftStar = m_body.FindComponent<UILabel>("CollectLeftLabel");
         m_goldCost = m_body.FindComponent<UILabel>("CostGoldLabel");
-        m_goldcost = m_body.FindComponent<NumberDrawer>("GoldCost");
+        m_goldCostNumber = m_body.FindComponent<NumberDrawer>("GoldCost");
         m_starCount = m_body.FindComponent<UILabel>("StarCountLabel");
         m_askLabel = m_body.FindComponent<UILabel>("AskBtnLabel");
         m_askbtn = m_body.FindComponent<UIButton>("AskBtn");
@@ -153,11 +153,11 @@ public class UIBlocker : UIWindow
 
     public void RefreshBlocker()
     {
-        int leftStar = LocalUser.Current.TotalStar;
+        int totalStar = LocalUser.Current.TotalStar;
         m_leftStar.text = string.Format((Localization.Get("UIUnlockCollectStars")), CapsConfig.Blockers[GlobalVars.CurBlockerIndex].UnLockStar);
         m_goldCost.text = string.Format((Localization.Get("UIUnlockCostGold")), CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
-        m_goldcost.SetNumberRapid(CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
-        m_starCount.text = leftStar + "/" + CapsConfig.Blockers[GlobalVars.CurBlockerIndex].UnLockStar;
+        m_goldCostNumber.SetNumberRapid(CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
+        m_starCount.text = totalStar + "/" + CapsConfig.Blockers[GlobalVars.CurBlockerIndex].UnLockStar;
 
         // Offline mode hides the friend-help section and skips the cloud lookup.
         GetChildComponent<Transform>("UnLockForFacebook").gameObject.SetActive(!GameEnviroment.Instance.OffLineMode);
@@ -173,13 +173,13 @@ public class UIBlocker : UIWindow
         {
             WindowHelper.LoadingData(this, false);
             m_socialTrans.gameObject.SetActive(true);
-            int m_cnt = CapsConfig.Blockers[GlobalVars.CurBlockerIndex].UnLockUser;
+            int unlockUserCount = CapsConfig.Blockers[GlobalVars.CurBlockerIndex].UnLockUser;
             m_askbtn.gameObject.SetActive(true);
             m_askbtn.isEnabled = true;
             // Replaces the list that AskBtn and UnlockLevelAndGoToMap rely on. It stays empty
             // while offline or not logged in.
             m_listmsg = CloudLoginManager.Instance.CurrentUser.Messages.Where(p => p.MsgType == KiiMsgType.AgreeUnLockHelp && p.MsgData == GlobalVars.CurStageNum.ToString()).ToList();
-            if (m_listmsg.Count >= m_cnt)
+            if (m_listmsg.Count >= unlockUserCount)
             {
                 m_askLabel.text = Localization.Get("UnLockLevel");
             }
@@ -189,32 +189,32 @@ public class UIBlocker : UIWindow
             }
             for (int i = 0; i < 3; i++)
             {
-                Transform m_head = m_socialHeads[i];
-                UILabel m_username = m_head.FindComponent<UILabel>("UserName");
-                UISprite m_status = m_head.FindComponent<UISprite>("State");
-                m_status.gameObject.SetActive(false);
-                m_username.gameObject.SetActive(false);
-                UIButton m_btn = m_socialHeads[i].GetComponent<UIButton>();
-                SocialHeadTexture m_pHead = m_head.GetComponent<SocialHeadTexture>();
-                // Only the first UnLockUser heads are used, with m_cnt assumed to be 3 or less.
-                // The row shifts 75 for each unused slot, for example 75 for m_cnt = 2.
-                if (i < m_cnt)
+                Transform head = m_socialHeads[i];
+                UILabel userName = head.FindComponent<UILabel>("UserName");
+                UISprite status = head.FindComponent<UISprite>("State");
+                status.gameObject.SetActive(false);
+                userName.gameObject.SetActive(false);
+                UIButton button = m_socialHeads[i].GetComponent<UIButton>();
+                SocialHeadTexture headTexture = head.GetComponent<SocialHeadTexture>();
+                // Only the first UnLockUser heads are used, with unlockUserCount assumed to be 3 or less.
+                // The row shifts 75 for each unused slot, for example 75 for unlockUserCount = 2.
+                if (i < unlockUserCount)
                 {
                     m_socialHeads[i].gameObject.SetActive(true);
-                    m_socialTrans.LocalPositionX((3 - m_cnt) * 75);
+                    m_socialTrans.LocalPositionX((3 - unlockUserCount) * 75);
                     if (m_listmsg.Count > i)
                     {
-                        CloudFriendData m_fd = CloudStore.Instance.GetFriend(m_listmsg[i].FromUserId);
-                        m_pHead.TryDisplayHead(m_fd.HeadUrl);
-                        m_status.gameObject.SetActive(true);
-                        m_username.gameObject.SetActive(true);
-                        m_username.text = m_fd.DisplayName;
-                        m_btn.isEnabled = true;
+                        CloudFriendData friend = CloudStore.Instance.GetFriend(m_listmsg[i].FromUserId);
+                        headTexture.TryDisplayHead(friend.HeadUrl);
+                        status.gameObject.SetActive(true);
+                        userName.gameObject.SetActive(true);
+                        userName.text = friend.DisplayName;
+                        button.isEnabled = true;
                     }
                     else
                     {
-                        m_pHead.HideImg();
-                        m_btn.isEnabled = false;
+                        headTexture.HideImg();
+                        button.isEnabled = false;
                     }
                 }
                 else
