@@ -79,7 +79,7 @@ public class UIBlockerSelector : UIWindow
 	{
 		// Highest map area index unlocked by the player's available stage count; columns above it
 		// are shown locked.
-		var totalMapColumeCount = MapController.Instance.GetMapAreaIndex(LocalUser.Current.StageAvailableCount);
+		var maxMapIndex = MapController.Instance.GetMapAreaIndex(LocalUser.Current.StageAvailableCount);
 		var currentMapIndex = MapController.Instance.CurrentMapIndex;
 		GetChildComponent<UIScrollView>("BlockerList").ResetPosition();
 		var cloudusers = new List<CloudFriendData>();
@@ -129,7 +129,7 @@ public class UIBlockerSelector : UIWindow
 				var label = UIToolkits.FindComponent<UILabel>(selectBtn.transform, "Level");
 				selectBtn.normalSprite = "Block" + (blockerSpriteIndex + 1);
 
-				if (i <= totalMapColumeCount)
+				if (i <= maxMapIndex)
 				{
                     selectBtn.isEnabled = true;
                     label.gameObject.SetActive(true);
@@ -166,7 +166,7 @@ public class UIBlockerSelector : UIWindow
 				var mapRiddlelist = RiddleManager.m_datas.Where (p => p.mapIndex == i).ToList ();
 				if(mapRiddlelist.Count > 0)
 				{
-					if (i <= totalMapColumeCount)
+					if (i <= maxMapIndex)
 					{
 						// Copied into a local so the lambda and the refresh call keep this
 						// iteration's index.
@@ -205,7 +205,7 @@ public class UIBlockerSelector : UIWindow
 
 			var mapObj = UIToolkits.FindComponent<UISprite>(m_maps[i], "Map");
 			mapObj.spriteName = "bg" + (i + 1);
-			if (i > totalMapColumeCount)
+			if (i > maxMapIndex)
 			{
 				// Grey out
 				mapObj.color = new Color(96f / 255f, 96f / 255f, 96f / 255f, 1f);
@@ -315,13 +315,13 @@ public class UIBlockerSelector : UIWindow
 		{
 			// Riddle levels are numbered from 1, and each belongs to the area containing its
 			// opening stage.
-			var niddleopenstage = RiddleManager.Singleton.GetOpenStage (i + 1);
-			if (niddleopenstage >= mapindexstart && niddleopenstage <= mapindexend) 
+			var riddleOpenStage = RiddleManager.Singleton.GetOpenStage (i + 1);
+			if (riddleOpenStage >= mapindexstart && riddleOpenStage <= mapindexend) 
 			{
 				totallist.Add(i+1);
 				// Only riddles whose opening stage the player has finished are playable; totallist
 				// still counts all of them for the star total.
-				if (niddleopenstage <= LocalUser.Current.FinishedStageCount) {
+				if (riddleOpenStage <= LocalUser.Current.FinishedStageCount) {
 					levellist.Add (i + 1);
 				}
 			}
