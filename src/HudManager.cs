@@ -1094,8 +1094,8 @@ public class HudManager
 		if (GlobalVars.CurAppFlow != TAppFlow.GameMode_Normal && GlobalVars.CurAppFlow != TAppFlow.GameMode_Challenge && GlobalVars.CurAppFlow != TAppFlow.GameMode_Riddle)
 		{
             // This path calls Android Java classes.
-            AndroidJavaClass UText = new AndroidJavaClass("org.roid.sharp.ILBridge");  
-            UText.CallStatic("exit",new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity"));  
+            AndroidJavaClass bridge = new AndroidJavaClass("org.roid.sharp.ILBridge");  
+            bridge.CallStatic("exit",new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity"));  
             LoginState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIQuitConfirm>());
 
             Debug.Log("lordetec--HudManager--OnQuitClicked--UIQuitConfirm");
@@ -1148,11 +1148,11 @@ public class HudManager
         //lordetec--点赞效果
         Timer.AddDelayFunc(0.4f, delegate()
         {
-            Vector3 scrframe = (Vector3)UIToolkits.GetUIObjectScreenPos(bt.transform, cam);
+            Vector3 scrfrom = (Vector3)UIToolkits.GetUIObjectScreenPos(bt.transform, cam);
             Vector3 scrto = (Vector3)UIToolkits.GetUIObjectScreenPos(HudManager.Instance.PetPoint.transform, cam);
             // The target is shifted 15 pixels right on screen.
             scrto.x += 15;
-            FlyEffectManager.Singleton.AddFlyEffect(EffectSprite.UISingleSpriteOnUI, "AddPetPoint2", scrframe, scrto, 1.0f, 0.0f, null);
+            FlyEffectManager.Singleton.AddFlyEffect(EffectSprite.UISingleSpriteOnUI, "AddPetPoint2", scrfrom, scrto, 1.0f, 0.0f, null);
             Timer.AddDelayFunc(1.0f, delegate()
             {
                 PetManager.Singleton.AddPetPoint(2);
@@ -1287,7 +1287,7 @@ public class HudManager
     public float PlayFlyEffect(HudFlyEffect effect, Transform from, int addnum)
     {
         Camera cam = GlobalVars.cameraUI.GetComponent<Camera>();
-        Vector2 scrframe = UIToolkits.GetUIObjectScreenPos(from, cam);
+        Vector2 scrfrom = UIToolkits.GetUIObjectScreenPos(from, cam);
         int flyCount = 0;
         UISprite sprTarget = null;
         Vector2 tarPos = Vector2.zero;
@@ -1330,11 +1330,11 @@ public class HudManager
         // sprTarget stays null for any effect other than Heart, Gold or PetPoint, so this line
         // throws for such a value.
         string name = sprTarget.spriteName;
-        return PlayFlyEffect(name, EffectSprite.UIBoardSpriteOnUI, sprTarget, scrframe, tarPos, flyCount);
+        return PlayFlyEffect(name, EffectSprite.UIBoardSpriteOnUI, sprTarget, scrfrom, tarPos, flyCount);
     }
     public float PlayFlyEffect(string spriteName, EffectSprite flyEffectCase, UISprite effectTarget, Vector2 frompos, Vector2 topos, int flyCount)
     {
-        Action updatestuffFun = null;
+        Action playTargetAnim = null;
         float lasttime = 0.0f;
 
         int wide = BaseApplication.BaseSingleton.Width / 2;
@@ -1369,7 +1369,7 @@ public class HudManager
             // last call reports, so with zero sprites the method returns 0.
             lasttime = FlyEffectManager.Singleton.AddFlyEffect(flyEffectCase, spriteName,
                 effectName, frompos, topos, 0.0f, 0.05f * i,                 
-                 updatestuffFun ?? (updatestuffFun = () =>
+                 playTargetAnim ?? (playTargetAnim = () =>
                  {
                      if (effectTarget == null)
                      {
