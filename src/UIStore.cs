@@ -73,45 +73,45 @@ public class UIStore : UIWindow
         var dataList = cs.ReadTextTable(file, new string[] { "\t" });
         foreach (var l in dataList)
         {
-            StoreSettingItem system = new StoreSettingItem();
-            system.id = l[0].ToInt();
-            system.type = l[1].ToInt();
+            StoreSettingItem setting = new StoreSettingItem();
+            setting.id = l[0].ToInt();
+            setting.type = l[1].ToInt();
 
-            system.condition = new List<float>();
-            var strs = l[2].Split(new string[] { ",", ":" }, StringSplitOptions.RemoveEmptyEntries);
+            setting.condition = new List<float>();
+            var conditionParts = l[2].Split(new string[] { ",", ":" }, StringSplitOptions.RemoveEmptyEntries);
 
             // The two payment bounds form the half-open range [min, max) that RefreshGold tests
             // against MaxPurchase. A row whose keyword is not "payment" gets an empty condition
             // list, and indexing it in RefreshGold would throw.
-            if (strs[0] == "payment")
+            if (conditionParts[0] == "payment")
             {
-                system.condition.Add(strs[1].ToSingle());
-                system.condition.Add(strs[2].ToSingle());
+                setting.condition.Add(conditionParts[1].ToSingle());
+                setting.condition.Add(conditionParts[2].ToSingle());
             }
 
-            system.displays = new List<int>();
-            var strs2 = l[3].Split(new string[] { ",", ":" }, StringSplitOptions.RemoveEmptyEntries);
+            setting.displays = new List<int>();
+            var displayParts = l[3].Split(new string[] { ",", ":" }, StringSplitOptions.RemoveEmptyEntries);
 
             // Exactly six entries are read, so a "money" row with fewer than six numbers throws
             // here. RefreshGold indexes displays by coin package position, so the list must cover
             // every package.
-            if (strs2[0] == "money")
+            if (displayParts[0] == "money")
             {
                 for (int i = 0; i < 6;i++)
                 {
-                    system.displays.Add(strs2[i+1].ToInt());
+                    setting.displays.Add(displayParts[i+1].ToInt());
                 }
             }
 
-            var strs3 = l[4].Split(new string[] { ",", ":" }, StringSplitOptions.RemoveEmptyEntries);
+            var specialParts = l[4].Split(new string[] { ",", ":" }, StringSplitOptions.RemoveEmptyEntries);
 
             // The package number in special gets the orange highlight sprite in RefreshGold. A
             // value of 0 matches no package, so no button is highlighted.
-            if (strs3[0] == "money")
+            if (specialParts[0] == "money")
             {
-                 system.special = strs3[1].ToInt();
+                 setting.special = specialParts[1].ToInt();
             }
-            m_configs.Add(system);
+            m_configs.Add(setting);
         }
     }
 
