@@ -96,13 +96,13 @@ public class UIGiftTime : UIWindow
         {
             m_countDown.text = (m_timeBagExpireDate - GlobalVars.TimeNow).ToString();
 
-            long minutes = 0;
-            bool invalid = false;
-            m_countDown.text = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, m_timeBagExpireDate, out minutes, out invalid);
+            long remainSeconds = 0;
+            bool running = false;
+            m_countDown.text = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, m_timeBagExpireDate, out remainSeconds, out running);
 
-            // When no minutes remain, the stored bag and the fly flag are cleared and the popup
+            // When no time remains, the stored bag and the fly flag are cleared and the popup
             // closes. Resetting to MinValue stops further updates.
-            if (minutes == 0)
+            if (remainSeconds == 0)
             {
                 DB.DeleteKey("TimeBag");
                 m_flyTime = false;

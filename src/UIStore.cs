@@ -304,8 +304,8 @@ public class UIStore : UIWindow
                 {
                     m_timePackCountDown.text = (m_timeBagExpireDate - GlobalVars.TimeNow).ToString();
                     long remain;
-                    bool showHour;
-                    m_timePackCountDown.text = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, m_timeBagExpireDate, out remain, out showHour);
+                    bool running;
+                    m_timePackCountDown.text = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, m_timeBagExpireDate, out remain, out running);
                     // When the countdown reaches zero, the offer is cleared both in memory and in
                     // storage, and the coin layout is rebuilt so the hidden package button
                     // returns.
