@@ -10,7 +10,7 @@ public class UIBaggage : UIWindow
 {
     private UITweener m_introBoard;
     private GameUserItemManager.GameUserItem m_currentItem;
-    private List<GameUserItemManager.GameUserItem> m_storeItems;
+    private List<GameUserItemManager.GameUserItem> m_bagItems;
     private UILabel m_timeCountDown;
     private float m_originTimeCountY;
     private float m_lastupdatetime;
@@ -91,24 +91,24 @@ public class UIBaggage : UIWindow
     /// </summary>
     private void RefreshItems()
     {
-        m_storeItems = GameUserItemManager.Instance.GetBagItems();
+        m_bagItems = GameUserItemManager.Instance.GetBagItems();
 
         for (int i = 0; i < m_items.Count; i++)
         {
             m_items[i].gameObject.SetActive(false);
         }
-        for (int i = 0; i < m_storeItems.Count; i++)
+        for (int i = 0; i < m_bagItems.Count; i++)
         {
             Transform item = null;
             // Slots are cloned only when there are more items than slots. Slot 0 always exists, so
             // i = 0 never clones. Each clone is appended, so m_items[i] then exists for this i.
-            if (i > 0 && m_items.Count < m_storeItems.Count)
+            if (i > 0 && m_items.Count < m_bagItems.Count)
             {
                 item = UIToolkits.Instantiate(m_items[0].gameObject).transform;
                 m_items.Add(item);
             }
 
-            GameUserItemManager.GameUserItem bindItem = m_storeItems[i];
+            GameUserItemManager.GameUserItem bindItem = m_bagItems[i];
             item = m_items[i];
             item.gameObject.SetActive(true);
             item.name = "Item" + i;
@@ -117,7 +117,7 @@ public class UIBaggage : UIWindow
             item.LocalPositionX(m_items[0].localPosition.x + (i % 3) * 150);
             item.LocalPositionY(m_items[0].localPosition.y - (i / 3) * 200);
 
-            UIToolkits.FindComponent<UILabel>(item, "ItemName").text = Localization.Get("ItemName" + ((int)(m_storeItems[i].Item)).ToInt());
+            UIToolkits.FindComponent<UILabel>(item, "ItemName").text = Localization.Get("ItemName" + ((int)(m_bagItems[i].Item)).ToInt());
             UIToolkits.FindComponent<UILabel>(item, "ItemNum").text = "x" + bindItem.Count;
             if (bindItem.Type == GameUserItemManager.UserItemType.Time)
             {
@@ -129,7 +129,7 @@ public class UIBaggage : UIWindow
             }
 
             UIButton itemBtn = UIToolkits.FindComponent<UIButton>(item, "ItemBtn");
-            itemBtn.normalSprite = m_storeItems[i].Item.ToString();
+            itemBtn.normalSprite = m_bagItems[i].Item.ToString();
 
             // Slots are reused across refreshes, so this adds a handler every time the grid is
             // rebuilt; the closure captures this pass's item and bindItem.
@@ -179,7 +179,7 @@ public class UIBaggage : UIWindow
                 });
         }
 
-        if (m_storeItems.Count == 0)
+        if (m_bagItems.Count == 0)
         {
             GetChildComponent<Transform>("Empty").gameObject.SetActive(true);
         }
