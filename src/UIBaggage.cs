@@ -117,7 +117,7 @@ public class UIBaggage : UIWindow
             item.LocalPositionX(m_items[0].localPosition.x + (i % 3) * 150);
             item.LocalPositionY(m_items[0].localPosition.y - (i / 3) * 200);
 
-            UIToolkits.FindComponent<UILabel>(item, "ItemName").text = Localization.Get("ItemName" + ((int)(m_bagItems[i].Item)).ToInt());
+            UIToolkits.FindComponent<UILabel>(item, "ItemName").text = Localization.Get("ItemName" + (int)m_bagItems[i].Item);
             UIToolkits.FindComponent<UILabel>(item, "ItemNum").text = "x" + bindItem.Count;
             if (bindItem.Type == GameUserItemManager.UserItemType.Time)
             {
@@ -137,7 +137,7 @@ public class UIBaggage : UIWindow
                 () =>
                 {
                     m_introBoard.transform.position = item.position;
-                    UIToolkits.FindComponent<UILabel>(m_introBoard.transform, "ItemName").text = Localization.Get("ItemName" + ((int)(bindItem.Item)).ToInt());
+                    UIToolkits.FindComponent<UILabel>(m_introBoard.transform, "ItemName").text = Localization.Get("ItemName" + (int)bindItem.Item);
                     UIToolkits.FindComponent<UILabel>(m_introBoard.transform, "ItemIntro").text = Localization.Get("Intro_" + bindItem.Item.ToString());
                     m_introBoard.gameObject.SetActive(true);
                     m_introBoard.onFinished.Clear();

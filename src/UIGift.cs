@@ -175,7 +175,7 @@ public class UIGift : UIWindow
 
     void OnConfirm()
     {
-        GiftBag bag = CapsConfig.GiftBags.Find(p => p.Id == m_BagId.ToInt());
+        GiftBag bag = CapsConfig.GiftBags.Find(p => p.Id == m_BagId);
 
         if (bag != null)
         {

@@ -856,7 +856,7 @@ public class UIStore : UIWindow
             // down. For example, item 5 sits one row down in the second column.
             itemTran.LocalPositionX(m_items[0].localPosition.x + (i % 4) * 140);
             itemTran.LocalPositionY(m_items[0].localPosition.y - (i / 4) * 200);
-            itemTran.FindComponent<UILabel>("ItemName").text = Localization.Get("ItemName" + ((int)m_storeItems[i].Item).ToInt());
+            itemTran.FindComponent<UILabel>("ItemName").text = Localization.Get("ItemName" + (int)m_storeItems[i].Item);
             itemTran.FindComponent<UISprite>("ItemIcon").spriteName = m_storeItems[i].Item.ToString();
             itemTran.FindComponent<UILabel>("ItemPrice").text = m_storeItems[i].Price.ToString();
             var itemBtn = itemTran.FindComponent<UIButton>("ItemBtn");
