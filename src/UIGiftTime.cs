@@ -41,7 +41,7 @@ public class UIGiftTime : UIWindow
         body.gameObject.SetActive(true);
 
         m_countDown = body.FindComponent<UILabel>("TimeCountDown");
-        body.AddChildComponentMouseClick("PayBtn", (EventDelegate.Callback)delegate(){
+        body.AddChildComponentMouseClick("PayBtn", delegate(){
             if (GameEnviroment.Instance.EnableGA)
             {
                 GameAnalyticsSDK.Wrapper.GA_Wrapper.AddDesignEvent("GiftBag:TryToBuy_" + timeBag.Name, timeBag.PayPrice);
@@ -49,7 +49,7 @@ public class UIGiftTime : UIWindow
             PaymentManager.GetInstance().CartType = "UIGift";
             UIWindowManager.Singleton.GetUIWindow<UIStore>().BuyGiftBag(timeBag.Id);
         });
-        body.AddChildComponentMouseClick("CancelBtn", (EventDelegate.Callback)delegate()
+        body.AddChildComponentMouseClick("CancelBtn", delegate()
         {
             LoginState.Instance.ClosePopUpWindow();
         });
