@@ -451,7 +451,7 @@ public class UIStore : UIWindow
                         }
                         else
                         {
-                            UIMessageBox.ShowConfirm(Localization.Get("BuyGoldConfirm"), !false, () =>
+                            UIMessageBox.ShowConfirm(Localization.Get("BuyGoldConfirm"), true, () =>
                             {
                                 BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow();
                             }, () =>
@@ -871,7 +871,7 @@ public class UIStore : UIWindow
 				}
 				else
 				{
-					UIMessageBox.ShowConfirm(Localization.Get("BuyGoldConfirm"), !false, () =>
+					UIMessageBox.ShowConfirm(Localization.Get("BuyGoldConfirm"), true, () =>
 					{
 						BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow();
 					}, () =>
