@@ -55,7 +55,7 @@ public class UINewItem : UIWindow {
     {
         m_okBtn.isEnabled = false;
 		// Copied now because OnHide resets m_addGold to zero before the delayed coin add runs.
-		int tempNum = m_addGold;
+		int addGold = m_addGold;
 		// With no items there is no fly callback to close the window, so a 1 second timer closes
 		// it.
 		bool immediateClose = m_getItemMap.Count <=0;
@@ -72,7 +72,7 @@ public class UINewItem : UIWindow {
 		if (m_addGold > 0)
 			HudManager.Instance.PlayFlyEffect( HudFlyEffect.Gold, m_goldFrom,m_addGold);
         Timer.AddDelayFunc(0.5f,()=>{
-            LocalUser.Current.Coins += tempNum;
+            LocalUser.Current.Coins += addGold;
         });
         
         
@@ -130,7 +130,7 @@ public class UINewItem : UIWindow {
 		}
 
 		UISprite icon = m_instance.m_items[m_instance.m_itemIndexMap[item]].GetComponent<UISprite>();
-		UILabel num2 = icon.transform.FindComponent<UILabel>("ItemNum");
+		UILabel numLabel = icon.transform.FindComponent<UILabel>("ItemNum");
 
 		// The infinite heart sprite name has the time limit appended, e.g. item name + timelimit.
 		if(item == PurchasedItem.Item_InfiniteHeart)
@@ -142,7 +142,7 @@ public class UINewItem : UIWindow {
 			icon.spriteName = item.ToString();
 		}
 
-		num2.text = "x" + m_instance.m_getItemMap[item];
+		numLabel.text = "x" + m_instance.m_getItemMap[item];
 	}
 
     /// <summary>
