@@ -388,7 +388,7 @@ public class UINoMoreHearts : UIWindow
             int total = HeartManager.GetHeartInterval();
             int leftTime = total - (int)(GlobalVars.TimeUtcNow - HeartManager.GetHeartTime).TotalSeconds;
             int min = leftTime / 60;
-            int min2 = leftTime % 60;
+            int sec = leftTime % 60;
             m_mapHeartFront.fillAmount = (float)(total - leftTime) / (float)total;
             if (m_heartLine.isVisible == false)
             {
@@ -407,7 +407,7 @@ public class UINoMoreHearts : UIWindow
                 m_heartLine.LocalPositionX(7);
             }
             m_heartLine.transform.LocalScaleX(Mathf.Lerp(0.1f, 1.4f, m_mapHeartFront.fillAmount));
-            m_CountDown.text = "00:" + min.ToString("D2") + ":" + min2.ToString("D2"); ;
+            m_CountDown.text = "00:" + min.ToString("D2") + ":" + sec.ToString("D2"); ;
             m_MessageLabel.text = string.Format(Localization.Get("NoMoreHeart"));
             
             // Redraws only when the max/recovering state flips, not every frame.
