@@ -506,7 +506,7 @@ public class UINoMoreHearts : UIWindow
                 GameAnalyticsSDK.Wrapper.GA_Wrapper.AddDesignEvent("UI:NoMoreHeart Pop");
             }
             if (GameEnviroment.Instance.EnableGA && !m_showAD  && 
-                LocalUser.Current.Coins < CapsConfig.GameItems[21].Price &&
+                LocalUser.Current.Coins < CapsConfig.GameItems[(int)PurchasedItem.Item_AddOneHeart].Price &&
                 GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_AddOneHeart) + GameUserItemManager.Instance.GetItemCount(PurchasedItem.Item_Hearts) == 0)
             {
                 GameAnalyticsSDK.Wrapper.GA_Wrapper.AddDesignEvent("UI:MoreHeart Pop and No Coins and Items");
