@@ -389,7 +389,7 @@ public class UINoMoreHearts : UIWindow
             int leftTime = total - (int)(GlobalVars.TimeUtcNow - HeartManager.GetHeartTime).TotalSeconds;
             int min = leftTime / 60;
             int sec = leftTime % 60;
-            m_mapHeartFront.fillAmount = (float)(total - leftTime) / (float)total;
+            m_mapHeartFront.fillAmount = (float)(total - leftTime) / total;
             if (m_heartLine.isVisible == false)
             {
                 m_heartLine.gameObject.SetActive(true);
