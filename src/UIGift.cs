@@ -270,7 +270,7 @@ public class UIGift : UIWindow
         // from no button still get through.
         if (m_hasPopTimeBag && UIButton.current != null && UIButton.current.name != "GiftBagBtn")
             return false;
-        bool hasPayment = false;
+        bool offerTimeBag = false;
         bagId = DB.GetInt("TimeBag", bagId);
         if (GameEnviroment.Instance.CurSkin == SkinName.Match3 || GameEnviroment.Instance.CurSkin == SkinName.CandyWorld)
         {
@@ -291,7 +291,7 @@ public class UIGift : UIWindow
             }
             if (PopGiftByTime && bagId == -1)
             {
-                hasPayment = true;
+                offerTimeBag = true;
             }
         }
 
@@ -333,7 +333,7 @@ public class UIGift : UIWindow
 
         if (bag == null)
         {
-            if (hasPayment)
+            if (offerTimeBag)
             {
                 if (LocalUser.Current.GameStatistics.MaxPurchase <= 0.99f)
                 {
