@@ -229,7 +229,7 @@ public class UIPetList : UIWindow
 	void OnLevelUpClick()
 	{
 		PetObj pet = PetManager.Singleton.GetPetObj(m_selectPet.id);
-		if(pet.level == 5)
+		if(pet.level == PetManager.MAX_PET_LEVEL)
 		{
             RefreshPetInfo(m_selectPet);
             return;
@@ -470,7 +470,7 @@ public class UIPetList : UIWindow
         {
             m_petSkill.text = curSkill;
             PetObj obj = PetManager.Singleton.GetPetObj(pet.id);
-            if (obj.level < 5)
+            if (obj.level < PetManager.MAX_PET_LEVEL)
             {
                 m_petSkillNext.gameObject.SetActive(true);
                 GetChildComponent<UILabel>("PetSkilleNext1").gameObject.SetActive(true);
