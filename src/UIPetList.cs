@@ -160,9 +160,9 @@ public class UIPetList : UIWindow
         // The list must be reordered before the index lookup, because an unlocked hidden pet moves
         // into the owned-hidden block.
         RefreshPetList();
-        int id = m_showPets.FindIndex(p => p.id == pet.petData.id);
+        int index = m_showPets.FindIndex(p => p.id == pet.petData.id);
         // OnPetClick reads UIButton.current, so it is set to fake a click and cleared right after.
-        UIButton.current = m_pets[id];
+        UIButton.current = m_pets[index];
         OnPetClick();
         UIButton.current = null;
         CloudLoginManager.Instance.UploadUserData();
@@ -635,10 +635,10 @@ public class UIPetList : UIWindow
         for (int i = 0; i < PetManager.Singleton.PetsList.Count; i++)
         {
             PetData pet = PetManager.Singleton.PetsList[i];
-            int id = 0;
+            int slot = 0;
             if (pet.weight == 0)
             {
-                id = lockIndex;
+                slot = lockIndex;
                 lockIndex++;
             }
             else
@@ -647,16 +647,16 @@ public class UIPetList : UIWindow
                 {
                     // Example: 3 weight-zero pets and 2 owned hidden pets put the first unowned
                     // hidden pet at slot 5.
-                    id = lockCount + (hideIndex);
+                    slot = lockCount + (hideIndex);
                     hideIndex++;
                 }
                 else
                 {
-                    id = lockCount + (hideCount) + normalIndex;
+                    slot = lockCount + (hideCount) + normalIndex;
                     normalIndex++;
                 }
             }
-            m_showPets[id] = pet;
+            m_showPets[slot] = pet;
         }
         for (int i = 0; i < m_showPets.Count; i++)
         {
