@@ -372,8 +372,8 @@ public class UIPetList : UIWindow
         }
         if (pet.weight == 0 || PetManager.Singleton.GetPetObj(pet.id) != null)
         {
-            // "- 1 + 1" cancels out; the sprite is "Item" followed by the colour's integer value.
-            m_cookiePic.spriteName = "Item" + (((int)pet.collectColor - 1 + 1));
+            // The sprite is "Item" followed by the colour's integer value.
+            m_cookiePic.spriteName = "Item" + (int)pet.collectColor;
             switch(pet.collectColor)
             {
                 case TBlockColor.Purple:
