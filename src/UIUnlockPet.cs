@@ -6,7 +6,7 @@ public class UIUnlockPet : UIWindow
 {
     private UILabel m_msgLabel;
     private UILabel m_petType;
-    private UILabel m_petType1;
+    private UILabel m_lockName;
     private UILabel m_petTypeDesc;
     private UISprite m_unlockItemImg;
     private PetObj m_pet;
@@ -21,7 +21,7 @@ public class UIUnlockPet : UIWindow
         m_unlockItemImg         = GetChildComponent<UISprite>("UnlockitemImg");
         m_petType               = GetChildComponent<UILabel>("PetType");
         m_lockScale             = GetChildComponent<TweenScale>("LockedTip");
-        m_petType1              = GetChildComponent<UILabel>("LockName");
+        m_lockName              = GetChildComponent<UILabel>("LockName");
         m_petTypeDesc           = GetChildComponent<UILabel>("LockDes");
 
         AddChildComponentMouseClick("OKBtn",      () => BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow(true));
