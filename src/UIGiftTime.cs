@@ -41,7 +41,7 @@ public class UIGiftTime : UIWindow
         body.gameObject.SetActive(true);
 
         m_countDown = body.FindComponent<UILabel>("TimeCountDown");
-        body.AddChildComponentMouseClick("PayBtn", (EventDelegate.Callback)delegate(){
+        body.AddChildComponentMouseClick("PayBtn", delegate(){
             if (GameEnviroment.Instance.EnableGA)
             {
                 GameAnalyticsSDK.Wrapper.GA_Wrapper.AddDesignEvent("GiftBag:TryToBuy_" + timeBag.Name, timeBag.PayPrice);
@@ -49,7 +49,7 @@ public class UIGiftTime : UIWindow
             PaymentManager.GetInstance().CartType = "UIGift";
             UIWindowManager.Singleton.GetUIWindow<UIStore>().BuyGiftBag(timeBag.Id);
         });
-        body.AddChildComponentMouseClick("CancelBtn", (EventDelegate.Callback)delegate()
+        body.AddChildComponentMouseClick("CancelBtn", delegate()
         {
             LoginState.Instance.ClosePopUpWindow();
         });
@@ -96,13 +96,13 @@ public class UIGiftTime : UIWindow
         {
             m_countDown.text = (m_timeBagExpireDate - GlobalVars.TimeNow).ToString();
 
-            long minutes = 0;
-            bool invalid = false;
-            m_countDown.text = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, m_timeBagExpireDate, out minutes, out invalid);
+            long remainSeconds = 0;
+            bool running = false;
+            m_countDown.text = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, m_timeBagExpireDate, out remainSeconds, out running);
 
-            // When no minutes remain, the stored bag and the fly flag are cleared and the popup
+            // When no time remains, the stored bag and the fly flag are cleared and the popup
             // closes. Resetting to MinValue stops further updates.
-            if (minutes == 0)
+            if (remainSeconds == 0)
             {
                 DB.DeleteKey("TimeBag");
                 m_flyTime = false;
