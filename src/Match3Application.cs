@@ -185,20 +185,20 @@ public class Match3Application : BaseApplication
     {
         var uiRoot = GameObject.Find("NGUIRootUI/CenterAnchor");
 
-        GameObject go01 = Resources.Load("StartObjects/ColorMaskSprite") as GameObject;
-        GameObject go02 = (GameObject)Instantiate(go01);
-        go02.transform.parent = uiRoot.transform;
-        go02.transform.localPosition = new Vector3(0, 0, 0);
-        go02.transform.localScale = new Vector3(1, 1, 1);
-        go02.name = "ColorMaskSprite";
-        CameraEffectManager.Singleton.SetColorMask(go02.GetComponent<UISprite>());
+        GameObject colorMaskPrefab = Resources.Load("StartObjects/ColorMaskSprite") as GameObject;
+        GameObject colorMask = (GameObject)Instantiate(colorMaskPrefab);
+        colorMask.transform.parent = uiRoot.transform;
+        colorMask.transform.localPosition = new Vector3(0, 0, 0);
+        colorMask.transform.localScale = new Vector3(1, 1, 1);
+        colorMask.name = "ColorMaskSprite";
+        CameraEffectManager.Singleton.SetColorMask(colorMask.GetComponent<UISprite>());
 
-        GameObject go11 = Resources.Load("UIPerfab/UIHud") as GameObject;
-        GameObject go12 = (GameObject)Instantiate(go11);
-        go12.transform.parent = uiRoot.transform;
-        go12.transform.localPosition = new Vector3(0, 0, 0);
-        go12.transform.localScale = new Vector3(1, 1, 1);
-        go12.name = "UIHud";
+        GameObject hudPrefab = Resources.Load("UIPerfab/UIHud") as GameObject;
+        GameObject hud = (GameObject)Instantiate(hudPrefab);
+        hud.transform.parent = uiRoot.transform;
+        hud.transform.localPosition = new Vector3(0, 0, 0);
+        hud.transform.localScale = new Vector3(1, 1, 1);
+        hud.name = "UIHud";
         new CookyHudManager();
     }
     #endregion
@@ -405,7 +405,7 @@ public class Match3Application : BaseApplication
         
         // The previous build's stage total is read before line 501 overwrites it with the current
         // total. With no stored value, it equals the current total.
-        int bn = DB.GetInt("LocalTotalStageCount", CapsConfig.TotalStageCount);
+        int lastTotalStageCount = DB.GetInt("LocalTotalStageCount", CapsConfig.TotalStageCount);
         loadLocalDataStep = 2;
         LocalUser.Current.StageAvailableCount = DB.GetInt(DbKeys.STAGE_AVAILABLE_COUNT);
         
@@ -425,11 +425,11 @@ public class Match3Application : BaseApplication
         }
 
         loadLocalDataStep = 4;
-        GlobalVars.LocalTotalStageCount = bn;
+        GlobalVars.LocalTotalStageCount = lastTotalStageCount;
         // VersionUp marks a player who finished every stage of an older build that had fewer
         // stages. For example, 300 of 300 finished when the new total is 360.
-        if (LocalUser.Current.FinishedStageCount == bn &&
-            CapsConfig.TotalStageCount > bn)
+        if (LocalUser.Current.FinishedStageCount == lastTotalStageCount &&
+            CapsConfig.TotalStageCount > lastTotalStageCount)
         {
             GlobalVars.VersionUp = true;
         }
