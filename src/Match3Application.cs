@@ -186,7 +186,7 @@ public class Match3Application : BaseApplication
         var uiRoot = GameObject.Find("NGUIRootUI/CenterAnchor");
 
         GameObject colorMaskPrefab = Resources.Load("StartObjects/ColorMaskSprite") as GameObject;
-        GameObject colorMask = (GameObject)Instantiate(colorMaskPrefab);
+        GameObject colorMask = Instantiate(colorMaskPrefab);
         colorMask.transform.parent = uiRoot.transform;
         colorMask.transform.localPosition = new Vector3(0, 0, 0);
         colorMask.transform.localScale = new Vector3(1, 1, 1);
@@ -194,7 +194,7 @@ public class Match3Application : BaseApplication
         CameraEffectManager.Singleton.SetColorMask(colorMask.GetComponent<UISprite>());
 
         GameObject hudPrefab = Resources.Load("UIPerfab/UIHud") as GameObject;
-        GameObject hud = (GameObject)Instantiate(hudPrefab);
+        GameObject hud = Instantiate(hudPrefab);
         hud.transform.parent = uiRoot.transform;
         hud.transform.localPosition = new Vector3(0, 0, 0);
         hud.transform.localScale = new Vector3(1, 1, 1);

@@ -149,7 +149,7 @@ public class UIChangeName : UIWindow
                 }
                 else
                 {
-                    go = GameObject.Instantiate(head.gameObject) as GameObject;
+                    go = GameObject.Instantiate(head.gameObject);
                     go.transform.parent = head.parent;
                     go.transform.localScale = head.localScale;
                     go.transform.localPosition = head.localPosition;

@@ -163,7 +163,7 @@ public class UIInviteFriendsPop : UIWindow
 			}
 			else 
 			{
-				GameObject go = GameObject.Instantiate(m_friendTrans.gameObject) as GameObject;
+				GameObject go = GameObject.Instantiate(m_friendTrans.gameObject);
 				m_socialHeads [i_] = go.transform;
 				tempTransform = m_socialHeads [i_];
 				tempTransform.parent = m_friendTrans.parent;
