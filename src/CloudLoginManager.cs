@@ -198,10 +198,10 @@ public class CloudLoginManager
     //切换账户头像
     public bool ChangeHead(string headStr)
     {
-        int headUrl = 0;
-        if(Int32.TryParse(CurrentUser.HeadUrl, out headUrl) || string.IsNullOrEmpty(CurrentUser.HeadUrl))
+        int headNum = 0;
+        if(Int32.TryParse(CurrentUser.HeadUrl, out headNum) || string.IsNullOrEmpty(CurrentUser.HeadUrl))
         {
-            if (headUrl != LocalUser.Current.LocalHead.ToInt())
+            if (headNum != LocalUser.Current.LocalHead.ToInt())
             {
                 CurrentUser.HeadUrl = LocalUser.Current.LocalHead;
                 return true;
@@ -396,9 +396,9 @@ public class CloudLoginManager
             m_hasRemoverFromFriendsNomination.Add(userId, true);
         }
         var day = CurrentUser.ServerTime.DayOfYear;
-        CloudBucket b = new CloudBucket("GameFriendNomination" + CurrentUser.ServerTime.Year + day, BucketScope.Application);
+        CloudBucket bucket = new CloudBucket("GameFriendNomination" + CurrentUser.ServerTime.Year + day, BucketScope.Application);
         CloudQuery query = new CloudQuery(CloudClause.Equals("_owner", userId));
-        b.Query(query, (list, state) =>
+        bucket.Query(query, (list, state) =>
             {
                 if (state.ResponseSuccess && list.Count > 0)
                 {
@@ -866,8 +866,8 @@ public class CloudLoginManager
     }
     public void UploadHeadImage(byte[] bytes, Action callback)
     {
-        CloudFileBucket b = new CloudFileBucket("HeadBucket", BucketScope.Application);
-        CloudObject nobj = b.CreateNewObj();
+        CloudFileBucket bucket = new CloudFileBucket("HeadBucket", BucketScope.Application);
+        CloudObject nobj = bucket.CreateNewObj();
         nobj.Save((nd, nstate) =>
         {
             if (nstate.ResponseSuccess)
