@@ -40,24 +40,24 @@ public class UIAddFriend : UIWindow
 		// the pool size caps how many suggestions can ever be shown.
 		for (int i = 0; i < 20; i++)
 		{
-			GameObject s;
+			GameObject row;
 			if (i == 0)
 			{
-				s = m_item.gameObject;
+				row = m_item.gameObject;
 			}
 			else
 			{
-				s = UIToolkits.Instantiate(m_item.gameObject);
+				row = UIToolkits.Instantiate(m_item.gameObject);
 			}
-			s.gameObject.SetActive(false);
-			UIButton bt = UIToolkits.FindComponent<UIButton>(s.transform, "HeartBtn");
+			row.gameObject.SetActive(false);
+			UIButton bt = UIToolkits.FindComponent<UIButton>(row.transform, "HeartBtn");
 			UIToolkits.AddChildComponentMouseClick(bt.gameObject, delegate ()
 			{
 				// The row index comes from the button's parent transform, so HeartBtn must stay a
 				// direct child of the row root.
 				OnAddFriend(m_list.IndexOf(bt.transform.parent));
 			});
-			UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<Transform>(s.transform, "SocialHead").gameObject, delegate ()
+			UIToolkits.AddChildComponentMouseClick(UIToolkits.FindComponent<Transform>(row.transform, "SocialHead").gameObject, delegate ()
 			{
 				// UIButton.current is only valid inside an NGUI click callback. The index maps
 				// into m_friendNominations, so it assumes that list still matches the rows on
@@ -65,7 +65,7 @@ public class UIAddFriend : UIWindow
 				int index = m_list.IndexOf(UIButton.current.transform.parent);
 				UIWindowManager.Singleton.GetUIWindow<UIUserInfo>().ShowDetailsByUserId(m_friendNominations[index].UserId);
 			});
-			m_list.Add(s.transform);
+			m_list.Add(row.transform);
 		}
 		AddChildComponentMouseClick("CancelBtn", delegate ()
 		{
@@ -117,7 +117,7 @@ public class UIAddFriend : UIWindow
 						m_numberIdTxt.value = string.Empty;
 						InGameNoticeManager.Instance.AddNotice(Localization.Get("AddFriendMsg2"));
 						m_addBtn.isEnabled = true;
-					}, delegate (string a)
+					}, delegate (string reason)
 					{
 						m_numberIdTxt.value = string.Empty;
 						InGameNoticeManager.Instance.AddNotice(Localization.Get("AddFriendMsg3"));
