@@ -96,11 +96,11 @@ public class UIInviteFriendsPop : UIWindow
 		m_showedFriendsIDList.Clear ();
 		if (m_socialHeads != null) 
 		{
-			foreach (var v in m_socialHeads) 
+			foreach (var head in m_socialHeads) 
 			{
 				// The Head1 template is kept and reused as slot 0; only its clones are destroyed.
-				if(v != m_friendTrans)
-					GameObject.Destroy(v.gameObject);
+				if(head != m_friendTrans)
+					GameObject.Destroy(head.gameObject);
 			}
 			m_socialHeads = null;
 		}
@@ -143,11 +143,11 @@ public class UIInviteFriendsPop : UIWindow
 
 		int listIndex = 0;
 
-		int i_ = 0;
+		int headIndex = 0;
 		// Heads are filled in friend-list order, not draw order, so m_socialHeads[i] and
 		// m_showedFriendsIDList[i] always refer to the same friend, which the send handler relies
 		// on.
-		foreach (var v in SocialDatas.Instance.FriendsOutsideGameList) 
+		foreach (var friend in SocialDatas.Instance.FriendsOutsideGameList) 
 		{
 
 			if (!m_randomSelected [listIndex]) 
@@ -156,39 +156,39 @@ public class UIInviteFriendsPop : UIWindow
 				continue;
 			}
 
-			Transform tempTransform;
-			if(i_ == 0)
+			Transform headTransform;
+			if(headIndex == 0)
 			{
-				tempTransform = m_socialHeads [0];
+				headTransform = m_socialHeads [0];
 			}
 			else 
 			{
 				GameObject go = GameObject.Instantiate(m_friendTrans.gameObject);
-				m_socialHeads [i_] = go.transform;
-				tempTransform = m_socialHeads [i_];
-				tempTransform.parent = m_friendTrans.parent;
-				tempTransform.localScale = Vector3.one;
+				m_socialHeads [headIndex] = go.transform;
+				headTransform = m_socialHeads [headIndex];
+				headTransform.parent = m_friendTrans.parent;
+				headTransform.localScale = Vector3.one;
 			}
 
-			// Four columns 120 apart, rows 135 apart; for example, i_ = 5 lands at (-71, 80).
-			tempTransform.localPosition = new Vector3(-191+(i_%4)*120,215-(i_/4)*135,0f);
+			// Four columns 120 apart, rows 135 apart; for example, headIndex = 5 lands at (-71, 80).
+			headTransform.localPosition = new Vector3(-191+(headIndex%4)*120,215-(headIndex/4)*135,0f);
 
-			Transform friendTranform = tempTransform;
-			SocialUser friendSocialUser = v;
+			Transform friendTranform = headTransform;
+			SocialUser friendSocialUser = friend;
 			// Picture loads are staggered 0.15 seconds apart, so the 40th starts about 6.05
 			// seconds after showing.
-			Timer.AddDelayFunc(0.2f+(i_*0.15f),()=>
+			Timer.AddDelayFunc(0.2f+(headIndex*0.15f),()=>
 			{
 				SocialHeadTexture texture = UIToolkits.FindComponent<SocialHeadTexture>(friendTranform,"SocialHead");
 				texture.TryDisplayHead(friendSocialUser.ImgUrl);
 			});
 			
-			var nameLabel = UIToolkits.FindComponent<UILabel> (tempTransform, "NameLabel");
-			nameLabel.text = v.Name;
+			var nameLabel = UIToolkits.FindComponent<UILabel> (headTransform, "NameLabel");
+			nameLabel.text = friend.Name;
 
-			m_showedFriendsIDList.Add(v.Id);
+			m_showedFriendsIDList.Add(friend.Id);
 
-			++i_;
+			++headIndex;
 			++listIndex;
 		}
 
