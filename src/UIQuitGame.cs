@@ -117,9 +117,9 @@ public class UIQuitGame : UIWindow {
             m_titleImg.MakePixelPerfect();
 	}
 
-    void SetRiddleVisible(bool b)
+    void SetRiddleVisible(bool visible)
     {
-        if(b == true)
+        if(visible == true)
         {
             if(m_riddleUI == null)
             {
