@@ -335,9 +335,9 @@ public class LandeTroADS : MBSingleton<LandeTroADS>
         Debug.Log("dbg--LandeTroADS--ShowInterstitialAd--开始观看视频");
         myCallBack = callback;
 
-        AndroidJavaClass unity = new AndroidJavaClass("org.roid.sharp.ILBridge");
-        unity.CallStatic("setVideoCompleteCallback", new object[] { gameObject.name, "WatchVideoFinishCallBack", insertId });
-        unity.Dispose();
+        AndroidJavaClass bridge = new AndroidJavaClass("org.roid.sharp.ILBridge");
+        bridge.CallStatic("setVideoCompleteCallback", new object[] { gameObject.name, "WatchVideoFinishCallBack", insertId });
+        bridge.Dispose();
 
         MyAdvertisementManager.OnShowVideoAds();
     }
@@ -352,9 +352,9 @@ public class LandeTroADS : MBSingleton<LandeTroADS>
         Debug.Log("dbg--LandeTroADS--ShowVideoAd开始观看视频");
         myCallBack = callback;
        
-        AndroidJavaClass unity = new AndroidJavaClass("org.roid.sharp.ILBridge");
-        unity.CallStatic("setVideoCompleteCallback", new object[] { gameObject.name, "WatchVideoFinishCallBack", videoId });
-        unity.Dispose();
+        AndroidJavaClass bridge = new AndroidJavaClass("org.roid.sharp.ILBridge");
+        bridge.CallStatic("setVideoCompleteCallback", new object[] { gameObject.name, "WatchVideoFinishCallBack", videoId });
+        bridge.Dispose();
 
         MyAdvertisementManager.OnShowVideoAds();
     }
