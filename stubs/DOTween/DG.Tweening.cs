@@ -1,4 +1,4 @@
-// Stand-in for DOTween (namespace DG.Tweening): CookyMapController and GameArea.5 import it
+// Stand-in for DOTween (namespace DG.Tweening): CookyMapController and GameArea.Spreading import it
 // but the game calls nothing from it, so the namespace only has to exist.
 namespace DG.Tweening
 {
