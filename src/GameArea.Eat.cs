@@ -149,13 +149,13 @@ public partial class GameArea
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Up, onlyChangeGridOnce);
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Down, onlyChangeGridOnce);
                         // Gives "Dir0Effect" for EatLineDir0 and "Dir1Effect" for EatLineDir1.
-                        block.SetEatEffect("Dir" + (int)(block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir0Anim);
+                        block.SetEatEffect("Dir" + (block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir0Anim);
                     }
                     else
                     {
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Left, onlyChangeGridOnce);
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Right, onlyChangeGridOnce);
-                        block.SetEatEffect("Dir" + (int)(block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir1Anim);
+                        block.SetEatEffect("Dir" + (block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir1Anim);
                     }
 
                     break;

@@ -171,7 +171,7 @@ public partial class GameArea
                 {
                     // The swap lock is reset to 0 on every call, and raised to the row of the
                     // first moving block found below.
-                    GameLogic.Singleton.m_swapLock[i] = (int)(0); //下一次下移从 0开始
+                    GameLogic.Singleton.m_swapLock[i] = 0; //下一次下移从 0开始
                 }
                 
                 for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; ++j)
@@ -180,16 +180,16 @@ public partial class GameArea
                     {
                         if (m_blocks[i, j].IsDroping() || m_blocks[i, j].IsEating())
                         {
-                            int slopeLock = (int)j;
+                            int slopeLock = j;
                             if (m_slopeDropLock[i] != slopeLock)
                             {
                                 bChanged = true;
                             }
                             m_slopeDropLock[i] = slopeLock;
 
-                            if (IsGameType() && GameLogic.Singleton.m_swapLock[i] < (int)j) //下一次下移我们应该先掉动态的，所以不检查
+                            if (IsGameType() && GameLogic.Singleton.m_swapLock[i] < j) //下一次下移我们应该先掉动态的，所以不检查
                             {
-                                GameLogic.Singleton.m_swapLock[i] = (int)j; //正在运动的要锁住，不能交换
+                                GameLogic.Singleton.m_swapLock[i] = j; //正在运动的要锁住，不能交换
                             }
                             m_bSlopeLocked = true;
                             break;

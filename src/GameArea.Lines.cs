@@ -764,8 +764,8 @@ public partial class GameArea
 			GetGameBlocks()[pos.x, pos.y].EatAnimationName = CapsConfig.BombEatAnim;
 			GetGameBlocks()[pos.x, pos.y].EatEffectName = "XBombEffect";
 			GetGameBlocks()[pos.x, pos.y].EatAudio = "BombX";
-			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir0BombEffect, (string)null, pos, 0f);
-			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir1BombEffect, (string)null, pos, 0f);
+			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir0BombEffect, null, pos, 0f);
+			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir1BombEffect, null, pos, 0f);
 		}
 	}
 
@@ -817,7 +817,7 @@ public partial class GameArea
 				{
 					if (GameEnviroment.Instance.CurSkin == 0)
 					{
-						GameLogic.Singleton.AddGridParticleEffect("LineEatStopEffect", (string)null, p, i * intervalTime + startDelay);
+						GameLogic.Singleton.AddGridParticleEffect("LineEatStopEffect", null, p, i * intervalTime + startDelay);
 					}
 					else
 					{

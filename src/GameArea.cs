@@ -776,7 +776,7 @@ public partial class GameArea
                                     // Euclidean distance. For example, start (2,2) and cell (5,6)
                                     // give sqrt(9 + 16) = 5, which still counts as near, since the
                                     // test is <= 5.
-                                    float num3 = Mathf.Sqrt(Mathf.Pow((float)(startPos.x - i), 2f) + Mathf.Pow((float)(startPos.y - j), 2f));
+                                    float num3 = Mathf.Sqrt(Mathf.Pow(startPos.x - i, 2f) + Mathf.Pow(startPos.y - j, 2f));
                                     int flyBomScore = this.GetFlyBomScore(i, j);
                                     if (flyBomScore > 0)
                                     {
@@ -941,7 +941,7 @@ public partial class GameArea
         {
             for (int i = 0; i < 3; i++)
             {
-                this.StartFlyBomb(starPos, (float)i * 0.3f, TSpecialBlock.Normal, TBlockColor.None);
+                this.StartFlyBomb(starPos, i * 0.3f, TSpecialBlock.Normal, TBlockColor.None);
             }
             return;
         }
@@ -1140,7 +1140,7 @@ public partial class GameArea
                         // The grid cell is marked even when no block stands there, so grid effects
                         // under an empty cell still register the bomb.
                         this.m_gridDatas[i, j].hitBy = HitType.Bomb;
-                        this.EatBlock(new Position(i, j), CapsConfig.EatEffect, null, null, (float)num2 * CapsConfig.BombEffectInterval + delay, onlyChangeGridOnce, true);
+                        this.EatBlock(new Position(i, j), CapsConfig.EatEffect, null, null, num2 * CapsConfig.BombEffectInterval + delay, onlyChangeGridOnce, true);
                     }
                 }
             }

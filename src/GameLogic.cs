@@ -1671,7 +1671,7 @@ public class GameLogic : MonoBehaviour
                 Transform node = gridRoot.Find(name);
                 if (node == null)
                 {
-                    node = ((GameObject)Object.Instantiate(gridTemplate, gridRoot)).transform;
+                    node = Object.Instantiate(gridTemplate, gridRoot).transform;
                     node.name = name;
                     node.localPosition = CellPos(x, y);
                 }
@@ -1689,7 +1689,7 @@ public class GameLogic : MonoBehaviour
     /// <summary>Makes the node of a new block from the view's block template.</summary>
     public GameObject CreateBlockNode()
     {
-        GameObject node = (GameObject)Object.Instantiate(m_blockTemplate, m_blockRoot);
+        GameObject node = Object.Instantiate(m_blockTemplate, m_blockRoot);
         node.name = "Block";
         return node;
     }
