@@ -56,7 +56,7 @@ public partial class GameArea
                             {
                                 // Colour values below 7 use the normal landing animation and
                                 // sound; all others use the Nut variants.
-                                if ((int)m_blocks[i, j].color < 7)
+                                if (m_blocks[i, j].color < TBlockColor.Cyan)
                                 {
                                     m_blocks[i, j].EnableAndPlayAnim("DropDown");
                                     if (m_blocks[i, j].special == TSpecialBlock.Bee)

@@ -885,7 +885,7 @@ public partial class GameArea
 				EatDirLine(p, startDelay, intervalTime, TDirection.EDir_Left);
 			}
 			// The big or single line effect is added only when type is 0.
-			if (type == 0)
+			if (type == BlockAreaType.GameBlock)
 			{
 				if (extraEat)
 				{
@@ -920,7 +920,7 @@ public partial class GameArea
 				EatDirLine(p, startDelay, intervalTime, TDirection.EDir_Up);
 				EatDirLine(p, startDelay, intervalTime, TDirection.EDir_Down);
 			}
-			if (type == 0)
+			if (type == BlockAreaType.GameBlock)
 			{
 				if (extraEat)
 				{

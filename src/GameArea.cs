@@ -405,8 +405,8 @@ public partial class GameArea
                                                         int num6 = PlayingStageData.GridData[position.x, position.y];
                                                         // Bits 4 and 2 of the stage grid data are counted
                                                         // here as jelly cells for the Jelly goal.
-                                                        bool flag2 = (num6 & 4) > 0;
-                                                        bool flag3 = (num6 & 2) > 0;
+                                                        bool flag2 = (num6 & (int)GridFlag.JellyDouble) > 0;
+                                                        bool flag3 = (num6 & (int)GridFlag.Jelly) > 0;
                                                         if (flag2 || flag3)
                                                         {
                                                             num3++;
@@ -436,8 +436,8 @@ public partial class GameArea
                                                     {
                                                         Position position3 = array3[k];
                                                         int num7 = PlayingStageData.GridData[position3.x, position3.y];
-                                                        bool flag4 = (num7 & 4) > 0;
-                                                        bool flag5 = (num7 & 2) > 0;
+                                                        bool flag4 = (num7 & (int)GridFlag.JellyDouble) > 0;
+                                                        bool flag5 = (num7 & (int)GridFlag.Jelly) > 0;
                                                         if (flag4 || flag5)
                                                         {
                                                             num3++;
@@ -903,7 +903,7 @@ public partial class GameArea
                         {
                             // Cells carrying any of the flags in this mask are not valid landing
                             // spots below a nut.
-                            if (!PlayingStageData.CheckFlag(result.x, k, (GridFlag)268959744))
+                            if (!PlayingStageData.CheckFlag(result.x, k, GridFlag.ChocolateMachine | GridFlag.JetBottle))
                             {
                                 // An empty cell counts only if it is an indirect-eat grid, so the
                                 // bomb still has something to hit there.

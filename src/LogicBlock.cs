@@ -121,7 +121,7 @@ public class LogicBlock
 	public void InitLockState( int flag )
 	{
 		// Bit 64 of the flag locks the block, but a block that is already eating stays eating.
-		if ((flag & 64) > 0 && CurState != BlockState.Eating)
+		if ((flag & (int)GridFlag.Cage) > 0 && CurState != BlockState.Eating)
 		{
 			CurState = BlockState.Locked;
 		}
