@@ -322,7 +322,6 @@ public partial class GameArea
         grid.y = y;
         grid.startTime = CurTime + delay;
         grid.block = block;
-        int key =Position.ToInt(x, y);
      
         // A zero delay processes the grid at once. A positive delay queues it to run after CurTime
         // + delay.
@@ -373,7 +372,6 @@ public partial class GameArea
             // deliveries fall through to HitJelly.
             if (processGrid.block !=null && processGrid.block.IsRealEat == false)
             {
-                LogicBlock block = processGrid.block;
                 if (processGrid.block.special == TSpecialBlock.Normal)
                     eatAround = true;
                 else

@@ -583,8 +583,7 @@ public partial class GameArea
 				// on the board, not caged, coloured and not dropping. The neighbour's special,
 				// colour and hit count are saved so they can be restored when the virus moves on.
 				for (var dirLoop = 0; dirLoop < 4; dirLoop++) {
-					var dirLooped = dirLoop % 4;
-					availableDir = GameLogic.GoTo (new Position (posLoop.x, posLoop.y), (TDirection)dirLooped, 1);
+					availableDir = GameLogic.GoTo (new Position (posLoop.x, posLoop.y), (TDirection)(dirLoop % 4), 1);
 					if (!CheckPosAvailable (availableDir)) {
 						availableDir = Position.UnAvailablePos;
 					} else if (PlayingStageData.CheckFlag (availableDir.x, availableDir.y, GridFlag.Cage)) {
@@ -963,13 +962,12 @@ public partial class GameArea
 		m_needGrowChocolate = false;
 		// The chocolate count is worked out again before growing, although the result isn't used
 		// afterwards.
-		int totalChocoCount = PlayingStageData.CalcChocoCount ();
+		PlayingStageData.CalcChocoCount ();
 		List<Position> reachableItems = new List<Position>();
 		List<Position> specialItems = new List<Position> ();
 		Dictionary<int, int> parentID = new Dictionary<int, int> ();
 		Position posTemp = Position.UnAvailablePos;
-		for (int xloop = GameLogic.BlockXStart; xloop <= GameLogic.BlockXEnd; xloop++) {
-			int x = xloop;
+		for (int x = GameLogic.BlockXStart; x <= GameLogic.BlockXEnd; x++) {
 			for (int yloop = GameLogic.BlockYStart; yloop <= GameLogic.BlockYEnd; yloop++) {
 				if (PlayingStageData.CheckFlag (x, yloop, GridFlag.Chocolate) || PlayingStageData.CheckFlag (x, yloop, GridFlag.ChocolateMachine)) {
 					for (var i = 0; i < 4; i++) {

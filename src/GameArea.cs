@@ -565,9 +565,8 @@ public partial class GameArea
         // every moving block is placed at its destination.
         if (this.m_autoMoveStartTime > 0.1f && this.CurTime - this.m_autoMoveStartTime > AutoMoveDuration)
         {
-            foreach (AutoMoveBlock current in this.m_autoMoveList)
+            foreach (AutoMoveBlock autoMoveBlock in this.m_autoMoveList)
             {
-                AutoMoveBlock autoMoveBlock = current;
                 this.m_blocks[autoMoveBlock.to.x, autoMoveBlock.to.y] = autoMoveBlock.block;
                 if (autoMoveBlock.block != null)
                 {
@@ -757,7 +756,6 @@ public partial class GameArea
         List<Position> list3 = new List<Position>();
         List<Position> list4 = new List<Position>();
         int num2 = 0;
-        bool flag = GameLogic.Singleton.IsStageFinish();
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)

@@ -120,11 +120,10 @@ public class UIGameHead : UIWindow
         m_collectNum[collectIndex].SetNumberRapid(Mathf.Max(0, GlobalVars.CurStageData.CollectCount[collectIndex] - m_collectCountToShow[collectIndex]));
         if (m_collectCountToShow[collectIndex] >= GlobalVars.CurStageData.CollectCount[collectIndex])
         {
-            int tmpCollectIndex = collectIndex;
-            m_collectNum[tmpCollectIndex].SetEnable(false);
-            FlyEffectManager.Singleton.AddTweenerAnim("CollectFinished", m_collectStateSprite[tmpCollectIndex].transform, () =>
+            m_collectNum[collectIndex].SetEnable(false);
+            FlyEffectManager.Singleton.AddTweenerAnim("CollectFinished", m_collectStateSprite[collectIndex].transform, () =>
             {
-                m_collectStateSprite[tmpCollectIndex].gameObject.SetActive(true);
+                m_collectStateSprite[collectIndex].gameObject.SetActive(true);
             });
         }
         else
