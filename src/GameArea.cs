@@ -319,8 +319,8 @@ public partial class GameArea
     /// </summary>
     public int EstimateAIScore()
     {
-        int num = 0;
-        int num2 = 0;
+        int bestScore = 0;
+        int scoreKItem = 0;
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)
@@ -328,69 +328,69 @@ public partial class GameArea
                 if (this.m_blocks[i, j] != null && this.m_blocks[i, j].SelectAble() && this.m_blocks[i, j].color <= TBlockColor.Purple)
                 {
                     Position pos = new Position(i, j);
-                    for (TDirection i2 = TDirection.EDir_Up; i2 <= TDirection.EDir_Right; i2++)
+                    for (TDirection dir = TDirection.EDir_Up; dir <= TDirection.EDir_Right; dir++)
                     {
-                        Position pos2 = GameLogic.GoTo(pos, i2, 1);
-                        if (this.CheckPosAvailable(pos2))
+                        Position neighbour = GameLogic.GoTo(pos, dir, 1);
+                        if (this.CheckPosAvailable(neighbour))
                         {
-                            if (this.m_blocks[pos2.x, pos2.y] != null)
+                            if (this.m_blocks[neighbour.x, neighbour.y] != null)
                             {
-                                if (this.m_blocks[pos2.x, pos2.y].SelectAble())
+                                if (this.m_blocks[neighbour.x, neighbour.y].SelectAble())
                                 {
-                                    TSpecialBlock tSpecialBlock = this.m_blocks[pos2.x, pos2.y].special;
+                                    TSpecialBlock neighbourSpecial = this.m_blocks[neighbour.x, neighbour.y].special;
                                     TSpecialBlock special = this.m_blocks[pos.x, pos.y].special;
                                     // Time bombs and random boxes swap like normal pieces, so they
                                     // are scored as Normal.
-                                    if (tSpecialBlock == TSpecialBlock.TimeBomb || tSpecialBlock == TSpecialBlock.RandomBox || tSpecialBlock == TSpecialBlock.RandomItemBox)
+                                    if (neighbourSpecial == TSpecialBlock.TimeBomb || neighbourSpecial == TSpecialBlock.RandomBox || neighbourSpecial == TSpecialBlock.RandomItemBox)
                                     {
-                                        tSpecialBlock = TSpecialBlock.Normal;
+                                        neighbourSpecial = TSpecialBlock.Normal;
                                     }
                                     if (special == TSpecialBlock.TimeBomb || special == TSpecialBlock.RandomBox || special == TSpecialBlock.RandomItemBox)
                                     {
                                         special = TSpecialBlock.Normal;
                                     }
                                     // Swapping two Bees, or two WenXiangs, is skipped completely.
-                                    if (tSpecialBlock != special || (tSpecialBlock != TSpecialBlock.Bee && tSpecialBlock != TSpecialBlock.WenXiang))
+                                    if (neighbourSpecial != special || (neighbourSpecial != TSpecialBlock.Bee && neighbourSpecial != TSpecialBlock.WenXiang))
                                     {
-                                        bool flag = true;
-                                        if (tSpecialBlock == TSpecialBlock.WenXiang || special == TSpecialBlock.WenXiang)
+                                        bool scoresCombo = true;
+                                        if (neighbourSpecial == TSpecialBlock.WenXiang || special == TSpecialBlock.WenXiang)
                                         {
-                                            flag = false;
+                                            scoresCombo = false;
                                         }
-                                        if (tSpecialBlock == TSpecialBlock.Bee || special == TSpecialBlock.Bee)
+                                        if (neighbourSpecial == TSpecialBlock.Bee || special == TSpecialBlock.Bee)
                                         {
-                                            flag = false;
+                                            scoresCombo = false;
                                         }
-                                        if (tSpecialBlock == TSpecialBlock.Rainbow)
+                                        if (neighbourSpecial == TSpecialBlock.Rainbow)
                                         {
-                                            if (flag && num < 100)
+                                            if (scoresCombo && bestScore < 100)
                                             {
-                                                num = 100;
+                                                bestScore = 100;
                                             }
                                         }
-                                        if (tSpecialBlock != TSpecialBlock.Normal && special != TSpecialBlock.Normal)
+                                        if (neighbourSpecial != TSpecialBlock.Normal && special != TSpecialBlock.Normal)
                                         {
-                                            if (flag && num < 200)
+                                            if (scoresCombo && bestScore < 200)
                                             {
-                                                num = 200;
+                                                bestScore = 200;
                                             }
                                         }
-                                        TBlockColor blockColor = this.GetBlockColor(pos);
-                                        TBlockColor blockColor2 = this.GetBlockColor(pos2);
-                                        if (blockColor != blockColor2)
+                                        TBlockColor color = this.GetBlockColor(pos);
+                                        TBlockColor neighbourColor = this.GetBlockColor(neighbour);
+                                        if (color != neighbourColor)
                                         {
                                             // The swap is applied on the real board so
                                             // CheckEatLine can test it. Every path that does not
                                             // return 999 swaps back at the line marked for the
                                             // undo below.
-                                            this.ExchangeBlock(pos2, pos);
+                                            this.ExchangeBlock(neighbour, pos);
                                             TBlockColor unFinishedCollectColor = this.GetUnFinishedCollectColor();
-                                            int num3 = 0;
-                                            TSpecialBlock tSpecialBlock2;
-                                            Position pos3;
-                                            int num4;
-                                            int num5;
-                                            if (this.CheckEatLine(pos2, this.allEatBlockPos, out tSpecialBlock2, out pos3, out num4, out num5, out num2))
+                                            int goalCount = 0;
+                                            TSpecialBlock genSpecial;
+                                            Position posToGenSpecial;
+                                            int maxCountInSameDir;
+                                            int sameColorCount;
+                                            if (this.CheckEatLine(neighbour, this.allEatBlockPos, out genSpecial, out posToGenSpecial, out maxCountInSameDir, out sameColorCount, out scoreKItem))
                                             {
                                                 // Slot 0 is replaced with the other swapped cell
                                                 // before counting, so the counted cells reflect the
@@ -398,74 +398,70 @@ public partial class GameArea
                                                 this.allEatBlockPos[0] = pos;
                                                 if (unFinishedCollectColor == TBlockColor.Jelly)
                                                 {
-                                                    Position[] array = this.allEatBlockPos;
-                                                    for (int k = 0; k < array.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position = array[k];
-                                                        int num6 = PlayingStageData.GridData[position.x, position.y];
+                                                        Position position = this.allEatBlockPos[k];
+                                                        int gridData = PlayingStageData.GridData[position.x, position.y];
                                                         // Bits 4 and 2 of the stage grid data are counted
                                                         // here as jelly cells for the Jelly goal.
-                                                        bool flag2 = (num6 & (int)GridFlag.JellyDouble) > 0;
-                                                        bool flag3 = (num6 & (int)GridFlag.Jelly) > 0;
-                                                        if (flag2 || flag3)
+                                                        bool jellyDouble = (gridData & (int)GridFlag.JellyDouble) > 0;
+                                                        bool jelly = (gridData & (int)GridFlag.Jelly) > 0;
+                                                        if (jellyDouble || jelly)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                                 else if (unFinishedCollectColor >= TBlockColor.Red && unFinishedCollectColor <= TBlockColor.Clean)
                                                 {
-                                                    Position[] array2 = this.allEatBlockPos;
-                                                    for (int k = 0; k < array2.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position2 = array2[k];
-                                                        if (this.m_blocks[position2.x, position2.y].color == unFinishedCollectColor)
+                                                        Position position = this.allEatBlockPos[k];
+                                                        if (this.m_blocks[position.x, position.y].color == unFinishedCollectColor)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                             }
-                                            if (this.CheckEatLine(pos, this.allEatBlockPos, out tSpecialBlock2, out pos3, out num4, out num5, out num2))
+                                            if (this.CheckEatLine(pos, this.allEatBlockPos, out genSpecial, out posToGenSpecial, out maxCountInSameDir, out sameColorCount, out scoreKItem))
                                             {
-                                                this.allEatBlockPos[0] = pos2;
+                                                this.allEatBlockPos[0] = neighbour;
                                                 if (unFinishedCollectColor == TBlockColor.Jelly)
                                                 {
-                                                    Position[] array3 = this.allEatBlockPos;
-                                                    for (int k = 0; k < array3.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position3 = array3[k];
-                                                        int num7 = PlayingStageData.GridData[position3.x, position3.y];
-                                                        bool flag4 = (num7 & (int)GridFlag.JellyDouble) > 0;
-                                                        bool flag5 = (num7 & (int)GridFlag.Jelly) > 0;
-                                                        if (flag4 || flag5)
+                                                        Position position = this.allEatBlockPos[k];
+                                                        int gridData = PlayingStageData.GridData[position.x, position.y];
+                                                        bool jellyDouble = (gridData & (int)GridFlag.JellyDouble) > 0;
+                                                        bool jelly = (gridData & (int)GridFlag.Jelly) > 0;
+                                                        if (jellyDouble || jelly)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                                 else if (unFinishedCollectColor >= TBlockColor.Red && unFinishedCollectColor <= TBlockColor.Clean)
                                                 {
-                                                    Position[] array4 = this.allEatBlockPos;
-                                                    for (int k = 0; k < array4.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position4 = array4[k];
-                                                        if (this.m_blocks[position4.x, position4.y].color == unFinishedCollectColor)
+                                                        Position position = this.allEatBlockPos[k];
+                                                        if (this.m_blocks[position.x, position.y].color == unFinishedCollectColor)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                             }
                                             // Returns while the test swap is still applied, so the
-                                            // board is left swapped. With no goal left, num3 is 0
+                                            // board is left swapped. With no goal left, goalCount is 0
                                             // and nothing is met.
-                                            if (num3 > 0 && num3 == this.GetUnFinishedCountToCollect())
+                                            if (goalCount > 0 && goalCount == this.GetUnFinishedCountToCollect())
                                             {
                                                 return 999;
                                             }
                                             // Undoes the test swap made above.
-                                            this.ExchangeBlock(pos2, pos);
+                                            this.ExchangeBlock(neighbour, pos);
                                         }
                                     }
                                 }
@@ -475,7 +471,7 @@ public partial class GameArea
                 }
             }
         }
-        return num;
+        return bestScore;
     }
 
     /// <summary>
