@@ -746,12 +746,12 @@ public partial class GameArea
     /// </summary>
     private Position GetFlyBombTarget(Position startPos)
     {
-        int num = 0;
-        List<Position> list = new List<Position>();
-        List<Position> list2 = new List<Position>();
-        List<Position> list3 = new List<Position>();
-        List<Position> list4 = new List<Position>();
-        int num2 = 0;
+        int farBestScore = 0;
+        List<Position> farTargets = new List<Position>();
+        List<Position> zeroScoreCells = new List<Position>();
+        List<Position> nearTargets = new List<Position>();
+        List<Position> idleCells = new List<Position>();
+        int nearBestScore = 0;
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)
@@ -770,48 +770,48 @@ public partial class GameArea
                                     // Euclidean distance. For example, start (2,2) and cell (5,6)
                                     // give sqrt(9 + 16) = 5, which still counts as near, since the
                                     // test is <= 5.
-                                    float num3 = Mathf.Sqrt(Mathf.Pow(startPos.x - i, 2f) + Mathf.Pow(startPos.y - j, 2f));
+                                    float distance = Mathf.Sqrt(Mathf.Pow(startPos.x - i, 2f) + Mathf.Pow(startPos.y - j, 2f));
                                     int flyBomScore = this.GetFlyBomScore(i, j);
                                     if (flyBomScore > 0)
                                     {
-                                        if (num3 <= 5f)
+                                        if (distance <= 5f)
                                         {
                                             // Each list keeps only the cells tied at the highest
                                             // score seen so far. A higher score empties the list
                                             // before the new cell is added.
-                                            if (flyBomScore > num2)
+                                            if (flyBomScore > nearBestScore)
                                             {
-                                                num2 = flyBomScore;
-                                                list3.Clear();
+                                                nearBestScore = flyBomScore;
+                                                nearTargets.Clear();
                                             }
-                                            if (flyBomScore == num2)
+                                            if (flyBomScore == nearBestScore)
                                             {
-                                                list3.Add(item);
+                                                nearTargets.Add(item);
                                             }
                                         }
                                         else
                                         {
-                                            if (flyBomScore > num)
+                                            if (flyBomScore > farBestScore)
                                             {
-                                                list.Clear();
-                                                num = flyBomScore;
+                                                farTargets.Clear();
+                                                farBestScore = flyBomScore;
                                             }
-                                            if (flyBomScore == num)
+                                            if (flyBomScore == farBestScore)
                                             {
-                                                list.Add(item);
+                                                farTargets.Add(item);
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        list2.Add(item);
+                                        zeroScoreCells.Add(item);
                                     }
                                     // noActionStep is raised on every drop end and reset by
                                     // ClearLogic, so a cell above 4 has sat through at least five
                                     // drop ends since its last reset.
                                     if (this.m_gridDatas[i, j].noActionStep > 4)
                                     {
-                                        list4.Add(item);
+                                        idleCells.Add(item);
                                     }
                                 }
                             }
@@ -821,53 +821,53 @@ public partial class GameArea
             }
         }
         Position result = Position.UnAvailablePos;
-        List<Position> list5 = new List<Position>();
-        // Far targets win ties with near ones, because the test is >= num2.
-        if (list.Count > 0 && num >= num2)
+        List<Position> idleTargets = new List<Position>();
+        // Far targets win ties with near ones, because the test is >= nearBestScore.
+        if (farTargets.Count > 0 && farBestScore >= nearBestScore)
         {
-            if (list4.Count > 0)
+            if (idleCells.Count > 0)
             {
-                foreach (Position current in list)
+                foreach (Position current in farTargets)
                 {
-                    if (list4.Contains(current))
+                    if (idleCells.Contains(current))
                     {
-                        list5.Add(current);
+                        idleTargets.Add(current);
                     }
                 }
             }
-            if (list5.Count > 0)
+            if (idleTargets.Count > 0)
             {
-                result = list5[this.m_gameSeed.Next(0, list5.Count)];
+                result = idleTargets[this.m_gameSeed.Next(0, idleTargets.Count)];
             }
             else
             {
-                result = list[this.m_gameSeed.Next(0, list.Count)];
+                result = farTargets[this.m_gameSeed.Next(0, farTargets.Count)];
             }
         }
-        else if (list3.Count > 0)
+        else if (nearTargets.Count > 0)
         {
-            if (list4.Count > 0)
+            if (idleCells.Count > 0)
             {
-                foreach (Position current2 in list3)
+                foreach (Position current in nearTargets)
                 {
-                    if (list4.Contains(current2))
+                    if (idleCells.Contains(current))
                     {
-                        list5.Add(current2);
+                        idleTargets.Add(current);
                     }
                 }
             }
-            if (list5.Count > 0)
+            if (idleTargets.Count > 0)
             {
-                result = list5[this.m_gameSeed.Next(0, list5.Count)];
+                result = idleTargets[this.m_gameSeed.Next(0, idleTargets.Count)];
             }
             else
             {
-                result = list3[this.m_gameSeed.Next(0, list3.Count)];
+                result = nearTargets[this.m_gameSeed.Next(0, nearTargets.Count)];
             }
         }
-        else if (list2.Count > 0)
+        else if (zeroScoreCells.Count > 0)
         {
-            result = list2[this.m_gameSeed.Next(0, list2.Count)];
+            result = zeroScoreCells[this.m_gameSeed.Next(0, zeroScoreCells.Count)];
         }
         else
         {
@@ -888,7 +888,7 @@ public partial class GameArea
             }
             else
             {
-                List<Position> list6 = new List<Position>();
+                List<Position> cellsBelowNut = new List<Position>();
                 for (int k = result.y + 1; k <= GameLogic.BlockYEnd; k++)
                 {
                     if (PlayingStageData.GridData[result.x, k] != 0)
@@ -905,14 +905,14 @@ public partial class GameArea
                                 {
                                     if (this.m_blocks[result.x, k] == null || this.m_blocks[result.x, k].special != TSpecialBlock.Nut)
                                     {
-                                        list6.Add(new Position(result.x, k));
+                                        cellsBelowNut.Add(new Position(result.x, k));
                                     }
                                 }
                             }
                         }
                     }
                 }
-                if (list6.Count == 0)
+                if (cellsBelowNut.Count == 0)
                 {
                     this.m_flyBombTargetExceptList.Add(result);
                     result = this.GetFlyBombTarget(startPos);
@@ -920,7 +920,7 @@ public partial class GameArea
                 }
                 else
                 {
-                    result = list6[this.m_gameSeed.Next(0, list6.Count)];
+                    result = cellsBelowNut[this.m_gameSeed.Next(0, cellsBelowNut.Count)];
                 }
             }
         }
