@@ -285,31 +285,31 @@ public partial class GameArea
     /// </summary>
     public int GetUnFinishedCountToCollect()
     {
-        int num = 0;
+        int count = 0;
         int i;
         for (i = 0; i < 4; i++)
         {
             if (PlayingStageData.CollectCount[i] < GlobalVars.CurStageData.CollectCount[i])
             {
-                num += GlobalVars.CurStageData.CollectCount[i] - PlayingStageData.CollectCount[i];
-                return num;
+                count += GlobalVars.CurStageData.CollectCount[i] - PlayingStageData.CollectCount[i];
+                return count;
             }
         }
-        return num;
+        return count;
     }
 
     public int GetUnFinishedCollectColorCount()
     {
-        int num = 0;
+        int count = 0;
         int i;
         for (i = 0; i < 4; i++)
         {
             if (PlayingStageData.CollectCount[i] < GlobalVars.CurStageData.CollectCount[i])
             {
-                num++;
+                count++;
             }
         }
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -526,8 +526,8 @@ public partial class GameArea
                     this.m_needProcessDropDownEnd = true;
                 }
             }
-            bool flag = this.UpdateSlopeLock();
-            if (!flag && this.DropingBlockCount == 0 && this.EatingBlockCount == 0 && !this.m_bSlopeLocked && GameLogic.Singleton.timerMoveBlock.GetState() != TimerState.TimerStart && !this.m_isEatingBigBlock)
+            bool slopeLockChanged = this.UpdateSlopeLock();
+            if (!slopeLockChanged && this.DropingBlockCount == 0 && this.EatingBlockCount == 0 && !this.m_bSlopeLocked && GameLogic.Singleton.timerMoveBlock.GetState() != TimerState.TimerStart && !this.m_isEatingBigBlock)
             {
                 this.m_needProcessDropDownEnd = false;
                 this.OnDropEnd();
@@ -541,18 +541,18 @@ public partial class GameArea
     /// </summary>
     public int CalcAICode()
     {
-        int num = 0;
+        int code = 0;
         for (int i = GameLogic.BlockYStart; i <= GameLogic.BlockYEnd; i++)
         {
             for (int j = GameLogic.BlockXStart; j <= GameLogic.BlockXEnd; j++)
             {
                 if (this.m_blocks[j, i] != null)
                 {
-                    num += (j + i) * (int)this.m_blocks[j, i].color;
+                    code += (j + i) * (int)this.m_blocks[j, i].color;
                 }
             }
         }
-        return num;
+        return code;
     }
 
     public void ProcessPortalMoveEnd()
@@ -604,7 +604,7 @@ public partial class GameArea
         {
             return;
         }
-        bool flag = false;
+        bool eatEnded = false;
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)
@@ -655,7 +655,7 @@ public partial class GameArea
                                     {
                                         this.HitFissionVirus(new Position(i, j));
                                     }
-                                    flag = true;
+                                    eatEnded = true;
                                     // After the stage ends, skin-change blocks are freed outright
                                     // instead of waiting for more hits.
                                     if (GameLogic.Singleton.IsStageFinish())
@@ -670,13 +670,13 @@ public partial class GameArea
                                 }
                             }
                             this.MakeBlockFree(i, j);
-                            flag = true;
+                            eatEnded = true;
                         }
                     }
                 }
             }
         }
-        if (flag)
+        if (eatEnded)
         {
             this.UpdateSwapLock();
             this.m_needProcessDropDownEnd = true;
@@ -1112,16 +1112,16 @@ public partial class GameArea
     {
         // The loop box spans eatRange + impactRange, but only cells within eatRange are eaten, so
         // impactRange only widens the scan here.
-        int num = eatRange + impactRange;
-        for (int i = position.x - num; i <= position.x + num; i++)
+        int scanRange = eatRange + impactRange;
+        for (int i = position.x - scanRange; i <= position.x + scanRange; i++)
         {
-            for (int j = position.y - num; j <= position.y + num; j++)
+            for (int j = position.y - scanRange; j <= position.y + scanRange; j++)
             {
                 // Cells are chosen by Manhattan distance, so the eaten area is a diamond: with
                 // eatRange 2 the cells at (±1, ±1) are eaten but (±2, ±1) are not. Each ring is
                 // delayed one BombEffectInterval more than the ring inside it.
-                int num2 = Mathf.Abs(i - position.x) + Mathf.Abs(j - position.y);
-                if (num2 <= eatRange)
+                int distance = Mathf.Abs(i - position.x) + Mathf.Abs(j - position.y);
+                if (distance <= eatRange)
                 {
                     // The diamond can reach past the board edges, so out-of-range cells are
                     // skipped here rather than clamped.
@@ -1134,7 +1134,7 @@ public partial class GameArea
                         // The grid cell is marked even when no block stands there, so grid effects
                         // under an empty cell still register the bomb.
                         this.m_gridDatas[i, j].hitBy = HitType.Bomb;
-                        this.EatBlock(new Position(i, j), CapsConfig.EatEffect, null, null, num2 * CapsConfig.BombEffectInterval + delay, onlyChangeGridOnce, true);
+                        this.EatBlock(new Position(i, j), CapsConfig.EatEffect, null, null, distance * CapsConfig.BombEffectInterval + delay, onlyChangeGridOnce, true);
                     }
                 }
             }
