@@ -953,39 +953,39 @@ public partial class GameArea
         }
         // The projectile takes the colour of the launching block. The start cell must therefore
         // still hold a block when this is called.
-        TBlockColor tBlockColor = this.m_blocks[starPos.x, starPos.y].color;
+        TBlockColor bombColor = this.m_blocks[starPos.x, starPos.y].color;
         // The target is claimed straight away, before any animation, so that the other bombs of a
         // three-bomb volley pick different cells.
         this.m_gridDatas[flyBombTarget.x, flyBombTarget.y].hitBy = HitType.FlyBomb;
-        // num stays 0 outside the game type, so AI boards resolve the hit with no flight delay.
-        float num = 0f;
+        // flyTime stays 0 outside the game type, so AI boards resolve the hit with no flight delay.
+        float flyTime = 0f;
         if (this.IsGameType())
         {
-            string text = string.Empty;
+            string specialSprite = string.Empty;
             Vector3 scale = Vector3.zero;
             if (flySpecial != TSpecialBlock.Normal)
             {
                 if (flySpecial == TSpecialBlock.EatLineDir0)
                 {
-                    text = "Line" + specialColor.ToInt() + "_0";
+                    specialSprite = "Line" + specialColor.ToInt() + "_0";
                     scale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
                 else if (flySpecial == TSpecialBlock.EatLineDir1)
                 {
-                    text = "Line" + specialColor.ToInt() + "_1";
+                    specialSprite = "Line" + specialColor.ToInt() + "_1";
                     scale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
                 else if (flySpecial == TSpecialBlock.XBomb)
                 {
-                    text = flySpecial.ToString() + specialColor.ToInt();
+                    specialSprite = flySpecial.ToString() + specialColor.ToInt();
                     scale = new Vector3(1.6f, 1.6f, 1.6f);
                 }
                 else if (flySpecial == TSpecialBlock.Bomb)
                 {
-                    text = flySpecial.ToString() + specialColor.ToInt();
+                    specialSprite = flySpecial.ToString() + specialColor.ToInt();
                     scale = new Vector3(2f, 2f, 2f);
                 }
-                GameLogic.Singleton.AddBlockTweenerAnim(text, "SpecialFlyBomb", starPos, dely);
+                GameLogic.Singleton.AddBlockTweenerAnim(specialSprite, "SpecialFlyBomb", starPos, dely);
                 // A carried special first plays its own launch animation, so the flight starts 0.3
                 // s later.
                 dely += 0.3f;
@@ -996,12 +996,12 @@ public partial class GameArea
             animParameter.justImg = true;
             animParameter.duration = 1f;
             animParameter.delay = dely;
-            animParameter.imgName = "FlyBomb" + tBlockColor.ToInt();
+            animParameter.imgName = "FlyBomb" + bombColor.ToInt();
             animParameter.effectName = "FlyBombRotation";
             animParameter.rotationFrom = Vector3.zero;
             animParameter.rotationTo = new Vector3(0f, 0f, rotation);
             animParameter.roattionDuration = 0.5f;
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(specialSprite))
             {
                 animParameter.scaleFrom = new Vector3(1f, 1f, 1f);
                 animParameter.scaleTo = scale;
@@ -1011,22 +1011,22 @@ public partial class GameArea
             AnimParameter parameter = new AnimParameter();
             parameter.spriteAtlast = EffectSprite.GameElemSprite1;
             parameter.effectName = "FlyBomb1";
-            parameter.imgName = "FlyBomb" + tBlockColor.ToInt();
-            // The flight begins only after the 1 s spin-up animation ends. num becomes the travel
+            parameter.imgName = "FlyBomb" + bombColor.ToInt();
+            // The flight begins only after the 1 s spin-up animation ends. flyTime becomes the travel
             // time that the explosion delays below are based on.
             dely += animParameter.duration;
             parameter.delay = dely;
             parameter.rotationFrom = new Vector3(0f, 0f, rotation);
             parameter.rotationTo = new Vector3(0f, 0f, rotation);
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(specialSprite))
             {
                 parameter.scaleFrom = animParameter.scaleTo;
                 parameter.scaleTo = animParameter.scaleTo;
             }
-            Vector3 vector = UIToolkits.GetUIObjectScreenPos(tween, GameLogic.Singleton.m_gameHeadUI.CurCamera);
-            parameter.posFrom = new Vector3(vector.x, vector.y + 30f, vector.z);
+            Vector3 tweenScreenPos = UIToolkits.GetUIObjectScreenPos(tween, GameLogic.Singleton.m_gameHeadUI.CurCamera);
+            parameter.posFrom = new Vector3(tweenScreenPos.x, tweenScreenPos.y + 30f, tweenScreenPos.z);
             parameter.posTo = UIToolkits.GetUIObjectScreenPos(GameLogic.Singleton.m_gridBackImage[flyBombTarget.x, flyBombTarget.y].trans, GameLogic.Singleton.m_gameHeadUI.CurCamera);
-            num = FlyEffectManager.Singleton.AddFlyEffect(parameter);
+            flyTime = FlyEffectManager.Singleton.AddFlyEffect(parameter);
         }
         // A plain bomb eats one cell. A carried special triggers its own pattern at the landing
         // cell: a bomb eats a radius-2 diamond, line specials eat the full column or row, and
@@ -1035,53 +1035,53 @@ public partial class GameArea
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.PlaneBomb, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.PlaneBomb, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.FlyBombExplode(flyBombTarget, num, false);
+            this.FlyBombExplode(flyBombTarget, flyTime, false);
             return;
         }
         if (flySpecial == TSpecialBlock.Bomb)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.BombEffect, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.BombEffect, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.BombExplode(flyBombTarget, 2, 2, num, false);
+            this.BombExplode(flyBombTarget, 2, 2, flyTime, false);
             return;
         }
         if (flySpecial == TSpecialBlock.EatLineDir0)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir0BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir0BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.EatBlock(flyBombTarget, null, null, null, num, true, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Up, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Down, false);
+            this.EatBlock(flyBombTarget, null, null, null, flyTime, true, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Up, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Down, false);
             return;
         }
         if (flySpecial == TSpecialBlock.EatLineDir1)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir1BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir1BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.EatBlock(flyBombTarget, null, null, null, num, true, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Left, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Right, false);
+            this.EatBlock(flyBombTarget, null, null, null, flyTime, true, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Left, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Right, false);
             return;
         }
         if (flySpecial == TSpecialBlock.XBomb)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineXBombEffect, "BombX", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineXBombEffect, "BombX", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.EatBlock(flyBombTarget, null, null, null, num, true, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_UpRight, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_DownRight, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftDown, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftUp, false);
+            this.EatBlock(flyBombTarget, null, null, null, flyTime, true, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_UpRight, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_DownRight, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftDown, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftUp, false);
         }
     }
 
