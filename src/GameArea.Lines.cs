@@ -156,21 +156,21 @@ public partial class GameArea
 			// only come from RandBoxConfig.
 			randomResult = m_gameSeed.Next() % 10;
 		} else {
-			int ttCount = 0;
+			int pairCount = 0;
 			int countSum = 0;
 			// RandBoxConfig is read as (result, weight) pairs. Only the first ten pairs are added
 			// into countSum.
 			for (int i=0; i<PlayingStageData.RandBoxConfig.Length/2; i++) {
-				if (ttCount == 10) {
+				if (pairCount == 10) {
 					break;
 				}
 				countSum += PlayingStageData.RandBoxConfig [i * 2 + 1];
-				ttCount++;
+				pairCount++;
 			}
 			// randVal is drawn from 0 up to countSum minus one. A config whose weights sum to zero
 			// or less has no valid range for Next.
 			int randVal = m_gameSeed.Next (0, countSum);
-			ttCount = 0;
+			pairCount = 0;
 			for (int i=0; i<PlayingStageData.RandBoxConfig.Length/2; i++) {
 				randVal -= PlayingStageData.RandBoxConfig [i * 2 + 1];
 				// The first pair whose running subtraction takes randVal below zero wins. If no

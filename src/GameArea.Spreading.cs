@@ -211,7 +211,7 @@ public partial class GameArea
 		int startY =0;
 		int endX = 0;
 		int endY = 0;
-		int spareNumX = 1;
+		int ringCount = 1;
 		// Range 0 covers the whole board along the chosen line. Otherwise the line ends one cell
 		// either side of the trigger, and range becomes the ring count for circle mode.
 		if (genConfig.range == 0) {
@@ -224,7 +224,7 @@ public partial class GameArea
 			endX = pos.x + 1;
 			startY = pos.y - 1;
 			endY = pos.y + 1;
-			spareNumX = genConfig.range;
+			ringCount = genConfig.range;
 		}
 
 
@@ -237,7 +237,7 @@ public partial class GameArea
 			CreateLine (false, pos.x, pos.y, startX, endX, genConfig , pos);
 			CreateLine (true, pos.y, pos.x, startY, endY, genConfig, pos);
 		} else if (genConfig.actionType == 4) {
-			CreateCircle(pos, spareNumX, genConfig, pos);
+			CreateCircle(pos, ringCount, genConfig, pos);
 		}
 	}
 
@@ -368,7 +368,7 @@ public partial class GameArea
 			genSpecial = sp
 		};
 
-		bool f1 = false;
+		bool generated = false;
 		if (f != GridFlag.NotGenerateCap) {
 			// Flags are placed only on cells with GridData above 0. Specials are queued without
 			// this check.
@@ -395,7 +395,7 @@ public partial class GameArea
 
 						PlayingStageData.RefreshJellyCount ();
 
-						f1 = true;
+						generated = true;
 						genData.genInStopDroping = false;
 					} else if (f == GridFlag.Jelly) {
 						PlayingStageData.ClearFlag (x, y, GridFlag.Jelly);
@@ -406,27 +406,27 @@ public partial class GameArea
 
 						PlayingStageData.RefreshJellyCount ();
 
-						f1 = true;
+						generated = true;
 						genData.genInStopDroping = false;
 					}
 				} else {
-					f1 = true;
+					generated = true;
 					genData.genInStopDroping = true; 
 				}
 
-				if (f1) {
+				if (generated) {
 					CalcPowerDownAndGridElements ();
 				}
 			}
 		} else if (sp != TSpecialBlock.Normal) {
-			f1 = true;
+			generated = true;
 			genData.genInStopDroping = true;
 		}
 
 		// Each generated cell gets a delay of animSpace times the number already generated from
 		// this source. Example: at 0.1, the third cell starts at 0.2s. dealIndex is passed by ref
 		// so the count carries over between calls.
-		if (f1) {
+		if (generated) {
 			genData.genTime = animSpace * (dealIndex);
 			genData.x = x;
 			genData.y = y;
@@ -471,23 +471,23 @@ public partial class GameArea
 
 	void GenAreaBlockWhenDropEnd(){
 		foreach (int id in m_genAreaBlocks.Keys) {
-			List<DelyGen> temp = m_genAreaBlocks [id];
-			for (int i = 0; i < temp.Count; i++) {
-				DelyGen data = temp [i];
+			List<DelyGen> gens = m_genAreaBlocks [id];
+			for (int i = 0; i < gens.Count; i++) {
+				DelyGen data = gens [i];
 
 				LogicBlock b = m_blocks [data.x, data.y];
 				// Queued cells that became caged, emptied or special while pieces dropped are
 				// dropped from the queue (set to null). The second loop then renumbers the delays
 				// of the ones left.
 				if (PlayingStageData.CheckFlag (data.x, data.y, GridFlag.Cage) || b == null || ( b != null && b.special != TSpecialBlock.Normal)) {
-					temp [i] = null;
+					gens [i] = null;
 					continue;
 				}
 
 				if (data.genFlag != GridFlag.NotGenerateCap) {
 					//check gridflag single & double
 					if (PlayingStageData.CheckFlag (data.x, data.y, data.genFlag)) {
-						temp [i] = null;
+						gens [i] = null;
 						continue;
 					}
 
@@ -500,7 +500,7 @@ public partial class GameArea
 					// The counter for the new special goes up here, while the old special on this
 					// cell was Normal.
 					if (b.special == data.genSpecial) {
-						temp [i] = null;
+						gens [i] = null;
 						continue;
 					}
 
@@ -515,10 +515,10 @@ public partial class GameArea
 		}
 
 		foreach (int id in m_genAreaBlocks.Keys) {
-			List<DelyGen> temp = m_genAreaBlocks [id];
+			List<DelyGen> gens = m_genAreaBlocks [id];
 			int index = 0;
-			for (int i = 0; i < temp.Count; i++) {
-				DelyGen data = temp [i];
+			for (int i = 0; i < gens.Count; i++) {
+				DelyGen data = gens [i];
 				if (data == null) {
 					continue;
 				}
@@ -682,7 +682,7 @@ public partial class GameArea
 			return false;
 		}
 
-		bool f = false;
+		bool infected = false;
 		m_virusInfects.Clear ();
 		LogicBlock curBlock = null;
 		LogicBlock virusBlock = null;
@@ -785,19 +785,19 @@ public partial class GameArea
 					m_blocks[availablePos.x, availablePos.y].color = TBlockColor.None;
 					m_blocks[availablePos.x, availablePos.y].specialHitCount = GetSpecialCounter(TSpecialBlock.SuperVirus).config.hitCount;
 					m_blocks[availablePos.x, availablePos.y].IndirectionEat = true;
-					f = true;
+					infected = true;
 					continue;
 				}
-				List<Position> m_affectBlock = new List<Position>();
+				List<Position> targets = new List<Position>();
 				for (var i = 0; i < 4; i++) {
-					var i1d = (TDirection)(i % 4);
-					availablePos = GameLogic.GoTo (new Position(xData, y), i1d, 1);
+					var dir = (TDirection)(i % 4);
+					availablePos = GameLogic.GoTo (new Position(xData, y), dir, 1);
 
 
 					if (!CheckPosAvailable (availablePos)) {
 						continue;
 					} 
-					if (HasRopes (xData, y, i1d)) {
+					if (HasRopes (xData, y, dir)) {
 						continue;
 					}
 					if (m_virusInfects.ContainsKey (availablePos.ToInt ())) {
@@ -817,11 +817,11 @@ public partial class GameArea
 						continue;
 					}
 					curBlock = m_blocks [availablePos.x, availablePos.y];
-					m_affectBlock.Add (availablePos);
+					targets.Add (availablePos);
 				}
-				if (m_affectBlock.Count > 0) {
-					int targetIndex = m_gameSeed.Next (0, m_affectBlock.Count);
-					availablePos = m_affectBlock [targetIndex];
+				if (targets.Count > 0) {
+					int targetIndex = m_gameSeed.Next (0, targets.Count);
+					availablePos = targets [targetIndex];
 
 
 					curBlock = m_blocks[availablePos.x, availablePos.y];
@@ -851,7 +851,7 @@ public partial class GameArea
 					curBlock.color = TBlockColor.None;
 					curBlock.IndirectionEat = true;
 					curBlock.specialHitCount = GetSpecialCounter(curBlock.special).config.hitCount;
-					f = true;
+					infected = true;
 					continue;
 				}
 			}
@@ -861,13 +861,13 @@ public partial class GameArea
 		// the drop.
 		StopDropping = m_superVirusInfectToList.Count > 0;
 		DropingBlockCount += m_virusInfects.Count;
-		return f;
+		return infected;
 	}
 
 	bool JetBlock(){
 		m_needJetingBlock = false;
 		m_jetMap.Clear ();
-		bool f = false;
+		bool jetted = false;
 		GameLogic.Singleton.ClearHelpPoint ();
 		List<Position> allPositions = new List<Position> ();
 		for (int x = GameLogic.BlockXStart; x <= GameLogic.BlockXEnd; x++) {
@@ -901,8 +901,8 @@ public partial class GameArea
 		// bottle. An empty m_jetMap here makes Next(0, 0) return 0, and indexing the empty key
 		// list throws.
 		if (allPositions.Count <= 3) { // total block is le than 3, so random treat one.
-			List<Position> beFiled = m_jetMap.Keys.ToList ();
-			m_jetMap [beFiled[m_gameSeed.Next (0, beFiled.Count)]] = allPositions;
+			List<Position> bottles = m_jetMap.Keys.ToList ();
+			m_jetMap [bottles[m_gameSeed.Next (0, bottles.Count)]] = allPositions;
 		} else {
 			foreach (Position keyPos in m_jetMap.Keys) {
 				// Each bottle takes up to three distinct pieces. Chosen pieces are then removed
@@ -949,13 +949,13 @@ public partial class GameArea
 					SetIdleStateEatPos (value [i]);
 					DropingBlockCount ++;
 				}
-				f = true;
+				jetted = true;
 				// Resets the bottle's hp to 3. Only bottles with hp 0 are collected above, so
 				// a bottle that has fired waits until its hp drops back to 0.
 				m_gridDatas [keyPos.x, keyPos.y].hp = 3;
 			}
 		}
-		return f;
+		return jetted;
 	}
 
 	void GenChocolate () {
