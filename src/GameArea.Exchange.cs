@@ -12,7 +12,7 @@ public partial class GameArea
         /// </summary>
         private bool ProcessMoveEnd()
         {
-            bool bDroping = false;
+            bool bSettled = false;
             bool bNeedProcessCollect = false;
             for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; ++i)
             {
@@ -23,8 +23,8 @@ public partial class GameArea
                         Position pos = new Position(i, j);
                         // Diagonal targets are one row down (j + 1, the same direction as the
                         // straight drop) and one column left or right.
-                        Position dropdown = new Position(i - 1, j + 1);
-                        Position dropdown2 = new Position(i + 1, j + 1);
+                        Position slideLeft = new Position(i - 1, j + 1);
+                        Position slideRight = new Position(i + 1, j + 1);
                         // A straight fall always takes priority over a diagonal slide. A slide is
                         // tried only if no rope blocks that direction, and the left side is tried
                         // before the right.
@@ -32,11 +32,11 @@ public partial class GameArea
                         {
                             KeepDroping(i, j);
                         }
-                        else if (CheckPosCanDropDown(dropdown.x, dropdown.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(dropdown.x, dropdown.y) && !RopeStopIndirect(pos, dropdown, TDirection.EDir_UpRight))
+                        else if (CheckPosCanDropDown(slideLeft.x, slideLeft.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(slideLeft.x, slideLeft.y) && !RopeStopIndirect(pos, slideLeft, TDirection.EDir_UpRight))
                         {
                             //root-not stop left-down
                         }
-                        else if (CheckPosCanDropDown(dropdown2.x, dropdown2.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(dropdown2.x, dropdown2.y) && !RopeStopIndirect(pos, dropdown2, TDirection.EDir_LeftUp))
+                        else if (CheckPosCanDropDown(slideRight.x, slideRight.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(slideRight.x, slideRight.y) && !RopeStopIndirect(pos, slideRight, TDirection.EDir_LeftUp))
                         {
                             //root-not stop right-down
                         }
@@ -50,7 +50,7 @@ public partial class GameArea
                             DropingBlockCount--;
                             // This return value means a block settled, not that something is still
                             // falling.
-                            bDroping = true;
+                            bSettled = true;
 
                             if (IsGameType())
                             {
@@ -102,7 +102,7 @@ public partial class GameArea
             {
                 GameLogic.Singleton.ProcessTempBlocks();
             }
-            return bDroping;
+            return bSettled;
         }
 
         /// <summary>
