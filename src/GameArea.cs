@@ -285,31 +285,31 @@ public partial class GameArea
     /// </summary>
     public int GetUnFinishedCountToCollect()
     {
-        int num = 0;
+        int count = 0;
         int i;
         for (i = 0; i < 4; i++)
         {
             if (PlayingStageData.CollectCount[i] < GlobalVars.CurStageData.CollectCount[i])
             {
-                num += GlobalVars.CurStageData.CollectCount[i] - PlayingStageData.CollectCount[i];
-                return num;
+                count += GlobalVars.CurStageData.CollectCount[i] - PlayingStageData.CollectCount[i];
+                return count;
             }
         }
-        return num;
+        return count;
     }
 
     public int GetUnFinishedCollectColorCount()
     {
-        int num = 0;
+        int count = 0;
         int i;
         for (i = 0; i < 4; i++)
         {
             if (PlayingStageData.CollectCount[i] < GlobalVars.CurStageData.CollectCount[i])
             {
-                num++;
+                count++;
             }
         }
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -319,8 +319,8 @@ public partial class GameArea
     /// </summary>
     public int EstimateAIScore()
     {
-        int num = 0;
-        int num2 = 0;
+        int bestScore = 0;
+        int scoreKItem = 0;
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)
@@ -328,69 +328,69 @@ public partial class GameArea
                 if (this.m_blocks[i, j] != null && this.m_blocks[i, j].SelectAble() && this.m_blocks[i, j].color <= TBlockColor.Purple)
                 {
                     Position pos = new Position(i, j);
-                    for (TDirection i2 = TDirection.EDir_Up; i2 <= TDirection.EDir_Right; i2++)
+                    for (TDirection dir = TDirection.EDir_Up; dir <= TDirection.EDir_Right; dir++)
                     {
-                        Position pos2 = GameLogic.GoTo(pos, i2, 1);
-                        if (this.CheckPosAvailable(pos2))
+                        Position neighbour = GameLogic.GoTo(pos, dir, 1);
+                        if (this.CheckPosAvailable(neighbour))
                         {
-                            if (this.m_blocks[pos2.x, pos2.y] != null)
+                            if (this.m_blocks[neighbour.x, neighbour.y] != null)
                             {
-                                if (this.m_blocks[pos2.x, pos2.y].SelectAble())
+                                if (this.m_blocks[neighbour.x, neighbour.y].SelectAble())
                                 {
-                                    TSpecialBlock tSpecialBlock = this.m_blocks[pos2.x, pos2.y].special;
+                                    TSpecialBlock neighbourSpecial = this.m_blocks[neighbour.x, neighbour.y].special;
                                     TSpecialBlock special = this.m_blocks[pos.x, pos.y].special;
                                     // Time bombs and random boxes swap like normal pieces, so they
                                     // are scored as Normal.
-                                    if (tSpecialBlock == TSpecialBlock.TimeBomb || tSpecialBlock == TSpecialBlock.RandomBox || tSpecialBlock == TSpecialBlock.RandomItemBox)
+                                    if (neighbourSpecial == TSpecialBlock.TimeBomb || neighbourSpecial == TSpecialBlock.RandomBox || neighbourSpecial == TSpecialBlock.RandomItemBox)
                                     {
-                                        tSpecialBlock = TSpecialBlock.Normal;
+                                        neighbourSpecial = TSpecialBlock.Normal;
                                     }
                                     if (special == TSpecialBlock.TimeBomb || special == TSpecialBlock.RandomBox || special == TSpecialBlock.RandomItemBox)
                                     {
                                         special = TSpecialBlock.Normal;
                                     }
                                     // Swapping two Bees, or two WenXiangs, is skipped completely.
-                                    if (tSpecialBlock != special || (tSpecialBlock != TSpecialBlock.Bee && tSpecialBlock != TSpecialBlock.WenXiang))
+                                    if (neighbourSpecial != special || (neighbourSpecial != TSpecialBlock.Bee && neighbourSpecial != TSpecialBlock.WenXiang))
                                     {
-                                        bool flag = true;
-                                        if (tSpecialBlock == TSpecialBlock.WenXiang || special == TSpecialBlock.WenXiang)
+                                        bool scoresCombo = true;
+                                        if (neighbourSpecial == TSpecialBlock.WenXiang || special == TSpecialBlock.WenXiang)
                                         {
-                                            flag = false;
+                                            scoresCombo = false;
                                         }
-                                        if (tSpecialBlock == TSpecialBlock.Bee || special == TSpecialBlock.Bee)
+                                        if (neighbourSpecial == TSpecialBlock.Bee || special == TSpecialBlock.Bee)
                                         {
-                                            flag = false;
+                                            scoresCombo = false;
                                         }
-                                        if (tSpecialBlock == TSpecialBlock.Rainbow)
+                                        if (neighbourSpecial == TSpecialBlock.Rainbow)
                                         {
-                                            if (flag && num < 100)
+                                            if (scoresCombo && bestScore < 100)
                                             {
-                                                num = 100;
+                                                bestScore = 100;
                                             }
                                         }
-                                        if (tSpecialBlock != TSpecialBlock.Normal && special != TSpecialBlock.Normal)
+                                        if (neighbourSpecial != TSpecialBlock.Normal && special != TSpecialBlock.Normal)
                                         {
-                                            if (flag && num < 200)
+                                            if (scoresCombo && bestScore < 200)
                                             {
-                                                num = 200;
+                                                bestScore = 200;
                                             }
                                         }
-                                        TBlockColor blockColor = this.GetBlockColor(pos);
-                                        TBlockColor blockColor2 = this.GetBlockColor(pos2);
-                                        if (blockColor != blockColor2)
+                                        TBlockColor color = this.GetBlockColor(pos);
+                                        TBlockColor neighbourColor = this.GetBlockColor(neighbour);
+                                        if (color != neighbourColor)
                                         {
                                             // The swap is applied on the real board so
                                             // CheckEatLine can test it. Every path that does not
                                             // return 999 swaps back at the line marked for the
                                             // undo below.
-                                            this.ExchangeBlock(pos2, pos);
+                                            this.ExchangeBlock(neighbour, pos);
                                             TBlockColor unFinishedCollectColor = this.GetUnFinishedCollectColor();
-                                            int num3 = 0;
-                                            TSpecialBlock tSpecialBlock2;
-                                            Position pos3;
-                                            int num4;
-                                            int num5;
-                                            if (this.CheckEatLine(pos2, this.allEatBlockPos, out tSpecialBlock2, out pos3, out num4, out num5, out num2))
+                                            int goalCount = 0;
+                                            TSpecialBlock genSpecial;
+                                            Position posToGenSpecial;
+                                            int maxCountInSameDir;
+                                            int sameColorCount;
+                                            if (this.CheckEatLine(neighbour, this.allEatBlockPos, out genSpecial, out posToGenSpecial, out maxCountInSameDir, out sameColorCount, out scoreKItem))
                                             {
                                                 // Slot 0 is replaced with the other swapped cell
                                                 // before counting, so the counted cells reflect the
@@ -398,74 +398,70 @@ public partial class GameArea
                                                 this.allEatBlockPos[0] = pos;
                                                 if (unFinishedCollectColor == TBlockColor.Jelly)
                                                 {
-                                                    Position[] array = this.allEatBlockPos;
-                                                    for (int k = 0; k < array.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position = array[k];
-                                                        int num6 = PlayingStageData.GridData[position.x, position.y];
+                                                        Position position = this.allEatBlockPos[k];
+                                                        int gridData = PlayingStageData.GridData[position.x, position.y];
                                                         // Bits 4 and 2 of the stage grid data are counted
                                                         // here as jelly cells for the Jelly goal.
-                                                        bool flag2 = (num6 & 4) > 0;
-                                                        bool flag3 = (num6 & 2) > 0;
-                                                        if (flag2 || flag3)
+                                                        bool jellyDouble = (gridData & (int)GridFlag.JellyDouble) > 0;
+                                                        bool jelly = (gridData & (int)GridFlag.Jelly) > 0;
+                                                        if (jellyDouble || jelly)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                                 else if (unFinishedCollectColor >= TBlockColor.Red && unFinishedCollectColor <= TBlockColor.Clean)
                                                 {
-                                                    Position[] array2 = this.allEatBlockPos;
-                                                    for (int k = 0; k < array2.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position2 = array2[k];
-                                                        if (this.m_blocks[position2.x, position2.y].color == unFinishedCollectColor)
+                                                        Position position = this.allEatBlockPos[k];
+                                                        if (this.m_blocks[position.x, position.y].color == unFinishedCollectColor)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                             }
-                                            if (this.CheckEatLine(pos, this.allEatBlockPos, out tSpecialBlock2, out pos3, out num4, out num5, out num2))
+                                            if (this.CheckEatLine(pos, this.allEatBlockPos, out genSpecial, out posToGenSpecial, out maxCountInSameDir, out sameColorCount, out scoreKItem))
                                             {
-                                                this.allEatBlockPos[0] = pos2;
+                                                this.allEatBlockPos[0] = neighbour;
                                                 if (unFinishedCollectColor == TBlockColor.Jelly)
                                                 {
-                                                    Position[] array3 = this.allEatBlockPos;
-                                                    for (int k = 0; k < array3.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position3 = array3[k];
-                                                        int num7 = PlayingStageData.GridData[position3.x, position3.y];
-                                                        bool flag4 = (num7 & 4) > 0;
-                                                        bool flag5 = (num7 & 2) > 0;
-                                                        if (flag4 || flag5)
+                                                        Position position = this.allEatBlockPos[k];
+                                                        int gridData = PlayingStageData.GridData[position.x, position.y];
+                                                        bool jellyDouble = (gridData & (int)GridFlag.JellyDouble) > 0;
+                                                        bool jelly = (gridData & (int)GridFlag.Jelly) > 0;
+                                                        if (jellyDouble || jelly)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                                 else if (unFinishedCollectColor >= TBlockColor.Red && unFinishedCollectColor <= TBlockColor.Clean)
                                                 {
-                                                    Position[] array4 = this.allEatBlockPos;
-                                                    for (int k = 0; k < array4.Length; k++)
+                                                    for (int k = 0; k < this.allEatBlockPos.Length; k++)
                                                     {
-                                                        Position position4 = array4[k];
-                                                        if (this.m_blocks[position4.x, position4.y].color == unFinishedCollectColor)
+                                                        Position position = this.allEatBlockPos[k];
+                                                        if (this.m_blocks[position.x, position.y].color == unFinishedCollectColor)
                                                         {
-                                                            num3++;
+                                                            goalCount++;
                                                         }
                                                     }
                                                 }
                                             }
                                             // Returns while the test swap is still applied, so the
-                                            // board is left swapped. With no goal left, num3 is 0
+                                            // board is left swapped. With no goal left, goalCount is 0
                                             // and nothing is met.
-                                            if (num3 > 0 && num3 == this.GetUnFinishedCountToCollect())
+                                            if (goalCount > 0 && goalCount == this.GetUnFinishedCountToCollect())
                                             {
                                                 return 999;
                                             }
                                             // Undoes the test swap made above.
-                                            this.ExchangeBlock(pos2, pos);
+                                            this.ExchangeBlock(neighbour, pos);
                                         }
                                     }
                                 }
@@ -475,7 +471,7 @@ public partial class GameArea
                 }
             }
         }
-        return num;
+        return bestScore;
     }
 
     /// <summary>
@@ -530,8 +526,8 @@ public partial class GameArea
                     this.m_needProcessDropDownEnd = true;
                 }
             }
-            bool flag = this.UpdateSlopeLock();
-            if (!flag && this.DropingBlockCount == 0 && this.EatingBlockCount == 0 && !this.m_bSlopeLocked && GameLogic.Singleton.timerMoveBlock.GetState() != TimerState.TimerStart && !this.m_isEatingBigBlock)
+            bool slopeLockChanged = this.UpdateSlopeLock();
+            if (!slopeLockChanged && this.DropingBlockCount == 0 && this.EatingBlockCount == 0 && !this.m_bSlopeLocked && GameLogic.Singleton.timerMoveBlock.GetState() != TimerState.TimerStart && !this.m_isEatingBigBlock)
             {
                 this.m_needProcessDropDownEnd = false;
                 this.OnDropEnd();
@@ -545,18 +541,18 @@ public partial class GameArea
     /// </summary>
     public int CalcAICode()
     {
-        int num = 0;
+        int code = 0;
         for (int i = GameLogic.BlockYStart; i <= GameLogic.BlockYEnd; i++)
         {
             for (int j = GameLogic.BlockXStart; j <= GameLogic.BlockXEnd; j++)
             {
                 if (this.m_blocks[j, i] != null)
                 {
-                    num += (j + i) * (int)this.m_blocks[j, i].color;
+                    code += (j + i) * (int)this.m_blocks[j, i].color;
                 }
             }
         }
-        return num;
+        return code;
     }
 
     public void ProcessPortalMoveEnd()
@@ -565,9 +561,8 @@ public partial class GameArea
         // every moving block is placed at its destination.
         if (this.m_autoMoveStartTime > 0.1f && this.CurTime - this.m_autoMoveStartTime > AutoMoveDuration)
         {
-            foreach (AutoMoveBlock current in this.m_autoMoveList)
+            foreach (AutoMoveBlock autoMoveBlock in this.m_autoMoveList)
             {
-                AutoMoveBlock autoMoveBlock = current;
                 this.m_blocks[autoMoveBlock.to.x, autoMoveBlock.to.y] = autoMoveBlock.block;
                 if (autoMoveBlock.block != null)
                 {
@@ -609,7 +604,7 @@ public partial class GameArea
         {
             return;
         }
-        bool flag = false;
+        bool eatEnded = false;
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)
@@ -660,7 +655,7 @@ public partial class GameArea
                                     {
                                         this.HitFissionVirus(new Position(i, j));
                                     }
-                                    flag = true;
+                                    eatEnded = true;
                                     // After the stage ends, skin-change blocks are freed outright
                                     // instead of waiting for more hits.
                                     if (GameLogic.Singleton.IsStageFinish())
@@ -675,13 +670,13 @@ public partial class GameArea
                                 }
                             }
                             this.MakeBlockFree(i, j);
-                            flag = true;
+                            eatEnded = true;
                         }
                     }
                 }
             }
         }
-        if (flag)
+        if (eatEnded)
         {
             this.UpdateSwapLock();
             this.m_needProcessDropDownEnd = true;
@@ -751,13 +746,12 @@ public partial class GameArea
     /// </summary>
     private Position GetFlyBombTarget(Position startPos)
     {
-        int num = 0;
-        List<Position> list = new List<Position>();
-        List<Position> list2 = new List<Position>();
-        List<Position> list3 = new List<Position>();
-        List<Position> list4 = new List<Position>();
-        int num2 = 0;
-        bool flag = GameLogic.Singleton.IsStageFinish();
+        int farBestScore = 0;
+        List<Position> farTargets = new List<Position>();
+        List<Position> zeroScoreCells = new List<Position>();
+        List<Position> nearTargets = new List<Position>();
+        List<Position> idleCells = new List<Position>();
+        int nearBestScore = 0;
         for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; i++)
         {
             for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; j++)
@@ -776,48 +770,48 @@ public partial class GameArea
                                     // Euclidean distance. For example, start (2,2) and cell (5,6)
                                     // give sqrt(9 + 16) = 5, which still counts as near, since the
                                     // test is <= 5.
-                                    float num3 = Mathf.Sqrt(Mathf.Pow((float)(startPos.x - i), 2f) + Mathf.Pow((float)(startPos.y - j), 2f));
+                                    float distance = Mathf.Sqrt(Mathf.Pow(startPos.x - i, 2f) + Mathf.Pow(startPos.y - j, 2f));
                                     int flyBomScore = this.GetFlyBomScore(i, j);
                                     if (flyBomScore > 0)
                                     {
-                                        if (num3 <= 5f)
+                                        if (distance <= 5f)
                                         {
                                             // Each list keeps only the cells tied at the highest
                                             // score seen so far. A higher score empties the list
                                             // before the new cell is added.
-                                            if (flyBomScore > num2)
+                                            if (flyBomScore > nearBestScore)
                                             {
-                                                num2 = flyBomScore;
-                                                list3.Clear();
+                                                nearBestScore = flyBomScore;
+                                                nearTargets.Clear();
                                             }
-                                            if (flyBomScore == num2)
+                                            if (flyBomScore == nearBestScore)
                                             {
-                                                list3.Add(item);
+                                                nearTargets.Add(item);
                                             }
                                         }
                                         else
                                         {
-                                            if (flyBomScore > num)
+                                            if (flyBomScore > farBestScore)
                                             {
-                                                list.Clear();
-                                                num = flyBomScore;
+                                                farTargets.Clear();
+                                                farBestScore = flyBomScore;
                                             }
-                                            if (flyBomScore == num)
+                                            if (flyBomScore == farBestScore)
                                             {
-                                                list.Add(item);
+                                                farTargets.Add(item);
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        list2.Add(item);
+                                        zeroScoreCells.Add(item);
                                     }
                                     // noActionStep is raised on every drop end and reset by
                                     // ClearLogic, so a cell above 4 has sat through at least five
                                     // drop ends since its last reset.
                                     if (this.m_gridDatas[i, j].noActionStep > 4)
                                     {
-                                        list4.Add(item);
+                                        idleCells.Add(item);
                                     }
                                 }
                             }
@@ -827,53 +821,53 @@ public partial class GameArea
             }
         }
         Position result = Position.UnAvailablePos;
-        List<Position> list5 = new List<Position>();
-        // Far targets win ties with near ones, because the test is >= num2.
-        if (list.Count > 0 && num >= num2)
+        List<Position> idleTargets = new List<Position>();
+        // Far targets win ties with near ones, because the test is >= nearBestScore.
+        if (farTargets.Count > 0 && farBestScore >= nearBestScore)
         {
-            if (list4.Count > 0)
+            if (idleCells.Count > 0)
             {
-                foreach (Position current in list)
+                foreach (Position current in farTargets)
                 {
-                    if (list4.Contains(current))
+                    if (idleCells.Contains(current))
                     {
-                        list5.Add(current);
+                        idleTargets.Add(current);
                     }
                 }
             }
-            if (list5.Count > 0)
+            if (idleTargets.Count > 0)
             {
-                result = list5[this.m_gameSeed.Next(0, list5.Count)];
+                result = idleTargets[this.m_gameSeed.Next(0, idleTargets.Count)];
             }
             else
             {
-                result = list[this.m_gameSeed.Next(0, list.Count)];
+                result = farTargets[this.m_gameSeed.Next(0, farTargets.Count)];
             }
         }
-        else if (list3.Count > 0)
+        else if (nearTargets.Count > 0)
         {
-            if (list4.Count > 0)
+            if (idleCells.Count > 0)
             {
-                foreach (Position current2 in list3)
+                foreach (Position current in nearTargets)
                 {
-                    if (list4.Contains(current2))
+                    if (idleCells.Contains(current))
                     {
-                        list5.Add(current2);
+                        idleTargets.Add(current);
                     }
                 }
             }
-            if (list5.Count > 0)
+            if (idleTargets.Count > 0)
             {
-                result = list5[this.m_gameSeed.Next(0, list5.Count)];
+                result = idleTargets[this.m_gameSeed.Next(0, idleTargets.Count)];
             }
             else
             {
-                result = list3[this.m_gameSeed.Next(0, list3.Count)];
+                result = nearTargets[this.m_gameSeed.Next(0, nearTargets.Count)];
             }
         }
-        else if (list2.Count > 0)
+        else if (zeroScoreCells.Count > 0)
         {
-            result = list2[this.m_gameSeed.Next(0, list2.Count)];
+            result = zeroScoreCells[this.m_gameSeed.Next(0, zeroScoreCells.Count)];
         }
         else
         {
@@ -894,7 +888,7 @@ public partial class GameArea
             }
             else
             {
-                List<Position> list6 = new List<Position>();
+                List<Position> cellsBelowNut = new List<Position>();
                 for (int k = result.y + 1; k <= GameLogic.BlockYEnd; k++)
                 {
                     if (PlayingStageData.GridData[result.x, k] != 0)
@@ -903,7 +897,7 @@ public partial class GameArea
                         {
                             // Cells carrying any of the flags in this mask are not valid landing
                             // spots below a nut.
-                            if (!PlayingStageData.CheckFlag(result.x, k, (GridFlag)268959744))
+                            if (!PlayingStageData.CheckFlag(result.x, k, GridFlag.ChocolateMachine | GridFlag.JetBottle))
                             {
                                 // An empty cell counts only if it is an indirect-eat grid, so the
                                 // bomb still has something to hit there.
@@ -911,14 +905,14 @@ public partial class GameArea
                                 {
                                     if (this.m_blocks[result.x, k] == null || this.m_blocks[result.x, k].special != TSpecialBlock.Nut)
                                     {
-                                        list6.Add(new Position(result.x, k));
+                                        cellsBelowNut.Add(new Position(result.x, k));
                                     }
                                 }
                             }
                         }
                     }
                 }
-                if (list6.Count == 0)
+                if (cellsBelowNut.Count == 0)
                 {
                     this.m_flyBombTargetExceptList.Add(result);
                     result = this.GetFlyBombTarget(startPos);
@@ -926,7 +920,7 @@ public partial class GameArea
                 }
                 else
                 {
-                    result = list6[this.m_gameSeed.Next(0, list6.Count)];
+                    result = cellsBelowNut[this.m_gameSeed.Next(0, cellsBelowNut.Count)];
                 }
             }
         }
@@ -941,7 +935,7 @@ public partial class GameArea
         {
             for (int i = 0; i < 3; i++)
             {
-                this.StartFlyBomb(starPos, (float)i * 0.3f, TSpecialBlock.Normal, TBlockColor.None);
+                this.StartFlyBomb(starPos, i * 0.3f, TSpecialBlock.Normal, TBlockColor.None);
             }
             return;
         }
@@ -959,39 +953,39 @@ public partial class GameArea
         }
         // The projectile takes the colour of the launching block. The start cell must therefore
         // still hold a block when this is called.
-        TBlockColor tBlockColor = this.m_blocks[starPos.x, starPos.y].color;
+        TBlockColor bombColor = this.m_blocks[starPos.x, starPos.y].color;
         // The target is claimed straight away, before any animation, so that the other bombs of a
         // three-bomb volley pick different cells.
         this.m_gridDatas[flyBombTarget.x, flyBombTarget.y].hitBy = HitType.FlyBomb;
-        // num stays 0 outside the game type, so AI boards resolve the hit with no flight delay.
-        float num = 0f;
+        // flyTime stays 0 outside the game type, so AI boards resolve the hit with no flight delay.
+        float flyTime = 0f;
         if (this.IsGameType())
         {
-            string text = string.Empty;
+            string specialSprite = string.Empty;
             Vector3 scale = Vector3.zero;
             if (flySpecial != TSpecialBlock.Normal)
             {
                 if (flySpecial == TSpecialBlock.EatLineDir0)
                 {
-                    text = "Line" + specialColor.ToInt() + "_0";
+                    specialSprite = "Line" + specialColor.ToInt() + "_0";
                     scale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
                 else if (flySpecial == TSpecialBlock.EatLineDir1)
                 {
-                    text = "Line" + specialColor.ToInt() + "_1";
+                    specialSprite = "Line" + specialColor.ToInt() + "_1";
                     scale = new Vector3(1.3f, 1.3f, 1.3f);
                 }
                 else if (flySpecial == TSpecialBlock.XBomb)
                 {
-                    text = flySpecial.ToString() + specialColor.ToInt();
+                    specialSprite = flySpecial.ToString() + specialColor.ToInt();
                     scale = new Vector3(1.6f, 1.6f, 1.6f);
                 }
                 else if (flySpecial == TSpecialBlock.Bomb)
                 {
-                    text = flySpecial.ToString() + specialColor.ToInt();
+                    specialSprite = flySpecial.ToString() + specialColor.ToInt();
                     scale = new Vector3(2f, 2f, 2f);
                 }
-                GameLogic.Singleton.AddBlockTweenerAnim(text, "SpecialFlyBomb", starPos, dely);
+                GameLogic.Singleton.AddBlockTweenerAnim(specialSprite, "SpecialFlyBomb", starPos, dely);
                 // A carried special first plays its own launch animation, so the flight starts 0.3
                 // s later.
                 dely += 0.3f;
@@ -1002,12 +996,12 @@ public partial class GameArea
             animParameter.justImg = true;
             animParameter.duration = 1f;
             animParameter.delay = dely;
-            animParameter.imgName = "FlyBomb" + tBlockColor.ToInt();
+            animParameter.imgName = "FlyBomb" + bombColor.ToInt();
             animParameter.effectName = "FlyBombRotation";
             animParameter.rotationFrom = Vector3.zero;
             animParameter.rotationTo = new Vector3(0f, 0f, rotation);
             animParameter.roattionDuration = 0.5f;
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(specialSprite))
             {
                 animParameter.scaleFrom = new Vector3(1f, 1f, 1f);
                 animParameter.scaleTo = scale;
@@ -1017,22 +1011,22 @@ public partial class GameArea
             AnimParameter parameter = new AnimParameter();
             parameter.spriteAtlast = EffectSprite.GameElemSprite1;
             parameter.effectName = "FlyBomb1";
-            parameter.imgName = "FlyBomb" + tBlockColor.ToInt();
-            // The flight begins only after the 1 s spin-up animation ends. num becomes the travel
+            parameter.imgName = "FlyBomb" + bombColor.ToInt();
+            // The flight begins only after the 1 s spin-up animation ends. flyTime becomes the travel
             // time that the explosion delays below are based on.
             dely += animParameter.duration;
             parameter.delay = dely;
             parameter.rotationFrom = new Vector3(0f, 0f, rotation);
             parameter.rotationTo = new Vector3(0f, 0f, rotation);
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(specialSprite))
             {
                 parameter.scaleFrom = animParameter.scaleTo;
                 parameter.scaleTo = animParameter.scaleTo;
             }
-            Vector3 vector = UIToolkits.GetUIObjectScreenPos(tween, GameLogic.Singleton.m_gameHeadUI.CurCamera);
-            parameter.posFrom = new Vector3(vector.x, vector.y + 30f, vector.z);
+            Vector3 tweenScreenPos = UIToolkits.GetUIObjectScreenPos(tween, GameLogic.Singleton.m_gameHeadUI.CurCamera);
+            parameter.posFrom = new Vector3(tweenScreenPos.x, tweenScreenPos.y + 30f, tweenScreenPos.z);
             parameter.posTo = UIToolkits.GetUIObjectScreenPos(GameLogic.Singleton.m_gridBackImage[flyBombTarget.x, flyBombTarget.y].trans, GameLogic.Singleton.m_gameHeadUI.CurCamera);
-            num = FlyEffectManager.Singleton.AddFlyEffect(parameter);
+            flyTime = FlyEffectManager.Singleton.AddFlyEffect(parameter);
         }
         // A plain bomb eats one cell. A carried special triggers its own pattern at the landing
         // cell: a bomb eats a radius-2 diamond, line specials eat the full column or row, and
@@ -1041,53 +1035,53 @@ public partial class GameArea
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.PlaneBomb, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.PlaneBomb, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.FlyBombExplode(flyBombTarget, num, false);
+            this.FlyBombExplode(flyBombTarget, flyTime, false);
             return;
         }
         if (flySpecial == TSpecialBlock.Bomb)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.BombEffect, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.BombEffect, "BlockBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.BombExplode(flyBombTarget, 2, 2, num, false);
+            this.BombExplode(flyBombTarget, 2, 2, flyTime, false);
             return;
         }
         if (flySpecial == TSpecialBlock.EatLineDir0)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir0BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir0BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.EatBlock(flyBombTarget, null, null, null, num, true, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Up, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Down, false);
+            this.EatBlock(flyBombTarget, null, null, null, flyTime, true, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Up, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Down, false);
             return;
         }
         if (flySpecial == TSpecialBlock.EatLineDir1)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir1BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineDir1BombEffect, "LineBomb", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.EatBlock(flyBombTarget, null, null, null, num, true, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Left, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_Right, false);
+            this.EatBlock(flyBombTarget, null, null, null, flyTime, true, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Left, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_Right, false);
             return;
         }
         if (flySpecial == TSpecialBlock.XBomb)
         {
             if (this.IsGameType())
             {
-                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineXBombEffect, "BombX", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, num, 1);
+                FlyEffectManager.Singleton.AddPartile(CapsConfig.LineXBombEffect, "BombX", (int)GameLogic.GetXPos(flyBombTarget.x), (int)GameLogic.GetYPos(flyBombTarget.x, flyBombTarget.y), GameLogic.Singleton.m_capsPool.transform, flyTime, 1);
             }
-            this.EatBlock(flyBombTarget, null, null, null, num, true, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_UpRight, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_DownRight, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftDown, false);
-            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + num, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftUp, false);
+            this.EatBlock(flyBombTarget, null, null, null, flyTime, true, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_UpRight, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_DownRight, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftDown, false);
+            this.EatDirLine(flyBombTarget, CapsConfig.EatLineEffectStartDelay + flyTime, CapsConfig.EatLineEffectInterval, TDirection.EDir_LeftUp, false);
         }
     }
 
@@ -1118,16 +1112,16 @@ public partial class GameArea
     {
         // The loop box spans eatRange + impactRange, but only cells within eatRange are eaten, so
         // impactRange only widens the scan here.
-        int num = eatRange + impactRange;
-        for (int i = position.x - num; i <= position.x + num; i++)
+        int scanRange = eatRange + impactRange;
+        for (int i = position.x - scanRange; i <= position.x + scanRange; i++)
         {
-            for (int j = position.y - num; j <= position.y + num; j++)
+            for (int j = position.y - scanRange; j <= position.y + scanRange; j++)
             {
                 // Cells are chosen by Manhattan distance, so the eaten area is a diamond: with
                 // eatRange 2 the cells at (±1, ±1) are eaten but (±2, ±1) are not. Each ring is
                 // delayed one BombEffectInterval more than the ring inside it.
-                int num2 = Mathf.Abs(i - position.x) + Mathf.Abs(j - position.y);
-                if (num2 <= eatRange)
+                int distance = Mathf.Abs(i - position.x) + Mathf.Abs(j - position.y);
+                if (distance <= eatRange)
                 {
                     // The diamond can reach past the board edges, so out-of-range cells are
                     // skipped here rather than clamped.
@@ -1140,7 +1134,7 @@ public partial class GameArea
                         // The grid cell is marked even when no block stands there, so grid effects
                         // under an empty cell still register the bomb.
                         this.m_gridDatas[i, j].hitBy = HitType.Bomb;
-                        this.EatBlock(new Position(i, j), CapsConfig.EatEffect, null, null, (float)num2 * CapsConfig.BombEffectInterval + delay, onlyChangeGridOnce, true);
+                        this.EatBlock(new Position(i, j), CapsConfig.EatEffect, null, null, distance * CapsConfig.BombEffectInterval + delay, onlyChangeGridOnce, true);
                     }
                 }
             }

@@ -12,7 +12,7 @@ public partial class GameArea
         /// </summary>
         private bool ProcessMoveEnd()
         {
-            bool bDroping = false;
+            bool bSettled = false;
             bool bNeedProcessCollect = false;
             for (int i = GameLogic.BlockXStart; i <= GameLogic.BlockXEnd; ++i)
             {
@@ -23,8 +23,8 @@ public partial class GameArea
                         Position pos = new Position(i, j);
                         // Diagonal targets are one row down (j + 1, the same direction as the
                         // straight drop) and one column left or right.
-                        Position dropdown = new Position(i - 1, j + 1);
-                        Position dropdown2 = new Position(i + 1, j + 1);
+                        Position slideLeft = new Position(i - 1, j + 1);
+                        Position slideRight = new Position(i + 1, j + 1);
                         // A straight fall always takes priority over a diagonal slide. A slide is
                         // tried only if no rope blocks that direction, and the left side is tried
                         // before the right.
@@ -32,11 +32,11 @@ public partial class GameArea
                         {
                             KeepDroping(i, j);
                         }
-                        else if (CheckPosCanDropDown(dropdown.x, dropdown.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(dropdown.x, dropdown.y) && !RopeStopIndirect(pos, dropdown, TDirection.EDir_UpRight))
+                        else if (CheckPosCanDropDown(slideLeft.x, slideLeft.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(slideLeft.x, slideLeft.y) && !RopeStopIndirect(pos, slideLeft, TDirection.EDir_UpRight))
                         {
                             //root-not stop left-down
                         }
-                        else if (CheckPosCanDropDown(dropdown2.x, dropdown2.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(dropdown2.x, dropdown2.y) && !RopeStopIndirect(pos, dropdown2, TDirection.EDir_LeftUp))
+                        else if (CheckPosCanDropDown(slideRight.x, slideRight.y, false, TDirection.EDir_Up) && CheckPosCanDropIndirect(slideRight.x, slideRight.y) && !RopeStopIndirect(pos, slideRight, TDirection.EDir_LeftUp))
                         {
                             //root-not stop right-down
                         }
@@ -50,13 +50,13 @@ public partial class GameArea
                             DropingBlockCount--;
                             // This return value means a block settled, not that something is still
                             // falling.
-                            bDroping = true;
+                            bSettled = true;
 
                             if (IsGameType())
                             {
                                 // Colour values below 7 use the normal landing animation and
                                 // sound; all others use the Nut variants.
-                                if ((int)m_blocks[i, j].color < 7)
+                                if (m_blocks[i, j].color < TBlockColor.Cyan)
                                 {
                                     m_blocks[i, j].EnableAndPlayAnim("DropDown");
                                     if (m_blocks[i, j].special == TSpecialBlock.Bee)
@@ -102,7 +102,7 @@ public partial class GameArea
             {
                 GameLogic.Singleton.ProcessTempBlocks();
             }
-            return bDroping;
+            return bSettled;
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ public partial class GameArea
                 {
                     // The swap lock is reset to 0 on every call, and raised to the row of the
                     // first moving block found below.
-                    GameLogic.Singleton.m_swapLock[i] = (int)(0); //下一次下移从 0开始
+                    GameLogic.Singleton.m_swapLock[i] = 0; //下一次下移从 0开始
                 }
                 
                 for (int j = GameLogic.BlockYStart; j <= GameLogic.BlockYEnd; ++j)
@@ -180,16 +180,16 @@ public partial class GameArea
                     {
                         if (m_blocks[i, j].IsDroping() || m_blocks[i, j].IsEating())
                         {
-                            int slopeLock = (int)j;
+                            int slopeLock = j;
                             if (m_slopeDropLock[i] != slopeLock)
                             {
                                 bChanged = true;
                             }
                             m_slopeDropLock[i] = slopeLock;
 
-                            if (IsGameType() && GameLogic.Singleton.m_swapLock[i] < (int)j) //下一次下移我们应该先掉动态的，所以不检查
+                            if (IsGameType() && GameLogic.Singleton.m_swapLock[i] < j) //下一次下移我们应该先掉动态的，所以不检查
                             {
-                                GameLogic.Singleton.m_swapLock[i] = (int)j; //正在运动的要锁住，不能交换
+                                GameLogic.Singleton.m_swapLock[i] = j; //正在运动的要锁住，不能交换
                             }
                             m_bSlopeLocked = true;
                             break;

@@ -149,13 +149,13 @@ public partial class GameArea
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Up, onlyChangeGridOnce);
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Down, onlyChangeGridOnce);
                         // Gives "Dir0Effect" for EatLineDir0 and "Dir1Effect" for EatLineDir1.
-                        block.SetEatEffect("Dir" + (int)(block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir0Anim);
+                        block.SetEatEffect("Dir" + (block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir0Anim);
                     }
                     else
                     {
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Left, onlyChangeGridOnce);
                         EatDirLine(position, CapsConfig.EatLineEffectStartDelay + delay, CapsConfig.EatLineEffectInterval, TDirection.EDir_Right, onlyChangeGridOnce);
-                        block.SetEatEffect("Dir" + (int)(block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir1Anim);
+                        block.SetEatEffect("Dir" + (block.special - TSpecialBlock.EatLineDir0) + "Effect" , "LineBomb" , CapsConfig.LineEatDir1Anim);
                     }
 
                     break;
@@ -322,7 +322,6 @@ public partial class GameArea
         grid.y = y;
         grid.startTime = CurTime + delay;
         grid.block = block;
-        int key =Position.ToInt(x, y);
      
         // A zero delay processes the grid at once. A positive delay queues it to run after CurTime
         // + delay.
@@ -373,7 +372,6 @@ public partial class GameArea
             // deliveries fall through to HitJelly.
             if (processGrid.block !=null && processGrid.block.IsRealEat == false)
             {
-                LogicBlock block = processGrid.block;
                 if (processGrid.block.special == TSpecialBlock.Normal)
                     eatAround = true;
                 else

@@ -156,21 +156,21 @@ public partial class GameArea
 			// only come from RandBoxConfig.
 			randomResult = m_gameSeed.Next() % 10;
 		} else {
-			int ttCount = 0;
+			int pairCount = 0;
 			int countSum = 0;
 			// RandBoxConfig is read as (result, weight) pairs. Only the first ten pairs are added
 			// into countSum.
 			for (int i=0; i<PlayingStageData.RandBoxConfig.Length/2; i++) {
-				if (ttCount == 10) {
+				if (pairCount == 10) {
 					break;
 				}
 				countSum += PlayingStageData.RandBoxConfig [i * 2 + 1];
-				ttCount++;
+				pairCount++;
 			}
 			// randVal is drawn from 0 up to countSum minus one. A config whose weights sum to zero
 			// or less has no valid range for Next.
 			int randVal = m_gameSeed.Next (0, countSum);
-			ttCount = 0;
+			pairCount = 0;
 			for (int i=0; i<PlayingStageData.RandBoxConfig.Length/2; i++) {
 				randVal -= PlayingStageData.RandBoxConfig [i * 2 + 1];
 				// The first pair whose running subtraction takes randVal below zero wins. If no
@@ -764,8 +764,8 @@ public partial class GameArea
 			GetGameBlocks()[pos.x, pos.y].EatAnimationName = CapsConfig.BombEatAnim;
 			GetGameBlocks()[pos.x, pos.y].EatEffectName = "XBombEffect";
 			GetGameBlocks()[pos.x, pos.y].EatAudio = "BombX";
-			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir0BombEffect, (string)null, pos, 0f);
-			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir1BombEffect, (string)null, pos, 0f);
+			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir0BombEffect, null, pos, 0f);
+			GameLogic.Singleton.AddGridParticleEffect(CapsConfig.LineDir1BombEffect, null, pos, 0f);
 		}
 	}
 
@@ -817,7 +817,7 @@ public partial class GameArea
 				{
 					if (GameEnviroment.Instance.CurSkin == 0)
 					{
-						GameLogic.Singleton.AddGridParticleEffect("LineEatStopEffect", (string)null, p, i * intervalTime + startDelay);
+						GameLogic.Singleton.AddGridParticleEffect("LineEatStopEffect", null, p, i * intervalTime + startDelay);
 					}
 					else
 					{
@@ -885,7 +885,7 @@ public partial class GameArea
 				EatDirLine(p, startDelay, intervalTime, TDirection.EDir_Left);
 			}
 			// The big or single line effect is added only when type is 0.
-			if (type == 0)
+			if (type == BlockAreaType.GameBlock)
 			{
 				if (extraEat)
 				{
@@ -920,7 +920,7 @@ public partial class GameArea
 				EatDirLine(p, startDelay, intervalTime, TDirection.EDir_Up);
 				EatDirLine(p, startDelay, intervalTime, TDirection.EDir_Down);
 			}
-			if (type == 0)
+			if (type == BlockAreaType.GameBlock)
 			{
 				if (extraEat)
 				{
