@@ -403,7 +403,7 @@ public class Match3Application : BaseApplication
         if (!DB.HasKey("RollbackVersion")) { DB.SetInt("RollbackVersion", GameEnviroment.Instance.clientVersionNumber); }
         if (!DB.HasKey("GuideRewardLevel")) { DB.SetInt("GuideRewardLevel", 0); }
         
-        // The previous build's stage total is read before line 501 overwrites it with the current
+        // The previous build's stage total is read before the save further down overwrites it with the current
         // total. With no stored value, it equals the current total.
         int lastTotalStageCount = DB.GetInt("LocalTotalStageCount", CapsConfig.TotalStageCount);
         loadLocalDataStep = 2;
