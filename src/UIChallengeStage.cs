@@ -71,11 +71,11 @@ public class UIChallengeStage : UIWindow
 
         // Screens shorter than 1136 units, after the banner height, scale the whole window down
         // evenly. Taller screens stay at scale one.
-        float aa = (BaseApplication.BaseSingleton.Height - GameEnviroment.Instance.HoldingBannerHeightReduce) / 1136f;
+        float scaleFactor = (BaseApplication.BaseSingleton.Height - GameEnviroment.Instance.HoldingBannerHeightReduce) / 1136f;
 
-        if (aa < 1)
+        if (scaleFactor < 1)
         {
-            mUIObject.transform.localScale = new Vector3(aa, aa, aa);
+            mUIObject.transform.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
         }
         if (GameEnviroment.Instance.HoldingBannerHeightReduce > 0)
         {
