@@ -18,11 +18,11 @@ public class UIChallengeStage : UIWindow
 
     private Transform m_goldLevelReward;
 
-    int g1 = 0;
-    int g2 = 0;
-    int r1 = 0;
-    int r2 = 0;
-    int r3 = 0;
+    int m_rankGold = 0;
+    int m_bigGold = 0;
+    int m_rankReputation = 0;
+    int m_nextRewardRank = 0;
+    int m_bigReputation = 0;
 
     private TweenScale m_continueBtn;
     private TweenScale m_goldEffect;
@@ -493,7 +493,7 @@ public class UIChallengeStage : UIWindow
 
     private void ShowEndChallengeRewardInfo()
     {
-        ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out g1, out r1, out r2, out g2, out r3);
+        ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out m_rankGold, out m_rankReputation, out m_nextRewardRank, out m_bigGold, out m_bigReputation);
         // The end reward is shown only when this run reached at least the stored best level and
         // score and finished at least one stage. Otherwise only the best score is shown.
         if (ChallengeManager.CurrChallengeProgress >= CloudLoginManager.Instance.CurrentUser.ChallengeLevel &&
@@ -505,9 +505,9 @@ public class UIChallengeStage : UIWindow
             UIToolkits.FindComponent<UILabel>(m_endRewardTrans, "RewardInfo").text =
                 string.Format(Localization.Get("UIChallengeRankRewardInfo"), ChallengeManager.CurrChallengeRank);
 
-            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankGold").SetNumberRapid(g1);
-            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankReputation").SetNumberRapid(r1);
-            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankPetPoint").SetNumberRapid(r1);
+            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankGold").SetNumberRapid(m_rankGold);
+            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankReputation").SetNumberRapid(m_rankReputation);
+            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankPetPoint").SetNumberRapid(m_rankReputation);
         }
         else
         {
