@@ -547,8 +547,8 @@ public class UIChallengeStage : UIWindow
     {
         base.OnUpdate();
         long countdown;
-        bool SoundBool;
-        string countDownString = StringHelper.GetTimeCountDownString(out countdown, out SoundBool); 
+        bool isTimeDisplayShort;
+        string countDownString = StringHelper.GetTimeCountDownString(out countdown, out isTimeDisplayShort); 
         // A countdown of zero means the event has ended. m_IsChallengeTimeOut makes the exit and
         // reward popup run once only, until OnShow clears the flag.
         if (countdown != 0)
@@ -558,9 +558,9 @@ public class UIChallengeStage : UIWindow
             {
                 m_CountDownShadow.text = countDownString;
             }
-            // The timer animation plays only in the last minute, and only while the helper reports
-            // sound enabled.
-            if (countdown < 300 && SoundBool == true)
+            // The timer animation plays only in the last minute, and only for the short time
+            // format.
+            if (countdown < 300 && isTimeDisplayShort == true)
             {
                 if(countdown < 60)
                 {
