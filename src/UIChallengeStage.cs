@@ -642,30 +642,30 @@ public class UIChallengeStage : UIWindow
         // A rival counts as passed if they are on the previous stage or their score is below the
         // player's progress times 10,000,000 plus current score, so stage count outranks points.
         // Example: progress 3 and score 45,000 give 30,045,000.
-        var tooCList = CloudStore.Instance.CurrLevelChallengeRankList.Where(p => p.ChallengeLevel ==
+        var passedRivals = CloudStore.Instance.CurrLevelChallengeRankList.Where(p => p.ChallengeLevel ==
                         ChallengeManager.CurrChallengeProgress - 1
                         || p.ChallengeScore < ChallengeManager.CurrChallengeProgress * 10000000 + ChallengeManager.CurrChallengeScore).ToList();
    
         List<CloudChallenge> result = null;
 
-        if (tooCList.Count > 5)
+        if (passedRivals.Count > 5)
         {
             // With more than five candidates, the five lowest-scoring rivals whose head URL
             // contains "http" come first; lower scores are the ones passed most recently.
-            result = tooCList.Where(p => p.HeadUrl != null&&p.HeadUrl.Contains("http")).OrderBy(p => p.ChallengeScore).Take(5).ToList();
+            result = passedRivals.Where(p => p.HeadUrl != null&&p.HeadUrl.Contains("http")).OrderBy(p => p.ChallengeScore).Take(5).ToList();
             if (result!=null &&result.Count<5)
             {
                 // Any gap left among the five is filled with the lowest-scoring rivals whose head
                 // URL is non-null but lacks "http". Rivals with a null URL are dropped at this
                 // point, though five or fewer candidates are all kept, null URLs included.
-                var res = tooCList.Where(p => p.HeadUrl != null && p.HeadUrl.Contains("http") != true).OrderBy(p => p.ChallengeScore).Take(5-result.Count).ToList();
+                var res = passedRivals.Where(p => p.HeadUrl != null && p.HeadUrl.Contains("http") != true).OrderBy(p => p.ChallengeScore).Take(5-result.Count).ToList();
                 result.AddRange(res);
             }
 
         }
         else
         {
-            result = tooCList;
+            result = passedRivals;
         }
 
         if (result != null)
