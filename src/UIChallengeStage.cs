@@ -97,7 +97,7 @@ public class UIChallengeStage : UIWindow
             if (m_bWin)
             {
                 // Progress 5 means all five stages are done, so Continue leaves the tournament.
-                if (ChallengeManager.CurrChallengeProgress == 5)
+                if (ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount)
                 {
                     QuitChallenge(true);
                 }
@@ -183,7 +183,7 @@ public class UIChallengeStage : UIWindow
                 DB.SetIntArray("CanGetChallengeRewardLevelToday", ChallengeManager.CanGetChallengeRewardLevelToday);
                 // The per-stage coin popup is skipped after the fifth stage, where the final
                 // reward panel takes its place.
-                if (ChallengeManager.CurrChallengeProgress < 5)
+                if (ChallengeManager.CurrChallengeProgress < ChallengeManager.ChallengeLevelCount)
                 {
                     m_goldLevelReward.gameObject.SetActive(true);
                     m_goldEffect.ResetToBeginning();
@@ -207,7 +207,7 @@ public class UIChallengeStage : UIWindow
         {
             // Leaving straight away is allowed after a loss or after the last stage.
             // Mid-tournament, a confirmation popup appears instead.
-            bool canExit = !m_bWin || ChallengeManager.CurrChallengeProgress == 5;
+            bool canExit = !m_bWin || ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount;
             if (canExit)
             {
                 QuitChallenge();
@@ -386,7 +386,7 @@ public class UIChallengeStage : UIWindow
                                                                                                                 m_hasGetRankDataFromServer = true;
                                                                                                                 
                                                                                                             });
-            if (ChallengeManager.CurrChallengeProgress == 5)
+            if (ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount)
             {
                 PetManager.Singleton.UnLoadPetsForGame();
                 GetChildComponent<UILabel>("Title").text = Localization.Get("UIChallengeLevelFinishedInfo");
@@ -532,7 +532,7 @@ public class UIChallengeStage : UIWindow
     private void ShowRankChangeInfo()
     {
         m_rankChangeInfo.gameObject.SetActive(false);
-        if (ChallengeManager.CurrChallengeRankChange > 0 && ChallengeManager.CurrChallengeProgress < 5 && m_bWin)
+        if (ChallengeManager.CurrChallengeRankChange > 0 && ChallengeManager.CurrChallengeProgress < ChallengeManager.ChallengeLevelCount && m_bWin)
         {
             m_changEffect1.ResetToBeginning();
             m_changEffect1.PlayForward();
@@ -615,7 +615,7 @@ public class UIChallengeStage : UIWindow
                 m_continueBtn.ResetToBeginning();
                 m_continueBtn.PlayForward();
             }
-            if (ChallengeManager.CurrChallengeProgress == 5)
+            if (ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount)
             {
                 ShowEndChallengeRewardInfo();
             }
@@ -692,7 +692,7 @@ public class UIChallengeStage : UIWindow
         UILabel LeftProgressInfo = GetChildComponent<UILabel>("LeftProgressInfo");
         // Stages left equals 5 minus progress; after the second stage this shows 3.
         LeftProgressInfo.text = string.Format(Localization.Get("ChallengeLeftProgress"),
-                                              5- ChallengeManager.CurrChallengeProgress);
+                                              ChallengeManager.ChallengeLevelCount - ChallengeManager.CurrChallengeProgress);
         LeftProgressInfo.gameObject.SetActive(false);
 
         m_goldLevelReward.gameObject.SetActive(false);
