@@ -1106,14 +1106,14 @@ public class UIChallengeList: UIWindow
                     {
                         rankIndex = i + 1;
                     }
-						var tmp = rankItem.GetComponent<UIButton> ();
+						var rankBtn = rankItem.GetComponent<UIButton> ();
                     if(i%2 == 0)
                     {
-                        tmp.normalSprite = "bg-wt-ranklist_bright";
+                        rankBtn.normalSprite = "bg-wt-ranklist_bright";
                     }
                     else
                     {
-                        tmp.normalSprite = "bg-wt-ranklist_dark";
+                        rankBtn.normalSprite = "bg-wt-ranklist_dark";
                     }
                     // The stored score holds the level times 10,000,000 on top of the score; e.g.
                     // level 3 with 4,500 points is stored as 30,004,500 and shown as 4500.
