@@ -127,7 +127,7 @@ public class UIGameHeadRank : UIWindow
 
         for (int i = 0; i < m_rankDatas.Length; i++)
         {
-            Transform trans = (GameObject.Instantiate(m_rankCrown.gameObject) as GameObject).transform;
+            Transform trans = GameObject.Instantiate(m_rankCrown.gameObject).transform;
             trans.parent = m_rankPanel.transform;
             trans.localScale = Vector3.one;
             trans.localPosition = Vector3.zero;
@@ -167,22 +167,22 @@ public class UIGameHeadRank : UIWindow
         // lands on a multiple of 5000 and every 20th on a multiple of 100000.
         int loopHeight = (int)SCORE_RULER;
         int min = m_minScore - viewHeight / 2;
-        min = (int)(min / loopHeight) * loopHeight - loopHeight;
+        min = min / loopHeight * loopHeight - loopHeight;
         int max = m_maxScore + viewHeight / 2;
         // The extra 200000 extends the ruler far above the top score so ticks stay visible as the
         // player's score grows past it.
-        max = (int)(max / loopHeight) * loopHeight + loopHeight + 200000;
+        max = max / loopHeight * loopHeight + loopHeight + 200000;
         // Ticks are spaced SCORE_RULER apart starting at min, which lines up with 5000.
         for (int i = min; i <= max; i += (int)SCORE_RULER)
         {
             GameObject go;
             if (i % ((int)SCORE_RULER * BIG_RULER) == 0)
             {
-                go = GameObject.Instantiate(bigRuler.gameObject) as GameObject;
+                go = GameObject.Instantiate(bigRuler.gameObject);
             }
             else
             {
-                go = GameObject.Instantiate(smallRuler.gameObject) as GameObject;
+                go = GameObject.Instantiate(smallRuler.gameObject);
             }
             go.transform.parent = bigRuler.parent;
             go.transform.localPosition = bigRuler.transform.localPosition;

@@ -100,7 +100,7 @@ public class UIPassOthers : UIWindow
 
             // Rivals are clones of the avatar, so clone them before it gets a head texture; the
             // rank label is hidden on each copy.
-            GameObject duplicate = GameObject.Instantiate(m_me.trans.gameObject) as GameObject;
+            GameObject duplicate = GameObject.Instantiate(m_me.trans.gameObject);
             role.trans = duplicate.transform;
             UIToolkits.FindComponent<UILabel>(duplicate.transform, "NoLabel").gameObject.SetActive(false);
             
