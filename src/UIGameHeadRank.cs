@@ -165,13 +165,13 @@ public class UIGameHeadRank : UIWindow
         int viewHeight = (int)(m_rankPanel.GetViewSize().y / SCORE_HEIGHT);
         // The rounding below snaps the ends to multiples of SCORE_RULER points, so every tick
         // lands on a multiple of 5000 and every 20th on a multiple of 100000.
-        int loopHeight = (int)SCORE_RULER;
+        int rulerStep = (int)SCORE_RULER;
         int min = m_minScore - viewHeight / 2;
-        min = min / loopHeight * loopHeight - loopHeight;
+        min = min / rulerStep * rulerStep - rulerStep;
         int max = m_maxScore + viewHeight / 2;
         // The extra 200000 extends the ruler far above the top score so ticks stay visible as the
         // player's score grows past it.
-        max = max / loopHeight * loopHeight + loopHeight + 200000;
+        max = max / rulerStep * rulerStep + rulerStep + 200000;
         // Ticks are spaced SCORE_RULER apart starting at min, which lines up with 5000.
         for (int i = min; i <= max; i += (int)SCORE_RULER)
         {
