@@ -64,8 +64,8 @@ public class UIRiddle : UIWindow
 
 		// The UI is laid out for a 1136-high screen and scaled uniformly by the real height. For
 		// example, a height of 568 gives a scale of 0.5.
-		var s = BaseApplication.BaseSingleton.Height / 1136f;
-		mUIObject.transform.localScale = new Vector3(s, s, s);
+		var scale = BaseApplication.BaseSingleton.Height / 1136f;
+		mUIObject.transform.localScale = new Vector3(scale, scale, scale);
 
 		for (int i = 0; i < 3; i++)
 		{
