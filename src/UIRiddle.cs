@@ -188,7 +188,7 @@ public class UIRiddle : UIWindow
         {
 			// The stars are stored flat, three per stage. For example, stage 2 and button index 1
 			// give starIndex (2-1)*3+1 = 4.
-			var starIndex = (RiddleManager.Singleton.CurStageNum - 1) * 3 + index;
+			var starIndex = (RiddleManager.Singleton.CurStageNum - 1) * RiddleManager.SUB_LEVEL_COUNT + index;
 			RiddleManager.Singleton.PassCurrentSubLevel(LocalUser.Current.RiddleStars[starIndex] + 10, 99999);
             Refresh();
         }

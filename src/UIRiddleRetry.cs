@@ -198,7 +198,7 @@ public class UIRiddleRetry : UIWindow
     {
         FractionNumber progress = UI_Extensions.FindChild<FractionNumber>(riddle, "NumberProgress");
         // Progress is shown out of three and indexed by the 0-based row.
-        progress.SetNumber(LocalUser.Current.RiddleProgress[index], 3);
+        progress.SetNumber(LocalUser.Current.RiddleProgress[index], RiddleManager.SUB_LEVEL_COUNT);
     }
 
     private static void RefreshRiddleStar(Transform riddle, int index)
