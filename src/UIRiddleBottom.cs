@@ -111,11 +111,11 @@ public class UIRiddleBottom : UIWindow
     public void RefreshStar()
     {
         // Star
-        int num1;
-        int num2;
-        int num3;
-        RiddleManager.Singleton.GetSubLevelStar(RiddleManager.Singleton.CurStageNum, out num1, out num2, out num3);
-        int userStar = num1 + num2 + num3;
+        int star1;
+        int star2;
+        int star3;
+        RiddleManager.Singleton.GetSubLevelStar(RiddleManager.Singleton.CurStageNum, out star1, out star2, out star3);
+        int userStar = star1 + star2 + star3;
         // The fill is the share of nine stars, so 6 stars gives about 0.67.
         int totalStar = 9;
         this.m_starTxt.text = string.Format("{0}/{1}", userStar, totalStar);

@@ -119,11 +119,11 @@ public class UIRiddleRetry : UIWindow
         }
 
         // Star Number
-        int num1;
-        int num2;
-        int num3;
-        RiddleManager.Singleton.GetSubLevelStar(index + 1, out num1, out num2, out num3);
-        int riddleStar = num1 + num2 + num3;
+        int star1;
+        int star2;
+        int star3;
+        RiddleManager.Singleton.GetSubLevelStar(index + 1, out star1, out star2, out star3);
+        int riddleStar = star1 + star2 + star3;
         // Each stage has three sub-levels of up to three stars, nine in all; below nine the count
         // shows red.
         int totalStar = 9;
