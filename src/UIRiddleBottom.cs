@@ -27,7 +27,7 @@ public class UIRiddleBottom : UIWindow
         base.OnCreate();
 
         // adapt
-        float scale = (float)BaseApplication.BaseSingleton.Height / 1136f;
+        float scale = BaseApplication.BaseSingleton.Height / 1136f;
         this.mUIObject.transform.localScale = new Vector3(scale, scale, scale);
 
         this.m_starTxt = this.GetChildComponent<UILabel>("StarTxt");
