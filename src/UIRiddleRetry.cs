@@ -31,7 +31,7 @@ public class UIRiddleRetry : UIWindow
         // The single Item in the prefab is the template; copies are made from it for the other
         // stages.
         Transform item = this.m_list.transform.Find("Item");
-        float itempart = item.localPosition.y;
+        float itemY = item.localPosition.y;
         this.m_items.Add(item);
         for (int i = 0; i < RiddleManager.Singleton.GetRiddleTotoalCount(); i++)
         {
@@ -42,7 +42,7 @@ public class UIRiddleRetry : UIWindow
                 newitem.transform.localPosition = item.localPosition;
                 newitem.transform.localScale = Vector3.one;
                 // Copies are stacked 160 units apart below the template.
-                UI_Extensions.LocalPositionY(newitem.transform, itempart - i * 160);
+                UI_Extensions.LocalPositionY(newitem.transform, itemY - i * 160);
                 this.m_items.Add(newitem.transform);
             }
 
