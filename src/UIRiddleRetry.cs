@@ -219,10 +219,10 @@ public class UIRiddleRetry : UIWindow
         starNumber.SetNumber(userStar, riddleStar);
     }
 
-    private static void RefreshRiddleCanGet(Transform riddle, bool b)
+    private static void RefreshRiddleCanGet(Transform riddle, bool canOpen)
     {
         UILabel unlockTxt = UI_Extensions.FindChild<UILabel>(riddle, "UnlockTxt");
-        if (b)
+        if (canOpen)
         {
             unlockTxt.text = Localization.Get("UIRiddleRetryCanOpen");
         }
