@@ -471,11 +471,11 @@ public class UITimeStage : UIWindow
         base.OnUpdate();
         if (m_openCountDown)
         {
-            long day = 0;
+            long remainingSeconds = 0;
             bool needUpdateString = false;
             var timeNow = GlobalVars.TimeNow;
             // Redrawn only when the helper reports a change, not every frame.
-            string countString = StringHelper.GetTimeCountDownString(timeNow, TimeStageManager.Instance.EndTime, out day, out needUpdateString);
+            string countString = StringHelper.GetTimeCountDownString(timeNow, TimeStageManager.Instance.EndTime, out remainingSeconds, out needUpdateString);
             if (needUpdateString)
                 m_timelbl.text = countString;
         }
