@@ -242,7 +242,7 @@ public class UITimeStage : UIWindow
             float rt = 0;
             for (int i = 0; i < 4; i++)
             {
-                var tmp = i;
+                var index = i;
                 if (i < currentStage.Rewards.Items.Count)
                 {
                     UIMission.RefreshReward(m_rewardItems[i], currentStage.Rewards.Items[i]);
@@ -283,7 +283,7 @@ public class UITimeStage : UIWindow
                         0,
                         () =>
                         {
-                            m_rewardItems[tmp].gameObject.SetActive(true);
+                            m_rewardItems[index].gameObject.SetActive(true);
                             // The first reward to land reveals the alert and restarts its typing;
                             // later ones skip this.
                             if (!lblalert.gameObject.activeSelf)
