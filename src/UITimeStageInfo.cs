@@ -171,12 +171,12 @@ public class UITimeStageInfo : UIWindow
         base.OnUpdate();
 
         long remainingSeconds;
-        bool countOver = false;
+        bool running = false;
 
-        string countDown = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, TimeStageManager.Instance.EndTime, out remainingSeconds, out countOver);
+        string countDown = StringHelper.GetTimeCountDownString(GlobalVars.TimeNow, TimeStageManager.Instance.EndTime, out remainingSeconds, out running);
 
-        // The label is written only when countOver is set, so it keeps its old text otherwise.
-        if (countOver)
+        // The label is written only when running is set, so it keeps its old text otherwise.
+        if (running)
         {
             m_timelbl.text = countDown;
         }
