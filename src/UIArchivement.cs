@@ -297,25 +297,25 @@ public class UIArchivement : UIWindow
 
 		string icon = string.Empty;
 
-		var item2 = data.rewards.Items[data.currentProgress];
-		switch (item2.Type)
+		var reward = data.rewards.Items[data.currentProgress];
+		switch (reward.Type)
 		{
 			case GameRewardType.Gold:
 				icon = "IconCoin";
 				UIToolkits.FindComponent<UISprite>(item, "RewardImg").spriteName = icon;
-				UIToolkits.FindComponent<UILabel>(item, "RewardCount").text = item2.Value.ToString();
+				UIToolkits.FindComponent<UILabel>(item, "RewardCount").text = reward.Value.ToString();
 				break;
 			case GameRewardType.PetPoint:
 				icon = "IconCP";
 				UIToolkits.FindComponent<UISprite>(item, "RewardImg").spriteName = icon;
-				UIToolkits.FindComponent<UILabel>(item, "RewardCount").text = item2.Value.ToString();
+				UIToolkits.FindComponent<UILabel>(item, "RewardCount").text = reward.Value.ToString();
 				break;
 			case GameRewardType.Item:
 				// Item rewards use the item id as the sprite name, so the atlas needs a sprite
 				// named after each id.
-				icon = item2.ItemId.ToString();
+				icon = reward.ItemId.ToString();
 				UIToolkits.FindComponent<UISprite>(item, "RewardImg").spriteName = icon;
-				UIToolkits.FindComponent<UILabel>(item, "RewardCount").text = item2.Value.ToString();
+				UIToolkits.FindComponent<UILabel>(item, "RewardCount").text = reward.Value.ToString();
 				break;
 			default:
 				break;
