@@ -18,11 +18,11 @@ public class UIChallengeStage : UIWindow
 
     private Transform m_goldLevelReward;
 
-    int g1 = 0;
-    int g2 = 0;
-    int r1 = 0;
-    int r2 = 0;
-    int r3 = 0;
+    int m_rankGold = 0;
+    int m_bigGold = 0;
+    int m_rankReputation = 0;
+    int m_nextRewardRank = 0;
+    int m_bigReputation = 0;
 
     private TweenScale m_continueBtn;
     private TweenScale m_goldEffect;
@@ -71,11 +71,11 @@ public class UIChallengeStage : UIWindow
 
         // Screens shorter than 1136 units, after the banner height, scale the whole window down
         // evenly. Taller screens stay at scale one.
-        float aa = (BaseApplication.BaseSingleton.Height - GameEnviroment.Instance.HoldingBannerHeightReduce) / 1136f;
+        float scaleFactor = (BaseApplication.BaseSingleton.Height - GameEnviroment.Instance.HoldingBannerHeightReduce) / 1136f;
 
-        if (aa < 1)
+        if (scaleFactor < 1)
         {
-            mUIObject.transform.localScale = new Vector3(aa, aa, aa);
+            mUIObject.transform.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
         }
         if (GameEnviroment.Instance.HoldingBannerHeightReduce > 0)
         {
@@ -97,7 +97,7 @@ public class UIChallengeStage : UIWindow
             if (m_bWin)
             {
                 // Progress 5 means all five stages are done, so Continue leaves the tournament.
-                if (ChallengeManager.CurrChallengeProgress == 5)
+                if (ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount)
                 {
                     QuitChallenge(true);
                 }
@@ -183,7 +183,7 @@ public class UIChallengeStage : UIWindow
                 DB.SetIntArray("CanGetChallengeRewardLevelToday", ChallengeManager.CanGetChallengeRewardLevelToday);
                 // The per-stage coin popup is skipped after the fifth stage, where the final
                 // reward panel takes its place.
-                if (ChallengeManager.CurrChallengeProgress < 5)
+                if (ChallengeManager.CurrChallengeProgress < ChallengeManager.ChallengeLevelCount)
                 {
                     m_goldLevelReward.gameObject.SetActive(true);
                     m_goldEffect.ResetToBeginning();
@@ -207,7 +207,7 @@ public class UIChallengeStage : UIWindow
         {
             // Leaving straight away is allowed after a loss or after the last stage.
             // Mid-tournament, a confirmation popup appears instead.
-            bool canExit = !m_bWin || ChallengeManager.CurrChallengeProgress == 5;
+            bool canExit = !m_bWin || ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount;
             if (canExit)
             {
                 QuitChallenge();
@@ -386,7 +386,7 @@ public class UIChallengeStage : UIWindow
                                                                                                                 m_hasGetRankDataFromServer = true;
                                                                                                                 
                                                                                                             });
-            if (ChallengeManager.CurrChallengeProgress == 5)
+            if (ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount)
             {
                 PetManager.Singleton.UnLoadPetsForGame();
                 GetChildComponent<UILabel>("Title").text = Localization.Get("UIChallengeLevelFinishedInfo");
@@ -493,7 +493,7 @@ public class UIChallengeStage : UIWindow
 
     private void ShowEndChallengeRewardInfo()
     {
-        ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out g1, out r1, out r2, out g2, out r3);
+        ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out m_rankGold, out m_rankReputation, out m_nextRewardRank, out m_bigGold, out m_bigReputation);
         // The end reward is shown only when this run reached at least the stored best level and
         // score and finished at least one stage. Otherwise only the best score is shown.
         if (ChallengeManager.CurrChallengeProgress >= CloudLoginManager.Instance.CurrentUser.ChallengeLevel &&
@@ -505,9 +505,9 @@ public class UIChallengeStage : UIWindow
             UIToolkits.FindComponent<UILabel>(m_endRewardTrans, "RewardInfo").text =
                 string.Format(Localization.Get("UIChallengeRankRewardInfo"), ChallengeManager.CurrChallengeRank);
 
-            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankGold").SetNumberRapid(g1);
-            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankReputation").SetNumberRapid(r1);
-            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankPetPoint").SetNumberRapid(r1);
+            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankGold").SetNumberRapid(m_rankGold);
+            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankReputation").SetNumberRapid(m_rankReputation);
+            UIToolkits.FindComponent<NumberDrawer>(m_endRewardTrans, "RankPetPoint").SetNumberRapid(m_rankReputation);
         }
         else
         {
@@ -532,7 +532,7 @@ public class UIChallengeStage : UIWindow
     private void ShowRankChangeInfo()
     {
         m_rankChangeInfo.gameObject.SetActive(false);
-        if (ChallengeManager.CurrChallengeRankChange > 0 && ChallengeManager.CurrChallengeProgress < 5 && m_bWin)
+        if (ChallengeManager.CurrChallengeRankChange > 0 && ChallengeManager.CurrChallengeProgress < ChallengeManager.ChallengeLevelCount && m_bWin)
         {
             m_changEffect1.ResetToBeginning();
             m_changEffect1.PlayForward();
@@ -547,8 +547,8 @@ public class UIChallengeStage : UIWindow
     {
         base.OnUpdate();
         long countdown;
-        bool SoundBool;
-        string countDownString = StringHelper.GetTimeCountDownString(out countdown, out SoundBool); 
+        bool isTimeDisplayShort;
+        string countDownString = StringHelper.GetTimeCountDownString(out countdown, out isTimeDisplayShort); 
         // A countdown of zero means the event has ended. m_IsChallengeTimeOut makes the exit and
         // reward popup run once only, until OnShow clears the flag.
         if (countdown != 0)
@@ -558,9 +558,9 @@ public class UIChallengeStage : UIWindow
             {
                 m_CountDownShadow.text = countDownString;
             }
-            // The timer animation plays only in the last minute, and only while the helper reports
-            // sound enabled.
-            if (countdown < 300 && SoundBool == true)
+            // The timer animation plays only in the last minute, and only for the short time
+            // format.
+            if (countdown < 300 && isTimeDisplayShort == true)
             {
                 if(countdown < 60)
                 {
@@ -615,7 +615,7 @@ public class UIChallengeStage : UIWindow
                 m_continueBtn.ResetToBeginning();
                 m_continueBtn.PlayForward();
             }
-            if (ChallengeManager.CurrChallengeProgress == 5)
+            if (ChallengeManager.CurrChallengeProgress == ChallengeManager.ChallengeLevelCount)
             {
                 ShowEndChallengeRewardInfo();
             }
@@ -642,30 +642,30 @@ public class UIChallengeStage : UIWindow
         // A rival counts as passed if they are on the previous stage or their score is below the
         // player's progress times 10,000,000 plus current score, so stage count outranks points.
         // Example: progress 3 and score 45,000 give 30,045,000.
-        var tooCList = CloudStore.Instance.CurrLevelChallengeRankList.Where(p => p.ChallengeLevel ==
+        var passedRivals = CloudStore.Instance.CurrLevelChallengeRankList.Where(p => p.ChallengeLevel ==
                         ChallengeManager.CurrChallengeProgress - 1
                         || p.ChallengeScore < ChallengeManager.CurrChallengeProgress * 10000000 + ChallengeManager.CurrChallengeScore).ToList();
    
         List<CloudChallenge> result = null;
 
-        if (tooCList.Count > 5)
+        if (passedRivals.Count > 5)
         {
             // With more than five candidates, the five lowest-scoring rivals whose head URL
             // contains "http" come first; lower scores are the ones passed most recently.
-            result = tooCList.Where(p => p.HeadUrl != null&&p.HeadUrl.Contains("http")).OrderBy(p => p.ChallengeScore).Take(5).ToList();
+            result = passedRivals.Where(p => p.HeadUrl != null&&p.HeadUrl.Contains("http")).OrderBy(p => p.ChallengeScore).Take(5).ToList();
             if (result!=null &&result.Count<5)
             {
                 // Any gap left among the five is filled with the lowest-scoring rivals whose head
                 // URL is non-null but lacks "http". Rivals with a null URL are dropped at this
                 // point, though five or fewer candidates are all kept, null URLs included.
-                var res = tooCList.Where(p => p.HeadUrl != null && p.HeadUrl.Contains("http") != true).OrderBy(p => p.ChallengeScore).Take(5-result.Count).ToList();
+                var res = passedRivals.Where(p => p.HeadUrl != null && p.HeadUrl.Contains("http") != true).OrderBy(p => p.ChallengeScore).Take(5-result.Count).ToList();
                 result.AddRange(res);
             }
 
         }
         else
         {
-            result = tooCList;
+            result = passedRivals;
         }
 
         if (result != null)
@@ -692,7 +692,7 @@ public class UIChallengeStage : UIWindow
         UILabel LeftProgressInfo = GetChildComponent<UILabel>("LeftProgressInfo");
         // Stages left equals 5 minus progress; after the second stage this shows 3.
         LeftProgressInfo.text = string.Format(Localization.Get("ChallengeLeftProgress"),
-                                              5- ChallengeManager.CurrChallengeProgress);
+                                              ChallengeManager.ChallengeLevelCount - ChallengeManager.CurrChallengeProgress);
         LeftProgressInfo.gameObject.SetActive(false);
 
         m_goldLevelReward.gameObject.SetActive(false);

@@ -31,7 +31,7 @@ public class UIRiddleRetry : UIWindow
         // The single Item in the prefab is the template; copies are made from it for the other
         // stages.
         Transform item = this.m_list.transform.Find("Item");
-        float itempart = item.localPosition.y;
+        float itemY = item.localPosition.y;
         this.m_items.Add(item);
         for (int i = 0; i < RiddleManager.Singleton.GetRiddleTotoalCount(); i++)
         {
@@ -42,7 +42,7 @@ public class UIRiddleRetry : UIWindow
                 newitem.transform.localPosition = item.localPosition;
                 newitem.transform.localScale = Vector3.one;
                 // Copies are stacked 160 units apart below the template.
-                UI_Extensions.LocalPositionY(newitem.transform, itempart - i * 160);
+                UI_Extensions.LocalPositionY(newitem.transform, itemY - i * 160);
                 this.m_items.Add(newitem.transform);
             }
 
@@ -119,11 +119,11 @@ public class UIRiddleRetry : UIWindow
         }
 
         // Star Number
-        int num1;
-        int num2;
-        int num3;
-        RiddleManager.Singleton.GetSubLevelStar(index + 1, out num1, out num2, out num3);
-        int riddleStar = num1 + num2 + num3;
+        int star1;
+        int star2;
+        int star3;
+        RiddleManager.Singleton.GetSubLevelStar(index + 1, out star1, out star2, out star3);
+        int riddleStar = star1 + star2 + star3;
         // Each stage has three sub-levels of up to three stars, nine in all; below nine the count
         // shows red.
         int totalStar = 9;
@@ -198,7 +198,7 @@ public class UIRiddleRetry : UIWindow
     {
         FractionNumber progress = UI_Extensions.FindChild<FractionNumber>(riddle, "NumberProgress");
         // Progress is shown out of three and indexed by the 0-based row.
-        progress.SetNumber(LocalUser.Current.RiddleProgress[index], 3);
+        progress.SetNumber(LocalUser.Current.RiddleProgress[index], RiddleManager.SUB_LEVEL_COUNT);
     }
 
     private static void RefreshRiddleStar(Transform riddle, int index)
@@ -219,10 +219,10 @@ public class UIRiddleRetry : UIWindow
         starNumber.SetNumber(userStar, riddleStar);
     }
 
-    private static void RefreshRiddleCanGet(Transform riddle, bool b)
+    private static void RefreshRiddleCanGet(Transform riddle, bool canOpen)
     {
         UILabel unlockTxt = UI_Extensions.FindChild<UILabel>(riddle, "UnlockTxt");
-        if (b)
+        if (canOpen)
         {
             unlockTxt.text = Localization.Get("UIRiddleRetryCanOpen");
         }
